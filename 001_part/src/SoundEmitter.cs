@@ -1,0 +1,38 @@
+using DataContent;
+using IxdaTra;
+using IxdaTra.Core.Cfg;
+using IxdaTra.Core.Sys.File;
+using IxdaTra.Game.Cache;
+using IxdaTra.Game.Com;
+using IxdaTra.Game.Gfx;
+using IxdaTra.Game.Main;
+using IxdaTra.Game.Sys;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Design;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.GamerServices;
+using Input = Microsoft.Xna.Framework.Input;
+using Content = Microsoft.Xna.Framework.Content;
+using SkinnedModel;
+using Microsoft.Xna.Framework.Input;
+using Trinity;
+
+/// <summary>
+/// Sound record whose Cue reference starts null until assigned.
+/// </summary>
+public sealed class SoundEmitter
+{
+    public bool IsLooping;
+    public float Volume;
+    public float Pitch;
+    /// <summary>
+    /// XNA cues take pan from -1 to 1, but this field does no clamping.
+    /// </summary>
+    public float Pan;
+    public int Priority;
+    public Vector3 Location;
+    public Vector3 Direction;
+    public Cue Sound;
+}
