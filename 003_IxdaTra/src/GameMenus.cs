@@ -1,0 +1,29 @@
+namespace IxdaTra
+{
+    /// <summary>
+    /// Identifies every menu the menu manager can make active. The start menu is also called
+    /// PressStart, and the level's own menu is LevelBase.
+    /// </summary>
+    public enum GameMenus
+    {
+        START_MENU,
+        MAIN_MENU,
+        OTHER_GAMES_MENU,
+        LEVEL_BASE_LOAD,
+        MULTIPLAYER_MENU,
+        CHECK_GAME_STATS_MENU,
+        PROFILE_MENU,
+        CREATE_MENU,
+        GamerCardMenu,
+        TitleMenu,
+        NAMEENTRY,
+        SINGLEORSPLIT,
+        FPSSubMenuOne,
+        ControllerMenu,
+        PostQuickMatch,
+        PostMatch,
+
+        PressStart = START_MENU,
+        LevelBase = LEVEL_BASE_LOAD
+    }
+}

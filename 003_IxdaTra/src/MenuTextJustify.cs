@@ -1,0 +1,10 @@
+namespace IxdaTra
+{
+    public enum MenuTextJustify
+    {
+        Left,
+        Center,
+
+        LEFT = Left
+    }
+}
