@@ -316,7 +316,7 @@ public sealed class Mothership : PropModelBase
             if ((fShootNext < 0) && (bETAText == false))
             {
                 bETAText = true;
-                ZombieWaveController.WaveIntro.Section = 5;
+                ZombieWaveController.WaveIntro.TextureIndex = 5;
                 ZombieWaveController.WaveIntro.Timer = 1;
                 ZombieWaveController.WaveIntro.State = GameMenuScreenCls.GMSCState.ShowingTimed;
             }
@@ -379,7 +379,7 @@ public sealed class Mothership : PropModelBase
             if ((bWarnText == false) && (ZombieWaveController.SpecialEvents.IsSinglePlayer() == true) && (phaseTimer < 12))
             {
                 bWarnText = true;
-                ZombieWaveController.WaveIntro.Section = 3;
+                ZombieWaveController.WaveIntro.TextureIndex = 3;
                 ZombieWaveController.WaveIntro.State = GameMenuScreenCls.GMSCState.Showing;
             }
 
@@ -389,7 +389,7 @@ public sealed class Mothership : PropModelBase
                 if (bDamagedText == false)
                 {
                     bDamagedText = true;
-                    ZombieWaveController.WaveIntro.Section = 4;
+                    ZombieWaveController.WaveIntro.TextureIndex = 4;
                     ZombieWaveController.WaveIntro.State = GameMenuScreenCls.GMSCState.Showing;
                 }
                 UpdateWeapons(iPlayer);
@@ -976,6 +976,14 @@ public sealed class Mothership : PropModelBase
     public void ResetHealth()
     {
         fHealth = 100;
+    }
+
+    /// <summary>
+    /// Starts the intro script's countdown over.
+    /// </summary>
+    public void ResetTimer()
+    {
+        phaseTimer = 16;
     }
 
     /// <summary>

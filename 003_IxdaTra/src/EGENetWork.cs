@@ -269,7 +269,7 @@ namespace IxdaTra
                 return;
             }
             networkSession.Update();
-            if (networkSession != null && !menuLoop && networkSession.IsHost && MyNetworkState == NetworkState.StartLevel
+            if (networkSession != null && !menuLoop && networkSession.IsHost && NetworkMatchClass.State == NetworkState.StartLevel
                 && networkSession.SessionState == NetworkSessionState.Lobby)
             {
                 networkSession.StartGame();

@@ -39,6 +39,56 @@ namespace IxdaTra
         public static bool enableInputUpdate = true;
         public static bool enableClearTarget = true;
 
+        public static LevelBaseMenu LevelMgr;
+        public static bool StartInLevelMenuUpdate = false;
+        public static bool enablePhysicsUpdate = false;
+        public static Particles particles = new Particles();
+
+        public static Effect MaterialEffect;
+        public static MaterialEffectParams MaterialParams;
+        public static DepthStencilState DepthNoWrite = DepthStencilState.DepthRead;
+        public static RasterizerState RasterCullNone = RasterizerState.CullNone;
+
+        public VideoStandIn.VideoPlayer videoPlayer;
+        public Texture2D videoTexture;
+        public bool LogoPlayed = false;
+        public bool LogoDonePlayed = false;
+        public Rectangle LogoVideoSrcRectangle;
+        public Rectangle LogoVideoDstRectangle;
+
+        /// <summary>
+        /// Handles to the material effect's parameters and its UI technique.
+        /// </summary>
+        public sealed class MaterialEffectParams
+        {
+            public EffectParameter matWorld;
+            public EffectParameter matView;
+            public EffectParameter matProj;
+            public EffectParameter matViewProj;
+            public EffectParameter vecLightPosition;
+            public EffectParameter vecLightColor;
+            public EffectParameter vecAmbientLightColor;
+            public EffectParameter uvDisplacement;
+            public EffectParameter Texture4;
+            public EffectParameter EnvMap0;
+            public EffectTechnique T_UI;
+
+            public MaterialEffectParams(Effect effect)
+            {
+                matWorld = effect.Parameters["matWorld"];
+                matView = effect.Parameters["matView"];
+                matProj = effect.Parameters["matProj"];
+                matViewProj = effect.Parameters["matViewProj"];
+                vecLightPosition = effect.Parameters["vecLightPosition"];
+                vecLightColor = effect.Parameters["vecLightColor"];
+                vecAmbientLightColor = effect.Parameters["vecAmbientLightColor"];
+                uvDisplacement = effect.Parameters["uvDisplacement"];
+                Texture4 = effect.Parameters["Texture4"];
+                EnvMap0 = effect.Parameters["EnvMap0"];
+                T_UI = effect.Techniques["T_UI"];
+            }
+        }
+
         public static string[] strLocalize = new string[]
         {
             "Quick Play",
@@ -60,11 +110,42 @@ namespace IxdaTra
             TargetElapsedTime = TimeSpan.FromSeconds(fFIXED_TIME_STEP);
         }
 
+        /// <summary>
+        /// Prepares what the game's own content builds on: the default viewport, the menu manager,
+        /// the splash video's player and where it shows, the material effect and the plain
+        /// textures.
+        /// </summary>
         protected override void LoadContent()
         {
             DefualtViewport = GraphicsDevice.Viewport;
             menuMgr = new MenuMgr();
+            videoPlayer = new VideoStandIn.VideoPlayer(GraphicsDevice);
+            LogoVideoSrcRectangle = new Rectangle(0, 0, GameSettings.RenderTargetSizeX, GameSettings.RenderTargetSizeY);
+            LogoVideoDstRectangle = new Rectangle(0, 0, GameSettings.RenderTargetSizeX, GameSettings.RenderTargetSizeY);
+            MaterialEffect = GameAssetMgr.Load<Effect>("effects/material");
+            MaterialParams = new MaterialEffectParams(MaterialEffect);
             LevelBaseMenu.LoadStatics(GraphicsDevice);
+            StartMenu.BackGroundOverride = GameAssetMgr.Load<Texture2D>("menus/background");
+        }
+
+        /// <summary>
+        /// Draws every mesh part of the model with the effect's current technique, as the caller
+        /// has set its parameters.
+        /// </summary>
+        public static void DrawModel(Model model, Effect effect)
+        {
+            GraphicsDevice device = effect.GraphicsDevice;
+            for (int m = 0; m < model.Meshes.Count; m++)
+            {
+                for (int p = 0; p < model.Meshes[m].MeshParts.Count; p++)
+                {
+                    ModelMeshPart part = model.Meshes[m].MeshParts[p];
+                    device.SetVertexBuffer(part.VertexBuffer, part.VertexOffset);
+                    device.Indices = part.IndexBuffer;
+                    effect.CurrentTechnique.Passes[0].Apply();
+                    device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, part.StartIndex, part.PrimitiveCount);
+                }
+            }
         }
 
         protected override void Update(GameTime gameTime)

@@ -1,0 +1,8 @@
+namespace IxdaTra
+{
+    public enum PlayerStance
+    {
+        Standing,
+        Kneeling
+    }
+}

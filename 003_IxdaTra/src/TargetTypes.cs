@@ -1,0 +1,7 @@
+namespace IxdaTra
+{
+    public enum TargetTypes
+    {
+        PlayerTarget
+    }
+}

@@ -1,0 +1,10 @@
+namespace DataContent
+{
+    /// <summary>
+    /// What kind of weapon fired a shot.
+    /// </summary>
+    public class WeaponClass
+    {
+        public WeaponType WepType;
+    }
+}
