@@ -284,6 +284,7 @@ public sealed class BotCoverState : AIStateMachine
                             // Stays in cover 3 to 6 s before the next popout.
                             baseDataSet.coverTimer = ((float)AIStateMachine.RandGenerator.NextDouble() * 3.0f) + 3.0f;
                             baseDataSet.popoutFlag = true;
+                            doFirstEnterLookFunc();
                         }
                     }
 

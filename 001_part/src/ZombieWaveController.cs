@@ -1163,7 +1163,7 @@ public sealed class ZombieWaveController : AIBase
             {
                 // Volume distance is the squared distance to the nearest player times 0.025. For
                 // example, 400 units away gives 160000 * 0.025 = 4000.
-                float momentum = GetClosestPlayerDistanceSqr(ref BotCombatState.CoverMarkedPosition) * 0.025f;
+                float momentum = GetClosestPlayerDistanceSqr(ref BotCoverState.savedCoverPosition) * 0.025f;
 
                 m_Sound_MissionTakeCovor.Stop(AudioStopOptions.Immediate);
                 m_Sound_MissionTakeCovor.Dispose();
@@ -1203,7 +1203,7 @@ public sealed class ZombieWaveController : AIBase
 
             if (BotCoverState.popoutPositionSaved && randnumber < 20)
             {
-                float momentum = GetClosestPlayerDistanceSqr(ref BotCombatState.AttackMarkedPosition) * 0.025f;
+                float momentum = GetClosestPlayerDistanceSqr(ref BotCoverState.savedPopoutPosition) * 0.025f;
 
                 m_Sound_MissionRegroup.Stop(AudioStopOptions.Immediate);
                 m_Sound_MissionRegroup.Dispose();

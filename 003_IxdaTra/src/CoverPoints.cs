@@ -7,8 +7,9 @@ namespace IxdaTra
 {
     /// <summary>
     /// The level's cover points ("cover_Spot_01" markers, each with a "popout_Spot_01" marker
-    /// where the bot steps out to shoot). A cover faces the nearest wall, which shields it. Bots
-    /// ask for cover; the asks are answered in Update, one cover point to a bot.
+    /// where the bot steps out to shoot). A cover faces the nearest wall, which shields it, and
+    /// faces a target when the target lies within 45 degrees of that facing, seen from where the
+    /// bot steps out. Bots ask for cover; the asks are answered in Update, one cover point to a bot.
     /// </summary>
     public static class CoverPoints
     {
@@ -136,7 +137,7 @@ namespace IxdaTra
                     {
                         continue;
                     }
-                    Vector3 toTarget = bot.TargetPosition - point.position;
+                    Vector3 toTarget = bot.TargetPosition - point.offset;
                     toTarget.Y = 0.0f;
                     if (facing && (toTarget.LengthSquared() <= 0.0f || Vector3.Dot(Vector3.Normalize(toTarget), point.direction) < 0.7f))
                     {

@@ -256,33 +256,39 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Pushes the sphere out of every triangle it overlaps; push gets the total move. True if
-        /// it overlapped any.
+        /// Pushes the sphere out of every triangle it overlaps; push gets the total move. Faces are
+        /// resolved before edges and corners, so a sphere against a flat wall is not knocked
+        /// sideways by the edges its triangles share. True if it overlapped any.
         /// </summary>
         public static bool SphereIntersect(ref BoundingSphere sphere, ref Vector3 push)
         {
             bool hit = false;
             push = Vector3.Zero;
-            for (int i = 0; i < CollisionTriangles.Count; i++)
+            for (int pass = 0; pass < 2; pass++)
             {
-                CollisionTriangle triangle = CollisionTriangles[i];
-                if (!triangle.Bounds.Intersects(sphere))
+                for (int i = 0; i < CollisionTriangles.Count; i++)
                 {
-                    continue;
+                    CollisionTriangle triangle = CollisionTriangles[i];
+                    if (!triangle.Bounds.Intersects(sphere))
+                    {
+                        continue;
+                    }
+                    Vector3 closest = ClosestPoint(ref sphere.Center, ref triangle);
+                    Vector3 onPlane = sphere.Center - triangle.Normal * Vector3.Dot(sphere.Center - triangle.A, triangle.Normal);
+                    bool face = (closest - onPlane).LengthSquared() < 1e-4f;
+                    Vector3 away = sphere.Center - closest;
+                    float distanceSqr = away.LengthSquared();
+                    if (face != (pass == 0) || distanceSqr >= sphere.Radius * sphere.Radius)
+                    {
+                        continue;
+                    }
+                    float distance = (float)Math.Sqrt(distanceSqr);
+                    Vector3 normal = distance > 1e-4f ? away / distance : triangle.Normal;
+                    Vector3 move = normal * (sphere.Radius - distance);
+                    sphere.Center += move;
+                    push += move;
+                    hit = true;
                 }
-                Vector3 closest = ClosestPoint(ref sphere.Center, ref triangle);
-                Vector3 away = sphere.Center - closest;
-                float distanceSqr = away.LengthSquared();
-                if (distanceSqr >= sphere.Radius * sphere.Radius)
-                {
-                    continue;
-                }
-                float distance = (float)Math.Sqrt(distanceSqr);
-                Vector3 normal = distance > 1e-4f ? away / distance : triangle.Normal;
-                Vector3 move = normal * (sphere.Radius - distance);
-                sphere.Center += move;
-                push += move;
-                hit = true;
             }
             return hit;
         }

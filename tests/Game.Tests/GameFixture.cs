@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using IxdaTra;
 using Xunit;
 
@@ -18,7 +17,12 @@ public sealed class GameFixture : IDisposable
 {
     private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
     private readonly Thread thread;
-    public EndGameEngine Game;
+    public MainGame Game;
+    /// <summary>
+    /// What stopped the level's load: its wave controller reaches the hidden strings.
+    /// </summary>
+    public Exception LevelLoadStop;
+    private bool levelLoaded;
     public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "endgame-tests-" + Guid.NewGuid().ToString("N"));
 
     public GameFixture()
@@ -35,13 +39,35 @@ public sealed class GameFixture : IDisposable
         thread.Start();
         Run(delegate
         {
-            Game = new EndGameEngine();
+            Game = new MainGame();
             Game.RunOneFrame();
-            string root = EndGameEngine.GameAssetMgr.RootDirectory;
-            EndGameEngine.AudioEng = new AudioEngine(root + EndGameEngine.GameSettings.AudioSettingsPath);
-            EndGameEngine.WaveBnk = new WaveBank(EndGameEngine.AudioEng, root + EndGameEngine.GameSettings.WaveBnkPath);
-            EndGameEngine.SoundBnk = new SoundBank(EndGameEngine.AudioEng, root + EndGameEngine.GameSettings.SoundBnkPath);
         });
+    }
+
+    /// <summary>
+    /// Loads the level as its load thread does, as far as the load goes, and its navigation mesh,
+    /// which the load would read after that; once for all tests.
+    /// </summary>
+    public void LoadLevel()
+    {
+        EndGameEngine.controllingPlayer = Microsoft.Xna.Framework.PlayerIndex.One;
+        if (levelLoaded)
+        {
+            return;
+        }
+        levelLoaded = true;
+        LevelBaseMenu.LoadPlayers();
+        EndGameEngine.LevelMgr.LoadContentEnabled = true;
+        try
+        {
+            EndGameEngine.LevelMgr.LoadContent();
+        }
+        catch (ArgumentNullException e)
+        {
+            LevelLoadStop = e;
+        }
+        LevelBaseMenu.NavigationMesh.LoadNavigationMesh(EndGameEngine.GameAssetMgr.RootDirectory + @"\videos\Navigation\"
+            + EndGameEngine.GameSettings.LevelOutsideName + "_navi.knp");
     }
 
     /// <summary>

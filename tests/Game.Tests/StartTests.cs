@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using IxdaTra;
+using DataContent;
+using Xunit;
+
+[Collection("Game")]
+public sealed class StartTests
+{
+    private readonly GameFixture fixture;
+
+    public StartTests(GameFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    private static MainMenu ActiveMainMenu()
+    {
+        EndGameEngine.menuMgr = new MenuMgr();
+        MainMenu menu = new MainMenu(GameMenus.START_MENU);
+        EndGameEngine.menuMgr.AddMenu(menu);
+        EndGameEngine.menuMgr.Update(1.0f);
+        return menu;
+    }
+
+    private static void Choose(MainMenu menu, int entry)
+    {
+        for (int i = 0; i < menu.menuEntryList.Count; i++)
+        {
+            menu.menuEntryList[i].isSelected = i == entry;
+        }
+        GameFixture.Press(MenuInput.ACCEPT);
+        EndGameEngine.menuMgr.Update(0.1f);
+    }
+
+    [Fact]
+    public void FirstPadToPressStartTakesControlAndIsAskedToSignIn()
+    {
+        fixture.Run(delegate
+        {
+            PlayerIndex? before = EndGameEngine.controllingPlayer;
+            EndGameEngine.controllingPlayer = null;
+            ControllerBase.LastState[2] = new GamePadState();
+            ControllerBase.CurrentState[2] = ScreenTests.Holding(Buttons.Start);
+            fixture.Game.GetControllingPlayer();
+            Assert.Equal(PlayerIndex.Three, EndGameEngine.controllingPlayer);
+            Assert.True(EndGameEngine.GamerSigningIn);
+
+            // A button held from before is no press.
+            EndGameEngine.controllingPlayer = null;
+            ControllerBase.LastState[2] = ScreenTests.Holding(Buttons.Start);
+            fixture.Game.GetControllingPlayer();
+            Assert.Null(EndGameEngine.controllingPlayer);
+
+            ControllerBase.CurrentState[2] = new GamePadState();
+            ControllerBase.LastState[2] = new GamePadState();
+            EndGameEngine.GamerSigningIn = false;
+            EndGameEngine.controllingPlayer = before;
+        });
+    }
+
+    [Fact]
+    public void MainMenuSavesTheLeaderboardDropsTheNetworkAndShowsPresence()
+    {
+        fixture.Run(delegate
+        {
+            EndGameEngine.controllingPlayer = PlayerIndex.One;
+            Guide.ShowSignIn(1, false);
+            Storage.SetStorageDevice(PlayerIndex.One, EndGameEngine.GameSettings.GameName);
+            string file = Path.Combine(fixture.StorageFolder, EndGameEngine.GameSettings.GameName, Storage.MyLeaderboardName);
+            File.Delete(file);
+            EGENetWork.CreateSession();
+            LevelBaseMenu.gameMode = GameMode.OnlineCombat_FFA;
+
+            ActiveMainMenu();
+            Assert.True(File.Exists(file));
+            Assert.Null(EGENetWork.networkSession);
+            Assert.Equal(GameMode.CAMPAIGN, LevelBaseMenu.gameMode);
+            Assert.Equal(GamerPresenceMode.StuckOnAHardBit, Gamer.SignedInGamers[PlayerIndex.One].Presence.PresenceMode);
+        });
+    }
+
+    [Fact]
+    public void ExitAsksFirstAndTrainingFindsNoMenuToOpen()
+    {
+        fixture.Run(delegate
+        {
+            MainMenu menu = ActiveMainMenu();
+            Assert.Equal("Campaign", menu.menuEntryList[0].text);
+            Choose(menu, 1);
+            Assert.Equal(MenuState.ACTIVE, menu.State);
+
+            Choose(menu, 2);
+            Assert.True(ConfirmMessage.IsShowing);
+            GameFixture.Press(MenuInput.BACK);
+            EndGameEngine.menuMgr.Update(0.1f);
+            Assert.False(ConfirmMessage.IsShowing);
+            Assert.Equal(MenuState.ACTIVE, menu.State);
+        });
+    }
+
+    [Fact]
+    public void CampaignSetsUpTheWavesGameAndStopsWhereTheWaveControllerLacksItsHiddenParts()
+    {
+        fixture.Run(delegate
+        {
+            fixture.LoadLevel();
+            MainMenu menu = ActiveMainMenu();
+            LevelBaseMenu.Players[2].DeathTimer = 5;
+            Assert.Throws<NullReferenceException>(delegate { Choose(menu, 0); });
+            Assert.Equal(GameMode.OnlineCombat_Waves, LevelBaseMenu.gameMode);
+            Assert.True(PlayerBase.AvR_Hack);
+            Assert.Equal(-1.0f, LevelBaseMenu.Players[2].DeathTimer);
+            Assert.True(LevelBaseMenu.Players[2].AvRStartMessage);
+            Assert.Equal(4, ((PlayerBaseState)LevelBaseMenu.Players[0]).NumberLives);
+            Assert.Equal(WeaponType.MA5D, LevelBaseMenu.Players[0].fpsWeapon.CurWeaponType);
+            Assert.False(OutsideLevelMenu.waveController.WavesEnabled);
+
+            LevelBaseMenu.gameMode = GameMode.CAMPAIGN;
+            LevelBaseMenu.Players[0].SetPrimaryWeapon(WeaponType.AssaultRifle);
+        });
+    }
+}
