@@ -70,7 +70,7 @@ public sealed class StartTests
             EndGameEngine.controllingPlayer = PlayerIndex.One;
             Guide.ShowSignIn(1, false);
             Storage.SetStorageDevice(PlayerIndex.One, EndGameEngine.GameSettings.GameName);
-            string file = Path.Combine(fixture.StorageFolder, EndGameEngine.GameSettings.GameName, Storage.MyLeaderboardName);
+            string file = StorageTests.LeaderboardPath(fixture);
             File.Delete(file);
             EGENetWork.CreateSession();
             LevelBaseMenu.gameMode = GameMode.OnlineCombat_FFA;

@@ -14,9 +14,11 @@ public sealed class StorageTests
         this.fixture = fixture;
     }
 
-    private string LeaderboardPath()
+    public static string LeaderboardPath(GameFixture fixture)
     {
-        return Path.Combine(fixture.StorageFolder, EndGameEngine.GameSettings.GameName, Storage.MyLeaderboardName);
+        string folder = Path.Combine(fixture.StorageFolder, EndGameEngine.GameSettings.GameName);
+        Directory.CreateDirectory(folder);
+        return Path.Combine(folder, Storage.MyLeaderboardName);
     }
 
     [Fact]
@@ -26,7 +28,7 @@ public sealed class StorageTests
         {
             Storage.SetStorageDevice(PlayerIndex.One, EndGameEngine.GameSettings.GameName);
             Assert.True(Storage.DoneStorageDeviceSelect);
-            File.Delete(LeaderboardPath());
+            File.Delete(LeaderboardPath(fixture));
             Assert.True(Storage.ReadMyLeaderboardFile(Storage.MyLeaderboardName));
             Assert.Empty(Storage.Leaderboard);
 
@@ -55,10 +57,10 @@ public sealed class StorageTests
             Storage.SetStorageDevice(PlayerIndex.One, EndGameEngine.GameSettings.GameName);
             Storage.Leaderboard.Clear();
             Storage.SetLeaderboardScore("Ann", 50);
-            File.WriteAllText(LeaderboardPath(), "Ann\tmany\tTrue\n");
+            File.WriteAllText(LeaderboardPath(fixture), "Ann\tmany\tTrue\n");
             Assert.False(Storage.ReadMyLeaderboardFile(Storage.MyLeaderboardName));
             Assert.Equal(50, Storage.Leaderboard[0].Score);
-            File.Delete(LeaderboardPath());
+            File.Delete(LeaderboardPath(fixture));
         });
     }
 
@@ -79,7 +81,7 @@ public sealed class StorageTests
             Assert.Equal(Gamer.SignedInGamers[PlayerIndex.One].Gamertag, Storage.Leaderboard[0].Name);
             Assert.Equal(300, Storage.Leaderboard[0].Score);
             player.CurrentTargetScore = 0;
-            File.Delete(LeaderboardPath());
+            File.Delete(LeaderboardPath(fixture));
         });
     }
 }
