@@ -41,7 +41,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public sealed class SignedInGamer : Gamer
     {
-        public PlayerIndex PlayerIndex;
         public bool IsSignedInToLive = false;
         public GamerPrivileges Privileges = new GamerPrivileges();
         public GamerPresence Presence = new GamerPresence();
@@ -69,7 +68,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (!gamers.ContainsKey(index))
             {
                 SignedInGamer gamer = new SignedInGamer();
-                gamer.PlayerIndex = index;
                 gamer.Gamertag = "Player" + ((int)index + 1);
                 gamers[index] = gamer;
             }

@@ -49,7 +49,6 @@ namespace Microsoft.Xna.Framework.Net
     public sealed class NetworkGamer
     {
         public string Gamertag;
-        public bool IsHost;
     }
 
     public sealed class GamerJoinedEventArgs : EventArgs
@@ -106,17 +105,11 @@ namespace Microsoft.Xna.Framework.Net
         public event EventHandler<EventArgs> SessionEnded;
         public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
-        public IList<NetworkGamer> AllGamers
-        {
-            get { return hostSession.gamers; }
-        }
-
-        private static NetworkGamer LocalGamer(bool isHost)
+        private static NetworkGamer LocalGamer()
         {
             NetworkGamer gamer = new NetworkGamer();
             SignedInGamer signedIn = Gamer.SignedInGamers[PlayerIndex.One];
             gamer.Gamertag = signedIn != null ? signedIn.Gamertag : "Player1";
-            gamer.IsHost = isHost;
             return gamer;
         }
 
@@ -129,7 +122,7 @@ namespace Microsoft.Xna.Framework.Net
             session.properties = sessionProperties != null ? sessionProperties : new NetworkSessionProperties();
             session.MaxGamers = maxGamers;
             session.IsHost = true;
-            session.pendingJoins.Add(LocalGamer(true));
+            session.pendingJoins.Add(LocalGamer());
             openSessions.Add(session);
             return session;
         }
@@ -185,7 +178,7 @@ namespace Microsoft.Xna.Framework.Net
             session.type = host.type;
             session.properties = host.properties;
             session.MaxGamers = host.MaxGamers;
-            host.pendingJoins.Add(LocalGamer(false));
+            host.pendingJoins.Add(LocalGamer());
             return session;
         }
 

@@ -12,11 +12,6 @@ namespace IxdaTra
     {
         private static MenuEntry entry;
 
-        public static bool IsShowing
-        {
-            get { return entry != null; }
-        }
-
         public static void AddMessage(string text, EventHandler<MenuEntry> handler)
         {
             entry = new MenuEntry();

@@ -21,11 +21,6 @@ namespace IxdaTra
         private List<int[]> neighbours = new List<int[]>();
         private List<Vector3> centres = new List<Vector3>();
 
-        public int PolygonCount
-        {
-            get { return polygons.Count; }
-        }
-
         public void LoadNavigationMesh(string path)
         {
             vertices.Clear();

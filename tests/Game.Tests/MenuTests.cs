@@ -218,7 +218,8 @@ public sealed class MenuTests
             EndGameEngine.menuMgr.Update(0.1f);
             Assert.Null(confirmed);
             Assert.False(backCalled);
-            Assert.False(ConfirmMessage.IsShowing);
+            GameFixture.Press(MenuInput.None);
+            Assert.False(ConfirmMessage.Update());
 
             ConfirmMessage.AddMessage("Exit Game", handler);
             GameFixture.Press(MenuInput.ACCEPT);

@@ -94,10 +94,12 @@ public sealed class StartTests
             Assert.Equal(MenuState.ACTIVE, menu.State);
 
             Choose(menu, 2);
-            Assert.True(ConfirmMessage.IsShowing);
+            GameFixture.Press(MenuInput.None);
+            Assert.True(ConfirmMessage.Update());
             GameFixture.Press(MenuInput.BACK);
             EndGameEngine.menuMgr.Update(0.1f);
-            Assert.False(ConfirmMessage.IsShowing);
+            GameFixture.Press(MenuInput.None);
+            Assert.False(ConfirmMessage.Update());
             Assert.Equal(MenuState.ACTIVE, menu.State);
         });
     }
