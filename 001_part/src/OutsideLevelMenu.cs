@@ -238,6 +238,7 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
             // Setup thread here so that it can't be called over and over.
             System.Threading.Thread loadThreadLevel = new System.Threading.Thread(new System.Threading.ThreadStart(UpdateLoadThread));
 
+            loadThreadLevel.IsBackground = true;
             loadThreadLevel.Start();
 
             // Allow a little bit of time to elapse, to ensure the
@@ -287,6 +288,7 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         System.Threading.Thread updateThread = new System.Threading.Thread(new System.Threading.ThreadStart(UpdateThreadNew));
 
         // kick off thread
+        updateThread.IsBackground = true;
         updateThread.Start();
 
         // wait for thread to spawn
@@ -295,6 +297,7 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         // The physics thread pins itself to hardware thread 5. Ragdoll work then runs apart from
         // rendering on 3 and loading on 2.
         System.Threading.Thread physicsThread = new System.Threading.Thread(UpdateThreadPhysics);
+        physicsThread.IsBackground = true;
         physicsThread.Start();
         System.Threading.Thread.Sleep(1);
     }

@@ -5,7 +5,7 @@ namespace IxdaTra
 {
     /// <summary>
     /// Reads the four game pads once a frame. The keyboard plays as pad one, as on an XNA Windows
-    /// build: arrows are the D-pad, Enter is A and Start, Escape is B and Back.
+    /// build: arrows are the D-pad, Enter is A, Escape is B, Space is Start and Backspace is Back.
     /// </summary>
     public static class ControllerBase
     {
@@ -60,11 +60,19 @@ namespace IxdaTra
             }
             if (keys.IsKeyDown(Keys.Enter))
             {
-                held |= Buttons.A | Buttons.Start;
+                held |= Buttons.A;
             }
             if (keys.IsKeyDown(Keys.Escape))
             {
-                held |= Buttons.B | Buttons.Back;
+                held |= Buttons.B;
+            }
+            if (keys.IsKeyDown(Keys.Space))
+            {
+                held |= Buttons.Start;
+            }
+            if (keys.IsKeyDown(Keys.Back))
+            {
+                held |= Buttons.Back;
             }
             if (keys.IsKeyDown(Keys.Up))
             {

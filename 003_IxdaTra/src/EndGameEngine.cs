@@ -111,9 +111,9 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Prepares what the game's own content builds on: the default viewport, the menu manager,
-        /// the splash video's player and where it shows, the material effect and the plain
-        /// textures.
+        /// Prepares what the game's own content builds on: the default viewport, the menu manager
+        /// with the start screen as its first menu, the splash video's player and where it shows,
+        /// the material effect and the plain textures.
         /// </summary>
         protected override void LoadContent()
         {
@@ -126,6 +126,7 @@ namespace IxdaTra
             MaterialParams = new MaterialEffectParams(MaterialEffect);
             LevelBaseMenu.LoadStatics(GraphicsDevice);
             StartMenu.BackGroundOverride = GameAssetMgr.Load<Texture2D>("menus/background");
+            menuMgr.AddMenu(new StartMenu(GameMenus.PressStart));
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 namespace IxdaTra
 {
     /// <summary>
-    /// Identifies every menu the menu manager can make active. The start menu is also called
-    /// PressStart, and the level's own menu is LevelBase.
+    /// Identifies every menu the menu manager can make active. PressStart is the "Press Start"
+    /// screen, START_MENU the main menu, and the level's own menu is also called LevelBase.
     /// </summary>
     public enum GameMenus
     {
@@ -22,8 +22,8 @@ namespace IxdaTra
         ControllerMenu,
         PostQuickMatch,
         PostMatch,
+        PressStart,
 
-        PressStart = START_MENU,
         LevelBase = LEVEL_BASE_LOAD
     }
 }

@@ -104,12 +104,18 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Called by the menu manager when this menu takes over; it starts fading in.
+        /// Called by the menu manager when this menu takes over; it starts fading in. A menu that
+        /// set HackSetViewPort first gets the full-screen viewport back.
         /// </summary>
         public virtual void MakeActive(MenuMgr manager)
         {
             Manager = manager;
             state = MenuState.TransitionOn;
+            if (HackSetViewPort)
+            {
+                HackSetViewPort = false;
+                EndGameEngine.GraphicMgr.GraphicsDevice.Viewport = EndGameEngine.DefualtViewport;
+            }
         }
 
         /// <summary>

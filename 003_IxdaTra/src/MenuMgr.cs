@@ -99,16 +99,10 @@ namespace IxdaTra
 
         /// <summary>
         /// Draws the fading and the active menu; while a loaded level runs with no one playing
-        /// it, the level is drawn behind them. Until a controller is chosen only the start
-        /// screen's "Press Start" shows.
+        /// it, the level is drawn behind them.
         /// </summary>
         public void Draw()
         {
-            if (!StartMenu.StartControllerSelected)
-            {
-                DrawPressStart();
-                return;
-            }
             if (EndGameEngine.LevelMgr != null && LevelBaseMenu.UpdateThreadRunning && !LevelBaseMenu.FPSCameraActive
                 && LevelBaseMenu.LoadState == LevelLoadState.LOAD_DONE)
             {
@@ -124,21 +118,6 @@ namespace IxdaTra
                 activeMenu.DrawBackground();
                 activeMenu.Draw();
             }
-        }
-
-        private static void DrawPressStart()
-        {
-            Viewport viewport = EndGameEngine.DefualtViewport;
-            Vector2 size = Menu.defaultFont.MeasureString("Press Start");
-            Vector2 position = new Vector2(viewport.Width * 0.5f - size.X * 0.5f, viewport.TitleSafeArea.Bottom - size.Y * 2.0f);
-            Menu.spriteBatch.Begin();
-            if (StartMenu.BackGroundOverride != null)
-            {
-                Menu.spriteBatch.Draw(StartMenu.BackGroundOverride, viewport.Bounds, Color.White);
-            }
-            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press Start", position + new Vector2(2, 2), Color.Black);
-            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press Start", position, Color.White);
-            Menu.spriteBatch.End();
         }
     }
 }

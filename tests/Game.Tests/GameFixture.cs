@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using IxdaTra;
 using Xunit;
 
@@ -18,6 +21,10 @@ public sealed class GameFixture : IDisposable
     private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
     private readonly Thread thread;
     public MainGame Game;
+    /// <summary>
+    /// The menus as the game's LoadContent set them up, before any test replaced them.
+    /// </summary>
+    public MenuMgr StartMenus;
     /// <summary>
     /// What stopped the level's load: its wave controller reaches the hidden strings.
     /// </summary>
@@ -41,6 +48,7 @@ public sealed class GameFixture : IDisposable
         {
             Game = new MainGame();
             Game.RunOneFrame();
+            StartMenus = EndGameEngine.menuMgr;
         });
     }
 
@@ -102,6 +110,16 @@ public sealed class GameFixture : IDisposable
     public static void Press(MenuInput input)
     {
         LevelBaseMenu.InputUpdate.menuInput = input;
+    }
+
+    /// <summary>
+    /// Holds these keys down, as the window's key events do.
+    /// </summary>
+    public static void HoldKeys(params Keys[] keys)
+    {
+        List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        held.Clear();
+        held.AddRange(keys);
     }
 
     public void Dispose()

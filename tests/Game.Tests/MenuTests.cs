@@ -185,21 +185,6 @@ public sealed class MenuTests
     }
 
     [Fact]
-    public void MakingActiveAMenuThatIsNotHeldKeepsTheCurrentOne()
-    {
-        fixture.Run(delegate
-        {
-            EndGameEngine.menuMgr = new MenuMgr();
-            Menu menu = new Menu(GameMenus.START_MENU);
-            EndGameEngine.menuMgr.AddMenu(menu);
-            EndGameEngine.menuMgr.Update(1.0f);
-            EndGameEngine.menuMgr.MakeActive(GameMenus.NAMEENTRY);
-            Assert.Equal(MenuState.ACTIVE, menu.State);
-            Assert.Same(menu, EndGameEngine.menuMgr.Find(GameMenus.PressStart));
-        });
-    }
-
-    [Fact]
     public void ConfirmPromptTakesTheInputAndRunsItsHandlerOnlyOnAccept()
     {
         fixture.Run(delegate

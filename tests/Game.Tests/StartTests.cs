@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxdaTra;
 using DataContent;
@@ -34,6 +36,73 @@ public sealed class StartTests
         }
         GameFixture.Press(MenuInput.ACCEPT);
         EndGameEngine.menuMgr.Update(0.1f);
+    }
+
+    [Fact]
+    public void StartOnTheKeyboardSignsInChoosesStorageAndOpensTheMainMenuOnce()
+    {
+        fixture.Run(delegate
+        {
+            fixture.LoadLevel();
+            EndGameEngine.menuMgr = fixture.StartMenus;
+            EndGameEngine.controllingPlayer = null;
+            Storage.DoneStorageDeviceSelect = false;
+            // Taken as loading already, so the start does not begin the level's load on a thread.
+            LevelBaseMenu.LoadState = LevelLoadState.LevelUpdate;
+            Menu.TransitionTime = 0.1f;
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!fixture.Game.LogoDonePlayed && clock.Elapsed.TotalSeconds < 5)
+            {
+                fixture.Game.RunOneFrame();
+            }
+            Menu start = EndGameEngine.menuMgr.MenuList[0];
+            Menu main = EndGameEngine.menuMgr.Find(GameMenus.START_MENU);
+            GameFixture.HoldKeys(Keys.Space);
+            fixture.Game.RunOneFrame();
+            GameFixture.HoldKeys();
+            for (int i = 0; i < 20 && main.State != MenuState.ACTIVE; i++)
+            {
+                fixture.Game.RunOneFrame();
+            }
+            Assert.Equal(PlayerIndex.One, EndGameEngine.controllingPlayer);
+            Assert.True(Storage.DoneStorageDeviceSelect);
+            Assert.Equal(MenuState.ACTIVE, main.State);
+            Assert.Equal(MenuState.Inactive, start.State);
+
+            // The one-time block does not run again: the main menu is not made active anew.
+            string file = StorageTests.LeaderboardPath(fixture);
+            File.Delete(file);
+            for (int i = 0; i < 10; i++)
+            {
+                fixture.Game.RunOneFrame();
+            }
+            Assert.False(File.Exists(file));
+            Menu.TransitionTime = 0.5f;
+            LevelBaseMenu.LoadState = LevelLoadState.LevelLoading;
+        });
+    }
+
+    [Fact]
+    public void KeyboardGivesAcceptBackStartAndExitLevel()
+    {
+        fixture.Run(delegate
+        {
+            EndGameEngine.controllingPlayer = PlayerIndex.One;
+            Keys[] keys = new Keys[] { Keys.Enter, Keys.Escape, Keys.Space, Keys.Back };
+            MenuInput[] inputs = new MenuInput[] { MenuInput.ACCEPT, MenuInput.BACK, MenuInput.Start, MenuInput.ExitLevel };
+            for (int i = 0; i < keys.Length; i++)
+            {
+                GameFixture.HoldKeys();
+                ControllerBase.Update(new GameTime());
+                GameFixture.HoldKeys(keys[i]);
+                ControllerBase.Update(new GameTime());
+                LevelBaseMenu.InputUpdate.BeginUpdate(new GameTime());
+                Assert.Equal(inputs[i], LevelBaseMenu.InputUpdate.menuInput);
+            }
+            GameFixture.HoldKeys();
+            ControllerBase.Update(new GameTime());
+            ControllerBase.Update(new GameTime());
+        });
     }
 
     [Fact]
@@ -74,8 +143,10 @@ public sealed class StartTests
             File.Delete(file);
             EGENetWork.CreateSession();
             LevelBaseMenu.gameMode = GameMode.OnlineCombat_FFA;
+            EndGameEngine.GraphicMgr.GraphicsDevice.Viewport = new Viewport(0, 0, 64, 64);
 
             ActiveMainMenu();
+            Assert.Equal(EndGameEngine.DefualtViewport.Bounds, EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.Bounds);
             Assert.True(File.Exists(file));
             Assert.Null(EGENetWork.networkSession);
             Assert.Equal(GameMode.CAMPAIGN, LevelBaseMenu.gameMode);
