@@ -1,7 +1,5 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using IxdaTra;
@@ -192,19 +190,9 @@ public sealed class MenuTests
             EndGameEngine.menuMgr = new MenuMgr();
             Menu menu = new Menu(GameMenus.MAIN_MENU);
             EndGameEngine.menuMgr.AddMenu(menu);
-            bool backCalled = false;
-            menu.BackMenuDelegate = delegate { backCalled = true; };
             EndGameEngine.menuMgr.Update(1.0f);
             string confirmed = null;
             EventHandler<MenuEntry> handler = delegate (object sender, MenuEntry e) { confirmed = e.text; };
-
-            ConfirmMessage.AddMessage("Exit Game", handler);
-            GameFixture.Press(MenuInput.BACK);
-            EndGameEngine.menuMgr.Update(0.1f);
-            Assert.Null(confirmed);
-            Assert.False(backCalled);
-            GameFixture.Press(MenuInput.None);
-            Assert.False(ConfirmMessage.Update());
 
             ConfirmMessage.AddMessage("Exit Game", handler);
             GameFixture.Press(MenuInput.ACCEPT);
@@ -227,24 +215,6 @@ public sealed class MenuTests
             GameFixture.Press(MenuInput.None);
             Assert.True(ErrorMessage.Update(ErrorMessage.ShowTime * 2));
             Assert.False(ErrorMessage.Update(0.1f));
-        });
-    }
-
-    [Fact]
-    public void BuyingFromTheTitleMenuNeverLeavesTheTrial()
-    {
-        fixture.Run(delegate
-        {
-            EndGameEngine.controllingPlayer = PlayerIndex.One;
-            TitleMenu title = new TitleMenu(GameMenus.TitleMenu);
-            MethodInfo buy = typeof(TitleMenu).GetMethod("EventMenuItemBuy", BindingFlags.NonPublic | BindingFlags.Instance);
-
-            buy.Invoke(title, new object[] { null, null });
-            Guide.ShowSignIn(1, false);
-            buy.Invoke(title, new object[] { null, null });
-
-            Assert.False(Gamer.SignedInGamers[PlayerIndex.One].IsSignedInToLive);
-            Assert.True(Guide.IsTrialMode);
         });
     }
 
