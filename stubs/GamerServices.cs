@@ -7,14 +7,11 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public enum GamerPrivilegeSetting
     {
-        Blocked,
-        Everyone,
-        FriendsOnly
+        Blocked
     }
 
     public enum GamerPresenceMode
     {
-        None,
         Multiplayer,
         StuckOnAHardBit
     }
@@ -77,13 +74,11 @@ namespace Microsoft.Xna.Framework.GamerServices
     public static class Guide
     {
         /// <summary>
-        /// True until a test sets it: there is no purchase here.
+        /// Always true: there is no purchase here.
         /// </summary>
-        public static bool SimulateTrialMode = true;
-
         public static bool IsTrialMode
         {
-            get { return SimulateTrialMode; }
+            get { return true; }
         }
 
         /// <summary>

@@ -10,8 +10,6 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType
     {
-        Local,
-        SystemLink,
         PlayerMatch
     }
 
@@ -58,7 +56,6 @@ namespace Microsoft.Xna.Framework.Net
 
     public sealed class InviteAcceptedEventArgs : EventArgs
     {
-        public SignedInGamer Gamer;
         public bool IsCurrentSession;
     }
 
@@ -94,6 +91,7 @@ namespace Microsoft.Xna.Framework.Net
         private NetworkSessionProperties properties;
         private List<NetworkGamer> gamers = new List<NetworkGamer>();
         private List<NetworkGamer> pendingJoins = new List<NetworkGamer>();
+        private NetworkGamer localGamer;
         private bool endedReported;
 
         public int MaxGamers;
@@ -178,7 +176,8 @@ namespace Microsoft.Xna.Framework.Net
             session.type = host.type;
             session.properties = host.properties;
             session.MaxGamers = host.MaxGamers;
-            host.pendingJoins.Add(LocalGamer());
+            session.localGamer = LocalGamer();
+            host.pendingJoins.Add(session.localGamer);
             return session;
         }
 
@@ -246,7 +245,7 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// A host leaving ends the session for everybody in it.
+        /// A host leaving ends the session for everybody in it; a player who joined frees its slot.
         /// </summary>
         public void Dispose()
         {
@@ -258,6 +257,8 @@ namespace Microsoft.Xna.Framework.Net
                     SessionState = NetworkSessionState.Ended;
                     openSessions.Remove(this);
                 }
+                hostSession.gamers.Remove(localGamer);
+                hostSession.pendingJoins.Remove(localGamer);
             }
         }
 

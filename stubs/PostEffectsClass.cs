@@ -4,11 +4,8 @@ namespace IxdaTra
 {
     public static class PostEffectsClass
     {
-        public static int Passes;
-
         public static void Initialize(int passes)
         {
-            Passes = passes;
         }
 
         public static void Bloom(int queue)

@@ -18,13 +18,11 @@ namespace IxdaTra
         /// </summary>
         public static bool AttackPlayerEnabled = true;
 
-        public readonly AIBotStates StateType;
         protected BaseData baseDataSet;
         protected IntersectSegmentParams segParams = new IntersectSegmentParams();
 
         protected AIStateMachine(AIBotStates state)
         {
-            StateType = state;
             allStates[(int)state] = this;
         }
 

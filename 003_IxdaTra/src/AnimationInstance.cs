@@ -47,7 +47,6 @@ namespace IxdaTra
             for (int i = 0; i < states.Length; i++)
             {
                 states[i] = new AnimationState();
-                states[i].Clip = (WeaponAnim)i;
                 states[i].FrameCount = (int)clips[i, 0];
                 states[i].FramesPerSecond = clips[i, 1];
                 states[i].Speed = clips[i, 2];

@@ -8,7 +8,6 @@ namespace IxdaTra
     /// </summary>
     public sealed class AnimationState
     {
-        public WeaponAnim Clip;
         public int FrameCount;
         public float FramesPerSecond;
         public float Speed;

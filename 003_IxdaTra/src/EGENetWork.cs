@@ -17,11 +17,6 @@ namespace IxdaTra
     {
         public const int MaxGamers = 8;
 
-        /// <summary>
-        /// Seconds a session search may take before it is given up.
-        /// </summary>
-        public static float SearchTimeout = 30.0f;
-
         public static NetworkSession networkSession;
         public static NetworkState MyNetworkState = NetworkState.HOST;
         public static List<AvailableSession> MyAvailableSessions = new List<AvailableSession>();
@@ -29,7 +24,6 @@ namespace IxdaTra
         private static NetGameMode matchType = NetGameMode.PlayMenu;
         private static string networkError;
         private static IAsyncResult findResult;
-        private static DateTime findStarted;
 
         /// <summary>
         /// The IPv4 address this machine is reached on, as a number; 0 when it has none.
@@ -85,13 +79,11 @@ namespace IxdaTra
             {
                 return;
             }
-            findStarted = DateTime.Now;
             findResult = NetworkSession.BeginFind(NetworkSessionType.PlayerMatch, 1, MatchProperties(), null, null);
         }
 
         /// <summary>
-        /// Once the running search has finished, rebuilds MyAvailableSessions from what it found;
-        /// a search that runs past SearchTimeout is given up.
+        /// Once the running search has finished, rebuilds MyAvailableSessions from what it found.
         /// </summary>
         public static void EndFindSessionUpdate()
         {
@@ -101,11 +93,6 @@ namespace IxdaTra
             }
             if (!findResult.IsCompleted)
             {
-                if ((DateTime.Now - findStarted).TotalSeconds > SearchTimeout)
-                {
-                    findResult = null;
-                    SetNetworkError("No sessions could be found.");
-                }
                 return;
             }
             AvailableNetworkSessionCollection found = NetworkSession.EndFind(findResult);
@@ -133,12 +120,11 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Forgets a running search and the time it started.
+        /// Forgets a running search.
         /// </summary>
         public static void ResetNetworkTimers()
         {
             findResult = null;
-            findStarted = DateTime.Now;
         }
 
         /// <summary>

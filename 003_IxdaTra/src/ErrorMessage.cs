@@ -4,42 +4,31 @@ using Microsoft.Xna.Framework;
 namespace IxdaTra
 {
     /// <summary>
-    /// Error messages shown one at a time over everything. A message that waits for the player
-    /// stays until A or B is pressed; any other goes after a few seconds.
+    /// Error messages shown one at a time over everything. Each stays until A or B is pressed:
+    /// every caller waits for the player.
     /// </summary>
     public static class ErrorMessage
     {
-        public static float ShowTime = 4.0f;
-
         private static Queue<string> messages = new Queue<string>();
-        private static Queue<bool> waitForPlayer = new Queue<bool>();
-        private static float shownFor;
 
         public static void AddMessage(string text, bool waitForAccept)
         {
             messages.Enqueue(text);
-            waitForPlayer.Enqueue(waitForAccept);
         }
 
         /// <summary>
         /// True while a message is up, so the menus get no input.
         /// </summary>
-        public static bool Update(float dt)
+        public static bool Update()
         {
             if (messages.Count == 0)
             {
                 return false;
             }
-            shownFor += dt;
             MenuInput input = LevelBaseMenu.InputUpdate.menuInput;
-            bool dismissed = waitForPlayer.Peek()
-                ? (input == MenuInput.ACCEPT || input == MenuInput.BACK)
-                : shownFor > ShowTime;
-            if (dismissed)
+            if (input == MenuInput.ACCEPT || input == MenuInput.BACK)
             {
                 messages.Dequeue();
-                waitForPlayer.Dequeue();
-                shownFor = 0.0f;
             }
             return true;
         }
@@ -50,7 +39,7 @@ namespace IxdaTra
             {
                 return;
             }
-            MessageBox.Draw(messages.Peek(), waitForPlayer.Peek() ? "A: Continue" : string.Empty);
+            MessageBox.Draw(messages.Peek(), "A: Continue");
         }
     }
 }

@@ -26,7 +26,6 @@ namespace IxdaTra
         public WeaponData CurrentWeapon;
         public WeaponType CurWeaponType = WeaponType.AssaultRifle;
         public bool CanSightWeaponOverride;
-        public bool shotFired;
 
         private float fireTimer;
         private float reloadTimer;
@@ -97,7 +96,6 @@ namespace IxdaTra
         /// </summary>
         public void Update(float elapsed, int queue, bool fire)
         {
-            shotFired = false;
             fireTimer -= elapsed;
             switchTimer -= elapsed;
             flashTimer -= elapsed;
@@ -140,7 +138,6 @@ namespace IxdaTra
             CurrentWeapon.BulletsInMag--;
             fireTimer = CurrentWeapon.FireDelay;
             flashTimer = 0.05f;
-            shotFired = true;
             Owner.CurrentBulletsFiredCount++;
             Vector3 eye = Owner.mDataQueue[queue].cameraPos;
             Vector3 aim = Owner.vecDirection;

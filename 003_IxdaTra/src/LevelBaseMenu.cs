@@ -211,18 +211,6 @@ namespace IxdaTra
             vecFrustumCorners = EffectDirectionalLight.Parameters["vecFrustumCorners"];
         }
 
-        public override void UnLoadContent()
-        {
-            RenderTarget2D[] targets = new RenderTarget2D[] { NormalRenderTarget, DiffuseRenderTarget, DepthRenderTarget, MaterialRenderTarget, compositeRenderTarget, shadowRenderTarget };
-            for (int i = 0; i < targets.Length; i++)
-            {
-                if (targets[i] != null)
-                {
-                    targets[i].Dispose();
-                }
-            }
-        }
-
         /// <summary>
         /// The G-buffer (normals, colour, depth, materials) at the G-buffer's size, the composite
         /// the lit scene is drawn into, and the shadow map.

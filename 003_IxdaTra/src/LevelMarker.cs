@@ -7,14 +7,13 @@ namespace IxdaTra
 {
     /// <summary>
     /// A marker placed in a level model: a mesh named "prefix_Kind_NN", standing where its bone
-    /// puts it, with the reach of its mesh's bounding sphere.
+    /// puts it.
     /// </summary>
     public sealed class LevelMarker
     {
         public string Kind;
         public int Number;
         public Vector3 Position;
-        public float Radius;
 
         /// <summary>
         /// The model's markers with that prefix, in the order of their numbers.
@@ -36,7 +35,6 @@ namespace IxdaTra
                 marker.Kind = parts[1];
                 marker.Number = number;
                 marker.Position = transforms[model.Meshes[i].ParentBone.Index].Translation;
-                marker.Radius = model.Meshes[i].BoundingSphere.Radius;
                 markers.Add(marker);
             }
             markers.Sort(delegate (LevelMarker a, LevelMarker b) { return a.Number.CompareTo(b.Number); });

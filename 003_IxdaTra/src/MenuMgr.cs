@@ -79,7 +79,7 @@ namespace IxdaTra
 
         public void Update(float dt)
         {
-            if (ErrorMessage.Update(dt) || ConfirmMessage.Update())
+            if (ErrorMessage.Update() || ConfirmMessage.Update())
             {
                 LevelBaseMenu.InputUpdate.menuInput = MenuInput.None;
             }

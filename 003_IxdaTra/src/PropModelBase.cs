@@ -32,10 +32,7 @@ namespace IxdaTra
                 for (int p = 0; p < propModel.Meshes[m].MeshParts.Count; p++)
                 {
                     ModelMeshPart part = propModel.Meshes[m].MeshParts[p];
-                    if (!(part.Tag is PropEffectParams))
-                    {
-                        part.Tag = new PropEffectParams(part.Effect);
-                    }
+                    part.Tag = new PropEffectParams(part.Effect);
                 }
             }
         }

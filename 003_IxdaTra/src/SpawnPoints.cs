@@ -7,18 +7,13 @@ namespace IxdaTra
 {
     /// <summary>
     /// The level's spawn points ("spawn_AttackPoint_01", "spawn_Gem_01" markers). Attack points
-    /// are claimed by one bot at a time; a claim its bot stops renewing lapses.
+    /// are claimed by one bot at a time, until that bot frees its claim.
     /// </summary>
     public static class SpawnPoints
     {
-        /// <summary>
-        /// Seconds an attack point stays claimed without its bot renewing the claim.
-        /// </summary>
-        public static float ClaimTime = 5.0f;
-
         private static List<Vector3>[] points = NewLists();
         private static int[] nextPoint = new int[(int)SpawnPointType.NumOf];
-        private static float[] claims = new float[0];
+        private static bool[] claims = new bool[0];
 
         private static List<Vector3>[] NewLists()
         {
@@ -43,7 +38,7 @@ namespace IxdaTra
                 }
             }
             nextPoint = new int[(int)SpawnPointType.NumOf];
-            claims = new float[points[(int)SpawnPointType.AttackPoint].Count];
+            claims = new bool[points[(int)SpawnPointType.AttackPoint].Count];
         }
 
         public static int GetNumberOfSpawnPoints(SpawnPointType type)
@@ -96,7 +91,7 @@ namespace IxdaTra
             for (int i = 0; i < attack.Count; i++)
             {
                 float distance = (attack[i] - target).LengthSquared();
-                if (claims[i] <= 0.0f && distance < bestDistance)
+                if (!claims[i] && distance < bestDistance)
                 {
                     best = i;
                     bestDistance = distance;
@@ -115,34 +110,26 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Claims (or renews the claim on) an attack point, or frees it.
+        /// Claims an attack point, or frees it.
         /// </summary>
         public static void ToggleAttackPoint(int index, bool taken)
         {
-            claims[index] = taken ? ClaimTime : 0.0f;
+            claims[index] = taken;
         }
 
         public static void ResetAttackPoints()
         {
             for (int i = 0; i < claims.Length; i++)
             {
-                claims[i] = 0.0f;
+                claims[i] = false;
             }
         }
 
         /// <summary>
-        /// Lets claims that were not renewed lapse.
+        /// Claims do not lapse: each is freed by the bot that holds it.
         /// </summary>
         public static void Update(GameTime time)
         {
-            float elapsed = (float)time.ElapsedGameTime.TotalSeconds;
-            for (int i = 0; i < claims.Length; i++)
-            {
-                if (claims[i] > 0.0f)
-                {
-                    claims[i] -= elapsed;
-                }
-            }
         }
     }
 }

@@ -1,20 +1,10 @@
-using Microsoft.Xna.Framework;
-
 namespace IxdaTra
 {
     /// <summary>
-    /// A trigger zone of the level. Target zones count only while TargetsActive is set.
+    /// The trigger zones' switch for target zones, which the main menu turns on.
     /// </summary>
     public sealed class TriggerData
     {
         public static bool TargetsActive = false;
-
-        public TriggerObjectType Type;
-        public Vector3 Position;
-        public float Radius;
-        /// <summary>
-        /// Whether a player stands in the zone.
-        /// </summary>
-        public bool IsTriggered;
     }
 }

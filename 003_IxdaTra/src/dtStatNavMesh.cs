@@ -127,8 +127,8 @@ namespace IxdaTra
 
         /// <summary>
         /// Searches the polygons from start to end (A*, from centre to centre), keeping the
-        /// polygon path in polys, and writes the route into route: a point on each edge crossed,
-        /// then the end. Smoothed, the route is pulled tight to the corners it must turn round.
+        /// polygon path in polys, and writes the route into route, pulled tight to the corners it
+        /// must turn round, then the end. Every caller passes smooth as true.
         /// Returns the number of route points; 0 with no route or no route budget left.
         /// </summary>
         public int GetPath(ref Vector3 start, ref Vector3 end, int[] polys, Vector3[] route, bool smooth)
@@ -164,16 +164,6 @@ namespace IxdaTra
                 }
             }
             lefts[count] = rights[count] = end;
-
-            if (!smooth)
-            {
-                int points = 0;
-                for (int i = 1; i <= count && points < route.Length; i++)
-                {
-                    route[points++] = (lefts[i] + rights[i]) * 0.5f;
-                }
-                return points;
-            }
             return PullTight(lefts, rights, route);
         }
 

@@ -49,14 +49,13 @@ public sealed class BotTests
     }
 
     /// <summary>
-    /// One update of the bot as the wave controller runs it, with the cover and spawn points'.
+    /// One update of the bot as the wave controller runs it, with the cover points'.
     /// </summary>
     private static void Tick(ZombieCharacter bot)
     {
         dtStatNavMesh.MaxRoutesThisUpdate = 8;
         bot.gs(EndGameEngine.fFIXED_TIME_STEP, 0, true);
         CoverPoints.Update(step);
-        SpawnPoints.Update(step);
     }
 
     private static ZombieCharacter BotInCover(Vector3 target)
@@ -256,7 +255,7 @@ public sealed class BotTests
     }
 
     [Fact]
-    public void SpawnAndAttackPointsComeFromTheLevelAndClaimsLapse()
+    public void SpawnAndAttackPointsComeFromTheLevelAndClaimsAreFreed()
     {
         fixture.Run(delegate
         {
@@ -281,36 +280,8 @@ public sealed class BotTests
             Assert.Equal(0, SpawnPoints.GetAttackClosestPoint(ref target, ref position));
             SpawnPoints.ToggleAttackPoint(0, true);
             Assert.NotEqual(0, SpawnPoints.GetAttackClosestPoint(ref target, ref position));
-            SpawnPoints.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(SpawnPoints.ClaimTime + 1)));
+            SpawnPoints.ToggleAttackPoint(0, false);
             Assert.Equal(0, SpawnPoints.GetAttackClosestPoint(ref target, ref position));
-        });
-    }
-
-    [Fact]
-    public void TriggersMarkThePlayerStandingInThemTargetsOnlyWhenActive()
-    {
-        fixture.Run(delegate
-        {
-            Prepare();
-            PlayerBase player = LevelBaseMenu.Players[0];
-            player.IsValid = true;
-            TriggerData building = TriggerPoints.Triggers[0];
-            TriggerData target = TriggerPoints.Triggers[1];
-            Assert.Equal(TriggerObjectType.Building, building.Type);
-            Assert.Equal(TriggerObjectType.Target, target.Type);
-
-            player.vecPosition = building.Position;
-            TriggerPoints.Update(step);
-            Assert.True(building.IsTriggered);
-            player.vecPosition = target.Position;
-            TriggerData.TargetsActive = false;
-            TriggerPoints.Update(step);
-            Assert.False(building.IsTriggered);
-            Assert.False(target.IsTriggered);
-            TriggerData.TargetsActive = true;
-            TriggerPoints.Update(step);
-            Assert.True(target.IsTriggered);
-            player.IsValid = false;
         });
     }
 }

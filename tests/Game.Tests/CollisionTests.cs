@@ -78,19 +78,13 @@ public sealed class CollisionTests
             Vector3 start = new Vector3(-1500, 0, -2500);
             Vector3 end = new Vector3(-1500, 0, -500);
             Vector3[] route = new Vector3[64];
-            dtStatNavMesh.MaxRoutesThisUpdate = 2;
+            dtStatNavMesh.MaxRoutesThisUpdate = 1;
             int count = LevelBaseMenu.NavigationMesh.GetPath(ref start, ref end, BaseData.routePolys, route, true);
             Assert.Equal(end, route[count - 1]);
             Assert.InRange(count, 2, 4);
             // The straight line crosses the wall's cell, so the route turns at one of its corners.
             Assert.True(route[0].X == -2000 || route[0].X == -1000);
 
-            int rough = LevelBaseMenu.NavigationMesh.GetPath(ref start, ref end, BaseData.routePolys, route, false);
-            Assert.True(rough > count);
-            for (int i = 0; i < rough; i++)
-            {
-                Assert.False(route[i].X > -2000 && route[i].X < -1000 && route[i].Z > -2000 && route[i].Z < -1000);
-            }
             Assert.Equal(0, LevelBaseMenu.NavigationMesh.GetPath(ref start, ref end, BaseData.routePolys, route, true));
         });
     }

@@ -203,7 +203,7 @@ public sealed class LevelTests
             FPSGameMenu.UpdateTrialTime(0.6f);
             Assert.False(LevelBaseMenu.FPSCameraActive);
             Assert.True(Guide.IsTrialMode);
-            while (ErrorMessage.Update(ErrorMessage.ShowTime + 1))
+            while (ErrorMessage.Update())
             {
                 GameFixture.Press(MenuInput.ACCEPT);
             }

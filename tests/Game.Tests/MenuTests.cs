@@ -229,19 +229,16 @@ public sealed class MenuTests
     }
 
     [Fact]
-    public void ErrorMessageWaitsForThePlayerOrTimesOut()
+    public void ErrorMessageWaitsForThePlayer()
     {
         fixture.Run(delegate
         {
             ErrorMessage.AddMessage("first", true);
-            ErrorMessage.AddMessage("second", false);
             GameFixture.Press(MenuInput.None);
-            Assert.True(ErrorMessage.Update(ErrorMessage.ShowTime * 2));
+            Assert.True(ErrorMessage.Update());
             GameFixture.Press(MenuInput.ACCEPT);
-            Assert.True(ErrorMessage.Update(0.1f));
-            GameFixture.Press(MenuInput.None);
-            Assert.True(ErrorMessage.Update(ErrorMessage.ShowTime * 2));
-            Assert.False(ErrorMessage.Update(0.1f));
+            Assert.True(ErrorMessage.Update());
+            Assert.False(ErrorMessage.Update());
         });
     }
 

@@ -34,7 +34,11 @@ public sealed class NetworkTests
             Assert.Single(EGENetWork.MyAvailableSessions);
             Assert.Equal("1/8", EGENetWork.MyAvailableSessions[0].numPlayers);
 
-            EGENetWork.JoinMatch(0);
+            // Each join leaves the last joined session, so its slot is free again.
+            for (int i = 0; i < EGENetWork.MaxGamers; i++)
+            {
+                EGENetWork.JoinMatch(0);
+            }
             Assert.Equal(NetworkState.LOBBY, EGENetWork.MyNetworkState);
             Assert.False(EGENetWork.IsNetworkError());
 
@@ -48,7 +52,7 @@ public sealed class NetworkTests
             Assert.Equal(NetworkState.HOST, EGENetWork.MyNetworkState);
             EGENetWork.ResetNetwork();
             Assert.False(EGENetWork.IsNetworkError());
-            while (ErrorMessage.Update(ErrorMessage.ShowTime + 1))
+            while (ErrorMessage.Update())
             {
                 GameFixture.Press(MenuInput.ACCEPT);
             }
