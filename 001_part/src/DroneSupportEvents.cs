@@ -131,11 +131,12 @@ public sealed partial class DroneSupport
     }
 
     /// <summary>
-    /// True once the boss wave is won: the ship is down.
+    /// True once the boss wave is over: the ship has come through its salvo into its final
+    /// phase. A downed ship ends the game through its crash instead.
     /// </summary>
     public bool vb()
     {
-        return Mothership.GetHealth() <= 0;
+        return Mothership.IsFinalPhase();
     }
 
     /// <summary>

@@ -65,14 +65,15 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Draws the level's meshes for a pass with the material effect, whose matrices the caller
-        /// has set: see-through ("Alpha...") meshes in the post pass, the others in the rest.
-        /// Markers are not drawn.
+        /// Draws the level's meshes for a pass with the material effect, whose view and projection
+        /// the caller has set: see-through ("Alpha...") meshes in the post pass, the others in the
+        /// rest. Markers are not drawn.
         /// </summary>
         public static void Draw(RenderPass pass, PlayerBase player, int index, int queue)
         {
             Effect effect = EndGameEngine.MaterialEffect;
             GraphicsDevice device = effect.GraphicsDevice;
+            EndGameEngine.MaterialParams.matWorld.SetValue(Matrix.Identity);
             bool post = pass == RenderPass.Pass5_Post;
             for (int m = 0; m < LevelModel.Meshes.Count; m++)
             {

@@ -205,7 +205,7 @@ namespace IxdaTra
         {
             Vector2 look = currentGamePadState.ThumbSticks.Right;
             Angles.X -= look.X * TurnSpeed * dt;
-            Angles.Y = MathHelper.Clamp(Angles.Y + look.Y * TurnSpeed * dt, -80.0f, 80.0f);
+            Angles.Y = MathHelper.Clamp(Angles.Y - look.Y * TurnSpeed * dt, -80.0f, 80.0f);
 
             Vector3 yawAxis = Vector3.UnitY;
             Matrix yaw;
@@ -254,7 +254,8 @@ namespace IxdaTra
 
         /// <summary>
         /// The left trigger sights the weapon, the right trigger fires it unless something else
-        /// owns the trigger, Y swaps primary and secondary unless X is taken.
+        /// owns the trigger, Y swaps primary and secondary unless X is taken, the right shoulder
+        /// swings the blade at what is in front.
         /// </summary>
         private void UpdateWeapon(float dt, int queue)
         {
@@ -265,6 +266,10 @@ namespace IxdaTra
                 WeaponType next = currentWeaponType == PrimaryWeapon ? SecondaryWeapon : PrimaryWeapon;
                 currentWeaponType = next;
                 fpsWeapon.SwitchWeapon(next);
+            }
+            if (AIBase.Owner != null && currentGamePadState.IsButtonDown(Buttons.RightShoulder) && lastGamePadState.IsButtonUp(Buttons.RightShoulder))
+            {
+                AIBase.Owner.OwnerPlayerAttackSword((int)playerIndex, ref vecPosition, ref vecFlatDirection);
             }
             bool fire = !OverrideButtonTriggerRight && currentGamePadState.IsButtonDown(Buttons.RightTrigger);
             fpsWeapon.Update(dt, queue, fire);

@@ -262,7 +262,7 @@ public sealed class BotTests
         {
             Prepare();
             Assert.Equal(8, SpawnPoints.GetNumberOfSpawnPoints(SpawnPointType.AttackPoint));
-            Assert.Equal(4, SpawnPoints.GetNumberOfSpawnPoints(SpawnPointType.Gem));
+            Assert.Equal(12, SpawnPoints.GetNumberOfSpawnPoints(SpawnPointType.Gem));
             Vector3 position = Vector3.Zero;
             Vector3 direction = Vector3.Zero;
             Assert.True(SpawnPoints.GetSpawnPointAtIndex(SpawnPointType.AttackPoint, ref position, ref direction, 0));
@@ -271,7 +271,7 @@ public sealed class BotTests
 
             Vector3 first = Vector3.Zero;
             SpawnPoints.GetNextSpawnPoint(SpawnPointType.Gem, ref first, ref direction);
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 12; i++)
             {
                 SpawnPoints.GetNextSpawnPoint(SpawnPointType.Gem, ref position, ref direction);
             }

@@ -43,6 +43,9 @@ public sealed class CollisionTests
             Assert.Equal(450, across.hitDistance, 2);
             Assert.Equal(-1550, across.hitPosition.Z, 2);
             Assert.Equal(marks + 1, Stickers.Marks.Count);
+            LevelOutside.Reset();
+            Stickers.Update(Vector3.Zero, 30, 0);
+            Assert.Empty(Stickers.Marks);
 
             IntersectSegmentParams over = Segment(new Vector3(1500, 300, -2000), Vector3.UnitZ, 1000);
             Assert.Equal(MaterialType.None, LevelOutside.RayCast(0, ref over));

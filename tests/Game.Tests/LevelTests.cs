@@ -107,6 +107,18 @@ public sealed class LevelTests
     }
 
     [Fact]
+    public void LevelIsDrawnAtTheOriginAfterAGunIsDrawn()
+    {
+        fixture.Run(delegate
+        {
+            fixture.LoadLevel();
+            EndGameEngine.MaterialParams.matWorld.SetValue(Matrix.CreateTranslation(12, -10, 20));
+            LevelOutside.Draw(RenderPass.Pass3_Object, LevelBaseMenu.Players[0], 0, 0);
+            Assert.Equal(Matrix.Identity, EndGameEngine.MaterialParams.matWorld.GetValueMatrix());
+        });
+    }
+
+    [Fact]
     public void CampaignModeIsTheWavesModeTheLevelRunsTheWavesFor()
     {
         fixture.Run(delegate
@@ -139,7 +151,7 @@ public sealed class LevelTests
             EndGameEngine.currentTimeStep = EndGameEngine.fFIXED_TIME_STEP;
             player.vecPosition = new Vector3(1500, 300, -2000);
             player.Angles = new Vector3(-90, 0, 0);
-            GamePadState forward = new GamePadState(new GamePadThumbSticks(new Vector2(0, 1), Vector2.Zero), new GamePadTriggers(0, 1), new GamePadButtons(Buttons.RightTrigger), new GamePadDPad());
+            GamePadState forward = new GamePadState(new GamePadThumbSticks(new Vector2(0, 1), new Vector2(0, 1)), new GamePadTriggers(0, 1), new GamePadButtons(Buttons.RightTrigger), new GamePadDPad());
             ControllerBase.CurrentState[0] = forward;
             WeaponData rifle = FPSWeaponBase.SharedWeapon(WeaponType.AssaultRifle);
             rifle.BulletsInMag = rifle.BulletsMagMax;
@@ -149,6 +161,8 @@ public sealed class LevelTests
             }
             Assert.Equal(PlayerBase.EyeHeight, player.vecPosition.Y, 1);
             Assert.True(player.vecFlatDirection.Z > 0.99f);
+            // Right stick up looks up.
+            Assert.True(player.vecDirection.Y > 0.9f);
             Assert.InRange(player.vecPosition.Z, -1700, -1590);
             Assert.True(rifle.BulletsInMag < rifle.BulletsMagMax);
             Assert.True(player.CurrentBulletsFiredCount > 0);

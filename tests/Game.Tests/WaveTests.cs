@@ -23,6 +23,7 @@ public sealed class WaveTests
         {
             List<WaveMechanics> waves = EndGameEngine.GameAssetMgr.Load<List<WaveMechanics>>("data/gamewaves/lister");
             Assert.Equal(12, waves.Count);
+            Assert.Equal("COMBAT WAVE", waves[0].WaveTitle);
             Assert.Contains("MISSION", waves[5].WaveTitle);
             bool cover = false;
             bool boss = false;
@@ -43,11 +44,15 @@ public sealed class WaveTests
         {
             fixture.LoadLevel();
             WeaponDropProp drops = new WeaponDropProp();
-            Assert.Equal(4, WeaponDropProp.WeaponDrops.Count);
             Vector3 first = drops.ActivateWeaponDrop(WeaponType.Shotgun);
             Assert.Equal(WeaponDropProp.WeaponDrops[0].Position, first);
-            Assert.True(WeaponDropProp.WeaponDrops[2].IsActive);
-            Assert.Equal(WeaponDropProp.WeaponDrops[1].Position, drops.ActivateWeaponDrop(WeaponType.SMG));
+            Assert.True(WeaponDropProp.WeaponDrops[6].IsActive);
+            // Each of the wave controller's six drops has its pair of markers.
+            for (int i = 1; i < 6; i++)
+            {
+                Assert.NotEqual(Vector3.Zero, drops.ActivateWeaponDrop(WeaponType.SMG));
+            }
+            Assert.True(WeaponDropProp.WeaponDrops[11].IsActive);
             Assert.Equal(Vector3.Zero, drops.ActivateWeaponDrop(WeaponType.SMG));
 
             PlayerBase player = LevelBaseMenu.Players[0];
@@ -111,6 +116,42 @@ public sealed class WaveTests
             float left = (float)((3000 - 40) * (3000 - 40)) / (3400 * 3400);
             Assert.Equal(100 - (int)(70 * (1 - left)), bot.Health);
             bot.Reset();
+        });
+    }
+
+    [Fact]
+    public void GrenadeBlastAndMeleeSwordHurtOnlyWithinTheirReach()
+    {
+        fixture.Run(delegate
+        {
+            fixture.LoadLevel();
+            ZombieWaveController.IsBossWave = false;
+            EndGameEngine.currentTimeStep = EndGameEngine.fFIXED_TIME_STEP;
+            PlayerBase player = LevelBaseMenu.Players[0];
+            player.Reset();
+            player.vecPosition = new Vector3(0, 170, 0);
+            player.Angles = new Vector3(-90, 0, 0);
+            Vector3 blast = new Vector3(0, 170, 800);
+            OutsideLevelMenu.waveController.OwnerGrenadeExplode(0, ref blast);
+            Assert.Equal(100, player.Health);
+            blast.Z = 350;
+            OutsideLevelMenu.waveController.OwnerGrenadeExplode(0, ref blast);
+            Assert.Equal(62.5f, player.Health, 2);
+
+            // A melee press reaches a bot 300 units from the eye, not one farther.
+            ZombieCharacter bot = LiveBot(new Vector3(0, 0, 400));
+            bot.Health = 500;
+            for (int z = 400; z >= 200; z -= 200)
+            {
+                bot.Position.Z = z;
+                ControllerBase.CurrentState[0] = ScreenTests.Holding(Buttons.RightShoulder);
+                player.Update(new GameTime(), 0);
+                ControllerBase.CurrentState[0] = new GamePadState();
+                player.Update(new GameTime(), 0);
+            }
+            Assert.Equal(320, bot.Health);
+            bot.Reset();
+            player.Reset();
         });
     }
 
