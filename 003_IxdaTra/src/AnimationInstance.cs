@@ -63,9 +63,10 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Moves queue id's frame on from the other queue's frame by the elapsed time times the
-        /// speed scale. A looping clip wraps to its start; any other stops on its last frame and
-        /// is Finished. The root transform is the clip's root, which these clips leave in place.
+        /// Moves the frame on from the other queue's frame by the elapsed time times the speed
+        /// scale, for both queues, as a bot updates on one queue only. A looping clip wraps to its
+        /// start; any other stops on its last frame and is Finished. The root transform is the
+        /// clip's root, which these clips leave in place.
         /// </summary>
         public void Update(TimeSpan elapsed, ref Matrix root, int id, float speedScale)
         {
@@ -81,7 +82,7 @@ namespace IxdaTra
                 frame = last;
                 Finished = true;
             }
-            FrameIndex[id] = frame;
+            FrameIndex[id] = FrameIndex[other] = frame;
         }
     }
 }

@@ -168,6 +168,7 @@ namespace IxdaTra
             }
             Weapon.Reload();
             CurrentAnimation = WeaponAnim.Reload_01;
+            FrameIndex[0] = FrameIndex[1] = 0.0f;
             AnimPlayer.PlayAnimation(CurrentAnimation, false);
             AnimTexture = CurrentAnimationState.AnimationTexture;
         }
@@ -190,6 +191,7 @@ namespace IxdaTra
             bool left = RandGenerator.Next(0, 2) == 0;
             combatRollDirection = left ? -right : right;
             CurrentAnimation = left ? WeaponAnim.Roll_Left_01 : WeaponAnim.Roll_Right_01;
+            FrameIndex[0] = FrameIndex[1] = 0.0f;
             AnimPlayer.PlayAnimation(CurrentAnimation, false);
             AnimTexture = CurrentAnimationState.AnimationTexture;
             attackRollTimer = (float)RandGenerator.NextDouble() * 3.0f + 3.0f;

@@ -55,7 +55,7 @@ namespace IxdaTra
 
         public void Reload()
         {
-            if (!IsReloading)
+            if (!IsReloading && CurrentWeapon.BulletsInMag < CurrentWeapon.BulletsMagMax)
             {
                 IsReloading = true;
                 reloadTimer = CurrentWeapon.ReloadTime;
@@ -110,6 +110,11 @@ namespace IxdaTra
             {
                 player.Health -= CurrentWeapon.Damage * 0.25f;
                 AIStateMachine.AddHitIndicator(player, owner.Position);
+                if (player.Health <= 0.0f)
+                {
+                    Vector3 direction = owner.TargetDirection;
+                    player.ProcessDeath(DamegePacketType.Bullet, ref direction);
+                }
             }
         }
     }

@@ -74,9 +74,9 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Queues the bot's ask for cover; when repositioning, it first gives up the cover it
-        /// holds. With facingTarget only a cover facing the bot's target will do. False when the
-        /// bot has an ask waiting already.
+        /// Queues the bot's ask for cover; a bot repositioning keeps the cover it holds until
+        /// Update grants another. With facingTarget only a cover facing the bot's target will do.
+        /// False when the bot has an ask waiting already.
         /// </summary>
         public static bool RequestCoverPosition(BaseData bot, bool reposition, bool facingTarget)
         {
@@ -84,14 +84,22 @@ namespace IxdaTra
             {
                 return false;
             }
-            if (reposition && bot.coverPositionAquired)
-            {
-                SetOccupiedFlag(bot.coverPositionIndex, false);
-                bot.coverPositionAquired = false;
-            }
             requests.Add(bot);
             requestFacing.Add(facingTarget);
             return true;
+        }
+
+        /// <summary>
+        /// Drops the bot's waiting ask, if it has one.
+        /// </summary>
+        public static void CancelRequest(BaseData bot)
+        {
+            int index = requests.IndexOf(bot);
+            if (index >= 0)
+            {
+                requests.RemoveAt(index);
+                requestFacing.RemoveAt(index);
+            }
         }
 
         public static void SetOccupiedFlag(int index, bool occupied)
@@ -157,6 +165,10 @@ namespace IxdaTra
                 {
                     bot.coverPositionFailed = true;
                     continue;
+                }
+                if (bot.coverPositionAquired)
+                {
+                    SetOccupiedFlag(bot.coverPositionIndex, false);
                 }
                 PropPlacement chosen = Points[best];
                 chosen.State(1);

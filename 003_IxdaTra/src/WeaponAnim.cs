@@ -26,7 +26,7 @@ namespace IxdaTra
         MA5D_DyingBack,
         NumOf,
 
-        COVER_LEFT = COVERLEFT,
-        COVER_RIGHT = COVERRIGHT
+        COVER_LEFT = COVER_IDLE_L,
+        COVER_RIGHT = COVER_IDLE_R
     }
 }

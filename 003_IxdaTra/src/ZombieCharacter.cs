@@ -86,6 +86,7 @@ namespace IxdaTra
             }
             coverPositionAquired = false;
             coverPositionRequested = false;
+            CoverPoints.CancelRequest(this);
             coverPositionFailed = false;
             coverPositionIndex = -1;
             SelectedAttackPoint = -1;

@@ -102,6 +102,7 @@ public sealed class BotTests
             Tick(bot);
             Assert.Equal(AIBotStates.CHARGE, bot.State);
             Assert.Equal(AIBotStates.WALK, bot.State);
+            Assert.False(bot.Weapon.IsReloading);
             Assert.Equal(0, CoverPoints.Points[cover].State());
         });
     }
@@ -113,6 +114,10 @@ public sealed class BotTests
         {
             Prepare();
             ZombieCharacter bot = BotInCover(new Vector3(-500, 170, -5900));
+            // Reaching cover it takes the cover pose and keeps it.
+            Tick(bot);
+            Tick(bot);
+            Assert.NotEqual(WeaponAnim.Walk, bot.CurrentAnimation);
             for (int i = 0; i < 500 && bot.State == AIBotStates.COVER_POINT; i++)
             {
                 Tick(bot);
@@ -155,6 +160,11 @@ public sealed class BotTests
             Target(new Vector3(3000, 170, 300));
             ZombieCharacter bot = Bot(AIBotStates.WALK, new Vector3(3000, 0, 0));
             bot.attackRollTimer = 10;
+            PlayerBaseState player = (PlayerBaseState)LevelBaseMenu.Players[0];
+            int lives = player.NumberLives;
+            AIBase owner = AIBase.Owner;
+            AIBase.Owner = null;
+            player.Health = 1;
             bool fired = false;
             for (int i = 0; i < 60; i++)
             {
@@ -162,6 +172,9 @@ public sealed class BotTests
                 fired = fired || bot.Weapon.shotFired;
             }
             Assert.True(fired);
+            Assert.Equal(lives - 1, player.NumberLives);
+            player.NumberLives = lives;
+            AIBase.Owner = owner;
             Assert.Equal(AIBotStates.WALK, bot.State);
 
             Target(new Vector3(3000, 170, 2000));
@@ -179,6 +192,8 @@ public sealed class BotTests
             Prepare();
             Target(new Vector3(3000, 170, 800));
             ZombieCharacter bot = Bot(AIBotStates.Combat, new Vector3(3000, 0, 0));
+            // The roll starts at its first frame, wherever the last clip stopped, and ends prone.
+            bot.FrameIndex[0] = bot.FrameIndex[1] = 20;
             Assert.True(bot.CombatRoll());
             Assert.Equal(AIBotStates.PRONE, bot.State);
             Assert.False(bot.CombatRoll());
@@ -188,6 +203,7 @@ public sealed class BotTests
                 Tick(bot);
             }
             Assert.True(Math.Abs(bot.Position.X - start.X) > 100);
+            Assert.Equal(WeaponAnim.Prone_Idle, bot.CurrentAnimation);
             Assert.Equal(AIBotStates.PRONE, bot.State);
 
             Target(new Vector3(3000, 170, 3000));
@@ -213,13 +229,18 @@ public sealed class BotTests
             Assert.True(first.coverPositionAquired && second.coverPositionAquired);
             Assert.NotEqual(first.coverPositionIndex, second.coverPositionIndex);
 
-            // Repositioning gives up the old cover for another one.
+            // Repositioning keeps the old cover until another one is granted.
             int old = first.coverPositionIndex;
             first.coverRePosition = true;
             CoverPoints.RequestCoverPosition(first, true, false);
-            Assert.Equal(0, CoverPoints.Points[old].State());
+            Assert.Equal(1, CoverPoints.Points[old].State());
             CoverPoints.Update(step);
+            Assert.Equal(0, CoverPoints.Points[old].State());
             Assert.NotEqual(old, first.coverPositionIndex);
+            first.TargetPosition = new Vector3(50000, 170, 0);
+            CoverPoints.RequestCoverPosition(first, true, true);
+            CoverPoints.Update(step);
+            Assert.True(first.coverPositionAquired);
 
             CoverPoints.SetOccupiedFlag(second.coverPositionIndex, false);
             Assert.Equal(0, CoverPoints.Points[second.coverPositionIndex].State());
@@ -252,6 +273,13 @@ public sealed class BotTests
             CoverPoints.Update(step);
             Assert.True(bot.coverPositionAquired);
             Assert.True(bot.NavMeshCount > 0);
+
+            // A bot killed while its ask waits is granted nothing.
+            CoverPoints.RequestCoverPosition(bot, false, false);
+            bot.KillZombie();
+            dtStatNavMesh.MaxRoutesThisUpdate = 1;
+            CoverPoints.Update(step);
+            Assert.False(bot.coverPositionAquired);
         });
     }
 
