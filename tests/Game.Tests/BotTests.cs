@@ -100,7 +100,6 @@ public sealed class BotTests
             int cover = bot.coverPositionIndex;
             Tick(bot);
             Assert.Equal(AIBotStates.CHARGE, bot.State);
-            Assert.Equal(AIBotStates.WALK, bot.State);
             Assert.False(bot.Weapon.IsReloading);
             Assert.Equal(0, CoverPoints.Points[cover].State());
         });

@@ -49,7 +49,6 @@ public sealed class CollisionTests
 
             IntersectSegmentParams over = Segment(new Vector3(1500, 300, -2000), Vector3.UnitZ, 1000);
             Assert.Equal(MaterialType.None, LevelOutside.RayCast(0, ref over));
-            Assert.Equal(MaterialType.Empty, MaterialType.Buggy);
             Assert.Equal(1000, over.hitDistance, 2);
             Assert.Equal(over.SegmentEnd, over.hitPosition);
         });

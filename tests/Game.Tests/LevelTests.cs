@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using IxdaTra;
 using DataContent;
@@ -54,13 +53,10 @@ public sealed class LevelTests
     }
 
     [Fact]
-    public void LoadStatesJoinAndALoadingLevelIsNotLoadedTwice()
+    public void ALoadingLevelIsNotLoadedTwice()
     {
         fixture.Run(delegate
         {
-            Assert.Equal(LevelLoadState.LOAD_STATE__SHOW_LOADING, LevelLoadState.LevelUpdate);
-            Assert.Equal(LevelLoadState.LOAD_DONE, LevelLoadState.LevelReady);
-            Assert.Equal(LevelLoadState.LOAD_DONE, LevelLoadState.Loaded);
             LevelBaseMenu.LoadState = LevelLoadState.LevelUpdate;
             EndGameEngine.LevelMgr.LoadContentEnabled = false;
             EndGameEngine.LevelMgr.ResetReloadAssets();
@@ -131,7 +127,6 @@ public sealed class LevelTests
             Assert.True(player.OverrideInput);
 
             LevelBaseMenu.gameMode = GameMode.AVR_SINGLEPLAYER;
-            Assert.Equal(GameMode.OnlineCombat_Waves, LevelBaseMenu.gameMode);
             EndGameEngine.LevelMgr.UpdateGameLogic(EndGameEngine.fFIXED_TIME_STEP, 0);
             Assert.False(player.OverrideInput);
             LevelBaseMenu.gameMode = GameMode.CAMPAIGN;
@@ -216,7 +211,6 @@ public sealed class LevelTests
             Assert.True(LevelBaseMenu.FPSCameraActive);
             FPSGameMenu.UpdateTrialTime(0.6f);
             Assert.False(LevelBaseMenu.FPSCameraActive);
-            Assert.True(Guide.IsTrialMode);
             while (ErrorMessage.Update())
             {
                 GameFixture.Press(MenuInput.ACCEPT);

@@ -15,7 +15,7 @@ public sealed class MenuTests
         this.fixture = fixture;
     }
 
-    private static OnlineLobbyMenu ActiveLobby(out Menu mainMenu)
+    public static OnlineLobbyMenu ActiveLobby(out Menu mainMenu)
     {
         EndGameEngine.menuMgr = new MenuMgr();
         mainMenu = new Menu(GameMenus.MAIN_MENU);

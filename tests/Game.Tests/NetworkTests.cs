@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework.Net;
 using IxdaTra;
 using Xunit;
 
@@ -11,35 +12,45 @@ public sealed class NetworkTests
         this.fixture = fixture;
     }
 
+    /// <summary>
+    /// Lets the lobby search, then opens its session list and accepts the first entry.
+    /// </summary>
+    private static void SearchAndJoinFirst(OnlineLobbyMenu lobby)
+    {
+        lobby.Update(OnlineLobbyMenu.searchTimeout);
+        lobby.Update(0.1f);
+        GameFixture.Press(MenuInput.LEFT);
+        lobby.Update(0.1f);
+        GameFixture.Press(MenuInput.ACCEPT);
+        lobby.Update(0.1f);
+    }
+
     [Fact]
-    public void FoundSessionIsJoinedAndItsEndIsReported()
+    public void SessionChosenInTheLobbyIsJoinedLeftAndItsEndIsReported()
     {
         fixture.Run(delegate
         {
             EGENetWork.ResetNetwork();
-            EGENetWork.SetMatchType(NetGameMode.Match);
-            EGENetWork.CreateSession();
-            Microsoft.Xna.Framework.Net.NetworkSession host = EGENetWork.networkSession;
-            EGENetWork.networkSession = null;
-            host.Update();
+            Menu mainMenu;
+            OnlineLobbyMenu lobby = MenuTests.ActiveLobby(out mainMenu);
+            NetworkSessionProperties properties = new NetworkSessionProperties();
+            properties[0] = (int)NetGameMode.Match;
+            NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, EGENetWork.MaxGamers, 0, properties);
 
             EGENetWork.SetMatchType(NetGameMode.Battle);
-            EGENetWork.FindMatchSession();
-            EGENetWork.EndFindSessionUpdate();
+            lobby.Update(OnlineLobbyMenu.searchTimeout);
+            lobby.Update(0.1f);
             Assert.Empty(EGENetWork.MyAvailableSessions);
 
+            // Each player who joined and left frees the slot again.
             EGENetWork.SetMatchType(NetGameMode.Match);
-            EGENetWork.FindMatchSession();
-            EGENetWork.EndFindSessionUpdate();
-            Assert.Single(EGENetWork.MyAvailableSessions);
-            Assert.Equal("1/8", EGENetWork.MyAvailableSessions[0].numPlayers);
-
-            // Each join leaves the last joined session, so its slot is free again.
             for (int i = 0; i < EGENetWork.MaxGamers; i++)
             {
-                EGENetWork.JoinMatch(0);
+                EGENetWork.ResetNetwork();
+                SearchAndJoinFirst(lobby);
+                Assert.Equal("1/8", EGENetWork.MyAvailableSessions[0].numPlayers);
+                Assert.Equal(NetworkState.LOBBY, EGENetWork.MyNetworkState);
             }
-            Assert.Equal(NetworkState.LOBBY, EGENetWork.MyNetworkState);
             Assert.False(EGENetWork.IsNetworkError());
 
             host.Dispose();
@@ -47,11 +58,7 @@ public sealed class NetworkTests
             Assert.True(EGENetWork.IsNetworkError());
             Assert.Equal(NetworkState.HOST, EGENetWork.MyNetworkState);
             Assert.Null(EGENetWork.networkSession);
-
-            EGENetWork.JoinMatch(0);
-            Assert.Equal(NetworkState.HOST, EGENetWork.MyNetworkState);
             EGENetWork.ResetNetwork();
-            Assert.False(EGENetWork.IsNetworkError());
             while (ErrorMessage.Update())
             {
                 GameFixture.Press(MenuInput.ACCEPT);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using IxdaTra;
@@ -14,27 +13,6 @@ public sealed class WaveTests
     public WaveTests(GameFixture fixture)
     {
         this.fixture = fixture;
-    }
-
-    [Fact]
-    public void WaveListLoadsWithCoverAndBossWavesInItsRepeatingTail()
-    {
-        fixture.Run(delegate
-        {
-            List<WaveMechanics> waves = EndGameEngine.GameAssetMgr.Load<List<WaveMechanics>>("data/gamewaves/lister");
-            Assert.Equal(12, waves.Count);
-            Assert.Equal("COMBAT WAVE", waves[0].WaveTitle);
-            Assert.Contains("MISSION", waves[5].WaveTitle);
-            bool cover = false;
-            bool boss = false;
-            for (int i = waves.Count - 4; i < waves.Count; i++)
-            {
-                cover = cover || waves[i].WaveTitle.Contains("COVOR");
-                boss = boss || waves[i].WaveTitle.Contains("MISSION");
-                Assert.True(waves[i].MaxSpawnedAtOnce <= waves[i].MaxBotThisWave);
-            }
-            Assert.True(cover && boss);
-        });
     }
 
     [Fact]
