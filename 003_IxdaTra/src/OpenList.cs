@@ -55,7 +55,8 @@ namespace IxdaTra
 
         /// <summary>
         /// Returns false once maxItems nodes have been added. Node slots are only handed out in
-        /// order and never reused until Initialize.
+        /// order and never reused until ClearOpenList. gCost is the step from the parent, whose own
+        /// cost is added to it.
         /// </summary>
         public static bool AddToList(ref Vector3 gridPos, int pathingIndex, int parentIndex, int gCost)
         {
@@ -78,7 +79,8 @@ namespace IxdaTra
                 h = 14 * j + 10 * (k - j);
             }
 
-            nodes[itemCount].SetOpenParams(ref gridPos, pathingIndex, parentIndex, gCost, h);
+            nodes[itemCount].SetOpenParams(ref gridPos, pathingIndex, parentIndex,
+                parentIndex < 0 ? gCost : nodes[parentIndex].gCost + gCost, h);
             heapCount++;
             // The new node is sifted up from the end. It stops at the root or under a parent whose
             // fCost is not greater.
@@ -106,11 +108,16 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// The heap must hold at least one node. This writes the cheapest node's grid position to
-        /// e, marks it Closed and returns its node index.
+        /// Returns -1 when the heap is empty. Otherwise this writes the cheapest node's grid
+        /// position to e, marks it Closed and returns its node index.
         /// </summary>
         public static int GetLowestF(ref Vector3 e)
         {
+            if (heapCount == 0)
+            {
+                return -1;
+            }
+
             int a = heap[1];
             e.X = nodes[a].gridX;
             e.Y = nodes[a].gridY;
@@ -122,7 +129,7 @@ namespace IxdaTra
             while (true)
             {
                 int c = b;
-                if (2 * c + 1 < heapCount)
+                if (2 * c + 1 <= heapCount)
                 {
                     if (nodes[heap[c]].fCost >= nodes[heap[2 * c]].fCost)
                     {
@@ -134,7 +141,7 @@ namespace IxdaTra
                         b = 2 * c + 1;
                     }
                 }
-                else if (2 * c < heapCount && nodes[heap[c]].fCost >= nodes[heap[2 * c]].fCost)
+                else if (2 * c <= heapCount && nodes[heap[c]].fCost >= nodes[heap[2 * c]].fCost)
                 {
                     b = 2 * c;
                 }
@@ -226,11 +233,13 @@ namespace IxdaTra
         public static void ClearOpenList(uint[] e)
         {
             heapCount = 0;
-            for (int a = 0; a <= itemCount; a++)
+            for (int a = 0; a < itemCount; a++)
             {
                 nodes[a].state = OpenListState.Unused;
                 e[nodes[a].pathingIndex] = 0u;
             }
+
+            itemCount = 0;
         }
 
         public static void SetDestination(ref Vector3 e)
@@ -240,12 +249,12 @@ namespace IxdaTra
 
         public static void Initialize()
         {
-            // The node and heap arrays are sized together, so maxItems bounds both.
+            // maxItems bounds both arrays; the 1-based heap has one slot more for its unused slot 0.
             maxItems = 6000 * 4;
             heapCount = 0;
             itemCount = 0;
             nodes = new OpenList[maxItems];
-            heap = new int[maxItems];
+            heap = new int[maxItems + 1];
             for (int a = 0; a < maxItems; a++)
             {
                 nodes[a].state = OpenListState.Unused;

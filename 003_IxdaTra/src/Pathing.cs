@@ -86,9 +86,9 @@ namespace IxdaTra
             result.Z = (int)((pos.Z - pathingBase.Min.Z) / pathingBase.CellSize);
             result.Y = (int)((pos.Y - pathingBase.Min.Y) / pathingBase.HieghtStep);
             uint walkableBit = (uint)(pathingBase.Flg_Walkable << (int)result.Y);
-            // The index multiplies X by PathingSizeX and adds Z, so every other index in this file
+            // The index multiplies X by PathingSizeZ and adds Z, so every other index in this file
             // has to use the same formula.
-            int i = (int)(result.X * pathingBase.PathingSizeX + result.Z);
+            int i = (int)(result.X * pathingBase.PathingSizeZ + result.Z);
             if ((pathingBase.PathingData[i] & walkableBit) > 0)
                 return i;
             else
@@ -128,6 +128,7 @@ namespace IxdaTra
         public static int GetPath(ref Vector3 start, ref Vector3 end, Vector3[] routeResult)
         {
             RouteValid = false;
+            routeCount = 0;
             int startingLocation = _PosToGrid(ref start, ref startPt);
 
             if (startingLocation < 0) return -1;
@@ -143,12 +144,19 @@ namespace IxdaTra
             OpenList.AddToList(ref staggeredLoop, startingLocation, -1, 0);
             OpenList.SetDestination(ref endPt);
             PathingMethod pathing = PathingMethod.Undetermined;
+            int parentItem = -1;
 
             while (pathing == PathingMethod.Undetermined)
             {
-                int parentItem = OpenList.GetLowestF(ref staggeredLoop);
+                parentItem = OpenList.GetLowestF(ref staggeredLoop);
+                // An empty open list means every reachable cell was tried, so there is no route.
+                if (parentItem < 0)
+                {
+                    pathing = PathingMethod.Failure;
+                    break;
+                }
 
-                startingLocation = (int)(staggeredLoop.X * pathingBase.PathingSizeX + staggeredLoop.Z);
+                startingLocation = (int)(staggeredLoop.X * pathingBase.PathingSizeZ + staggeredLoop.Z);
                 // Close this cell's layer before it is expanded, so that neighbours never add it
                 // again.
                 temporaryPathingData[startingLocation] |= (uint)pathingBase.Flg_Walkable << (int)staggeredLoop.Y;
@@ -174,7 +182,7 @@ namespace IxdaTra
                             current.X = current.X >= pathingBase.PathingSizeX ? pathingBase.PathingSizeX - 1 : current.X;
                             current.Z = current.Z >= pathingBase.PathingSizeZ ? pathingBase.PathingSizeZ - 1 : current.Z;
 
-                            int grid = (int)(current.X * pathingBase.PathingSizeX + current.Z);
+                            int grid = (int)(current.X * pathingBase.PathingSizeZ + current.Z);
                             uint walkableBit = (uint)(pathingBase.Flg_Walkable << (int)current.Y);
 
                             if ((pathingBase.PathingData[grid] & walkableBit) > 0 && (temporaryPathingData[grid] & walkableBit) == 0)
@@ -182,7 +190,7 @@ namespace IxdaTra
                                 int openListID = OpenList.IsOpen(grid, (int)current.Y);
 
                                 if (openListID >= 0)
-                                    OpenList.UpdateParent(parentItem, openListID, cost[i]);
+                                    OpenList.UpdateParent(parentItem, openListID, loop != 1 ? cost[i] + 8 : cost[i]);
                                 else
                                 {
                                     int adder = cost[i];
@@ -212,9 +220,9 @@ namespace IxdaTra
             if (pathing == PathingMethod.Success)
             {
                 routeCount = 0;
-                // Walks back from the last item through the parents. Points are written in order
+                // Walks back from the goal item through the parents. Points are written in order
                 // from the goal back to the start.
-                int index = OpenList.GetNumberOpenItems() - 1;
+                int index = parentItem;
                 while (index >= 0 && routeCount < 1000)
                 {
                     index = OpenList.GetGridPosition(ref routeResult[routeCount], index);
@@ -348,7 +356,7 @@ namespace IxdaTra
 
                 for (int c = 0; c <= slopeValue; c++)
                 {
-                    int result = (int)(tempPosX * pathingBase.PathingSizeX + tempPosZ);
+                    int result = (int)(tempPosX * pathingBase.PathingSizeZ + tempPosZ);
                     if ((pathingBase.PathingData[result] & walkableBit) == 0
                         && (pathingBase.PathingData[result] & (walkableBit << 1)) == 0
                         && (pathingBase.PathingData[result] & (walkableBit >> 1)) == 0)
