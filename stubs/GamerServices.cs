@@ -12,8 +12,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum GamerPresenceMode
     {
-        Multiplayer,
-        StuckOnAHardBit
+        AtMenu,
+        Multiplayer
     }
 
     public sealed class GamerPrivileges

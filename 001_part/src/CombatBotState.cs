@@ -153,7 +153,8 @@ public sealed class CombatBotState : AIStateMachine
                 }
             }
 
-            if (!combatAction)
+            // A bot that just left for Chase2 takes no new attack point.
+            if (!combatAction && baseDataSet.State == AIBotStates.Combat)
             {
                 // positionTarget now holds the closest free attack point to the target. The old
                 // attack point is only replaced when the new one is farther from the target.

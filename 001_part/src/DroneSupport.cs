@@ -198,7 +198,7 @@ public sealed partial class DroneSupport : PropModelBase
                     bool hitRpg = false;
                     for (int k = 0; k < RPG.MaxNumberRPGs; k++)
                     {
-                        if (RPG.allRPGs[k].InUse && RPG.allRPGs[k].Life > 0f)
+                        if (lasers[i].IsJumping && RPG.allRPGs[k].InUse && RPG.allRPGs[k].Life > 0f)
                         {
                             didHit = RPG.allRPGs[k].Position - lasers[i].Origin;
                             // Player shots within 140 units of a live enemy RPG destroy it; its
@@ -797,7 +797,6 @@ public sealed partial class DroneSupport : PropModelBase
                                         {
                                             EndGameEngine.SoundBnk.GetCue(ResourceStrings.LookupString(2105197393)).Play();
                                             lockedTarget = 255;
-                                            break;
                                         }
                                     }
                                 }
@@ -937,7 +936,6 @@ public sealed partial class DroneSupport : PropModelBase
                 toGun = t.Velocity - tempCurrentPlayer.vecPosition;
                 if (Math.Abs(toGun.Y) < 100f && !Mothership.IsLateFinalPhase())
                 {
-                    tempCurrentPlayer.OverrideButtonX = false;
                     toGun.Y = 0.0f;
                     float gunDistance = toGun.LengthSquared();
                     // Second proximity test 40 units off along Z widens the mount zone toward one
@@ -951,6 +949,7 @@ public sealed partial class DroneSupport : PropModelBase
                     if (gunDistance < 80f * 80f)
                     {
                         t.IsAiming = true;
+                        tempCurrentPlayer.OverrideButtonX = true;
                         // Inside 60 units the player is pushed out, harder the closer they stand.
                         if (gunDistance < 60 * 60)
                         {
@@ -977,13 +976,11 @@ public sealed partial class DroneSupport : PropModelBase
                     else
                     {
                         t.IsAiming = false;
-                        tempCurrentPlayer.OverrideButtonX = false;
                     }
                 }
                 else
                 {
                     t.IsAiming = false;
-                    tempCurrentPlayer.OverrideButtonX = false;
                 }
 
                 tempNormal.X = 0;

@@ -101,7 +101,7 @@ public sealed class MainMenu : Menu
         // CAMPAIGN.
         EGENetWork.ResetNetwork();
         LevelBaseMenu.gameMode = GameMode.CAMPAIGN;
-        EndGameEngine.UpdatePresence(GamerPresenceMode.StuckOnAHardBit);
+        EndGameEngine.UpdatePresence(GamerPresenceMode.AtMenu);
     }
 
     void setupMenu()

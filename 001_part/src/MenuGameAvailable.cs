@@ -85,6 +85,14 @@ public sealed class SessionListMenu
         
         if (IsListActive)
         {
+            // Sessions may have gone since the last update; the window and highlight are kept on
+            // the list.
+            if (localSessionIndex + player >= sessions)
+            {
+                localSessionIndex = Math.Max(0, sessions - 11);
+                player = Math.Max(0, sessions - 1 - localSessionIndex);
+            }
+
             if (LevelBaseMenu.InputUpdate.menuInput == MenuInput.UP)
             {
                 // Moving above the top row scrolls the window up, stopping at index 0.
@@ -116,7 +124,7 @@ public sealed class SessionListMenu
 
             if (SessionDelegate != null)
             {
-                if (LevelBaseMenu.InputUpdate.menuInput == MenuInput.ACCEPT)
+                if (LevelBaseMenu.InputUpdate.menuInput == MenuInput.ACCEPT && sessions > 0)
                 {
                     SessionEventArgs hargs = new SessionEventArgs();
                     // The chosen index is the absolute session index, window top plus row.

@@ -171,9 +171,9 @@ public sealed class Mothership : PropModelBase
         {
             fHealth = fHP;
 
-            // On the first drop below zero the death countdown starts at 18. The player is
+            // On the first drop to zero or below the death countdown starts at 18. The player is
             // unblocked and the camera is forced to a 45-degree zoom for the crash.
-            if (fHealth < 0)
+            if (fHealth <= 0)
             {
                 fShootNext = fShootDelay;
                 ZombieWaveController.SpecialEvents.EndBlockPlayer(null);
@@ -299,7 +299,8 @@ public sealed class Mothership : PropModelBase
 
     public override void Update(float fT, int iPlayer)
     {
-        if ((csShip == null) || (csShip.IsDisposed == true))
+        // A downed ship gets no new engine cue; the crash stops the one it has.
+        if (((csShip == null) || (csShip.IsDisposed == true)) && (GetHealth() > 0))
         {
             csShip = EndGameEngine.SoundBnk.GetCue(ResourceStrings.LookupString(2105198986));
             csShip.Play();

@@ -85,6 +85,7 @@ public sealed class ZombieWaveController : AIBase
     static float m_MoveValue = 0f;
     static public ZombieCharacter[] m_Thread = new ZombieCharacter[maxThread];
     static int m_WaveNumber = 0;
+    static int m_StartedWaveNumber = 0;
     static int m_MaxBotThisWave = 12;
     static int m_MaxSpawnedAtOnce = 6;
     static int m_WaveSpawnedCount = 0;
@@ -392,6 +393,7 @@ public sealed class ZombieWaveController : AIBase
                 CoverPoints.ResetAttackPoints();
 
                 //Goto next wave
+                m_StartedWaveNumber = m_WaveNumber;
                 m_WaveNumber++;
                 if (m_WaveNumber == m_WaveList.Count)
                 {
@@ -423,6 +425,12 @@ public sealed class ZombieWaveController : AIBase
 
         m_WaveTimer = 0f;
         m_ShipMove = false;
+        // The ship stops where it is, so its loop cue is paused here; the next inbound run
+        // resumes it.
+        if ((object)m_Sound_TransporterLoopInstance != null && !m_Sound_TransporterLoopInstance.IsPaused)
+        {
+            m_Sound_TransporterLoopInstance.Pause();
+        }
         m_MaxBotThisWave = 0;
         m_MaxSpawnedAtOnce = 0;
         m_WaveSpawnedCount = 0;
@@ -1461,7 +1469,7 @@ public sealed class ZombieWaveController : AIBase
 
             if (m_TimerWaveStart > 0 && m_TimerWaveStart < 5 && m_WaveNumber > 0)
             {
-                string txt = m_WaveList[m_WaveNumber - 1].WaveTitle;
+                string txt = m_WaveList[m_StartedWaveNumber].WaveTitle;
 
                 if (!m_MissionTakeCovor && !IsBossWave)
                 {
@@ -1469,8 +1477,8 @@ public sealed class ZombieWaveController : AIBase
                 }
 
                 // Same fade shape as game over, run on the wave-start timer between 5 and 0. The
-                // title index is m_WaveNumber - 1 because StartWave has already moved on to the
-                // next wave.
+                // title is the started wave's, because StartWave has already moved on to the next
+                // wave and may have wrapped it.
                 float beginDraw = 5 - m_TimerWaveStart;
                 beginDraw = ((beginDraw > 1) ? 1 : beginDraw);
                 beginDraw = ((m_TimerWaveStart > 1) ? beginDraw : m_TimerWaveStart);

@@ -63,6 +63,11 @@ public sealed class MenuTests
             list.Update(0.1f);
             Assert.Equal(13, chosen);
 
+            // Sessions that go while the list is open take the highlight onto the last one left.
+            AddSessions(5);
+            list.Update(0.1f);
+            Assert.Equal(4, chosen);
+
             for (int i = 0; i < 30; i++)
             {
                 GameFixture.Press(MenuInput.UP);
@@ -71,6 +76,11 @@ public sealed class MenuTests
             GameFixture.Press(MenuInput.ACCEPT);
             list.Update(0.1f);
             Assert.Equal(0, chosen);
+
+            AddSessions(0);
+            chosen = -1;
+            list.Update(0.1f);
+            Assert.Equal(-1, chosen);
 
             GameFixture.Press(MenuInput.RIGHT);
             Assert.False(list.Update(0.1f));

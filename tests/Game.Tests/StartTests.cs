@@ -150,7 +150,7 @@ public sealed class StartTests
             Assert.True(File.Exists(file));
             Assert.Null(EGENetWork.networkSession);
             Assert.Equal(GameMode.CAMPAIGN, LevelBaseMenu.gameMode);
-            Assert.Equal(GamerPresenceMode.StuckOnAHardBit, Gamer.SignedInGamers[PlayerIndex.One].Presence.PresenceMode);
+            Assert.Equal(GamerPresenceMode.AtMenu, Gamer.SignedInGamers[PlayerIndex.One].Presence.PresenceMode);
         });
     }
 
