@@ -124,11 +124,12 @@ public sealed class WeaponDropProp : PropModelBase
     //--------------------------------------------------------------------------------------
     public override void Update(float totalGameTime, int playerNumber = -1)
     {
-        // Every valid player's prompt flag is cleared before the drops are checked, so a flag is
-        // only set again while the player is near a visible drop.
+        // Every other valid player's prompt flag is cleared before the drops are checked, so a flag
+        // is only set again while the player is near a visible drop. The controlling player's is
+        // cleared by DroneSupport.Update earlier in the frame and may hold a turret's mount zone.
         for (int i = 0; i < 4; i++)
         {
-            if (LevelBaseMenu.Players[i].IsValid)
+            if (LevelBaseMenu.Players[i].IsValid && i != (int)EndGameEngine.controllingPlayer.Value)
             {
                 LevelBaseMenu.Players[i].OverrideButtonX = false;
             }

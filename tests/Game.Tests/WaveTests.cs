@@ -54,6 +54,14 @@ public sealed class WaveTests
             Assert.Equal(shotgun.BulletsMagMax, shotgun.BulletsInMag);
             Assert.Equal(shotgun.MaxAmmo, shotgun.BulletsTotal);
 
+            // A turret's mount zone set the controlling player's X earlier in the frame; the
+            // drops, now out of reach, leave it set.
+            player.vecPosition = first + Vector3.UnitY * 1000;
+            player.OverrideButtonX = true;
+            drops.Update(0.0f, 0);
+            Assert.True(player.OverrideButtonX);
+            player.OverrideButtonX = false;
+
             drops.ResetWeaponDrops();
             Assert.False(WeaponDropProp.WeaponDrops[0].IsActive);
             player.SetPrimaryWeapon(WeaponType.AssaultRifle);
