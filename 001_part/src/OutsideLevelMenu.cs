@@ -7,6 +7,7 @@ using DataContent;
 
 
 using IxdaTra;
+using RenderPass = IxdaTra.PlayerBase.RenderPass;
 
 /// <summary>
 /// Outside level game mode: loading, update threads and deferred rendering of the level.

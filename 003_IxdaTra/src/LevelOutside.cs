@@ -69,12 +69,12 @@ namespace IxdaTra
         /// the caller has set: see-through ("Alpha...") meshes in the post pass, the others in the
         /// rest. Markers are not drawn.
         /// </summary>
-        public static void Draw(RenderPass pass, PlayerBase player, int index, int queue)
+        public static void Draw(PlayerBase.RenderPass pass, PlayerBase player, int index, int queue)
         {
             Effect effect = EndGameEngine.MaterialEffect;
             GraphicsDevice device = effect.GraphicsDevice;
             EndGameEngine.MaterialParams.matWorld.SetValue(Matrix.Identity);
-            bool post = pass == RenderPass.Pass5_Post;
+            bool post = pass == PlayerBase.RenderPass.Pass5_Post;
             for (int m = 0; m < LevelModel.Meshes.Count; m++)
             {
                 ModelMesh mesh = LevelModel.Meshes[m];

@@ -15,7 +15,7 @@ namespace IxdaTra
     public class PlayerBase
     {
         /// <summary>
-        /// The passes the player's viewport is set up for.
+        /// The passes the level is drawn in and the player's viewport is set up for.
         /// </summary>
         public enum RenderPass
         {

@@ -109,7 +109,7 @@ public sealed class LevelTests
         {
             fixture.LoadLevel();
             EndGameEngine.MaterialParams.matWorld.SetValue(Matrix.CreateTranslation(12, -10, 20));
-            LevelOutside.Draw(RenderPass.Pass3_Object, LevelBaseMenu.Players[0], 0, 0);
+            LevelOutside.Draw(PlayerBase.RenderPass.Pass3_Object, LevelBaseMenu.Players[0], 0, 0);
             Assert.Equal(Matrix.Identity, EndGameEngine.MaterialParams.matWorld.GetValueMatrix());
         });
     }
