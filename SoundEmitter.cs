@@ -1,12 +1,5 @@
 using DataContent;
 using IxdaTra;
-using IxdaTra.Core.Cfg;
-using IxdaTra.Core.Sys.File;
-using IxdaTra.Game.Cache;
-using IxdaTra.Game.Com;
-using IxdaTra.Game.Gfx;
-using IxdaTra.Game.Main;
-using IxdaTra.Game.Sys;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Design;
@@ -17,7 +10,6 @@ using Input = Microsoft.Xna.Framework.Input;
 using Content = Microsoft.Xna.Framework.Content;
 using SkinnedModel;
 using Microsoft.Xna.Framework.Input;
-using Trinity;
 
 /// <summary>
 /// Sound record whose Cue reference starts null until assigned.

@@ -1,12 +1,5 @@
 using DataContent;
 using IxdaTra;
-using IxdaTra.Core.Cfg;
-using IxdaTra.Core.Sys.File;
-using IxdaTra.Game.Cache;
-using IxdaTra.Game.Com;
-using IxdaTra.Game.Gfx;
-using IxdaTra.Game.Main;
-using IxdaTra.Game.Sys;
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -18,7 +11,6 @@ using Input = Microsoft.Xna.Framework.Input;
 using Content = Microsoft.Xna.Framework.Content;
 using SkinnedModel;
 using Microsoft.Xna.Framework.Input;
-using Trinity;
 
 /// <summary>
 /// Plain field record with no behavior; every field is public and mutable, so the type holds no
