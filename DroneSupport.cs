@@ -1236,12 +1236,12 @@ public sealed partial class DroneSupport : PropModelBase
                 {
                     ZombieCharacter.ShowDebug = false;
                     e.Rig.SlotFlags[id] = true;
-                    e.Rig.Draw(passedPlayer, id, 0);
+                    e.Rig.SetupModelEffect(passedPlayer, id, 0);
                     e.Rig.Draw(passedPlayer, id);
                 }
 
                 if (e.Rig.RagdollController.IsValid)
-                { e.Rig.DrawFlare(id, passedPlayer); }
+                { e.Rig.DrawRagdoll(id, passedPlayer); }
             }
         }
     }

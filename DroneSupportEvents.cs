@@ -7,7 +7,7 @@ using DataContent;
 /// <summary>
 /// The boss wave's turrets, the rest: what the wave controller asks of them (reset, bring into
 /// play, hits from the players' shots, grenades and blades, the player's death, the intro
-/// camera's hand-over) under the short names it calls them by (er, ep, vb, vc, eq).
+/// camera's hand-over).
 /// </summary>
 public sealed partial class DroneSupport
 {
@@ -21,7 +21,7 @@ public sealed partial class DroneSupport
     /// Resets the turrets: nobody mans them, their gunners are down, no shot or rocket flies
     /// and the heat, charge and lock start afresh.
     /// </summary>
-    public void er()
+    public void ResetTurrets()
     {
         foreach (WeaponState t in Drones)
         {
@@ -55,7 +55,7 @@ public sealed partial class DroneSupport
     /// <summary>
     /// Brings the turrets into play with a gunner on each, who waits a moment before firing.
     /// </summary>
-    public void ep()
+    public void StartTurrets()
     {
         foreach (WeaponState t in Drones)
         {
@@ -71,13 +71,13 @@ public sealed partial class DroneSupport
     /// <summary>
     /// A player's shot in the boss wave: the first turret gunner it hits is hurt.
     /// </summary>
-    public void ep(int player, ref Vector3 Start, ref Vector3 Direction, WeaponClass weap, float distance)
+    public void RayCast(int player, ref Vector3 Start, ref Vector3 Direction, WeaponClass weap, float distance)
     {
         foreach (WeaponState t in Drones)
         {
             if (t.IsActive && t.Rig.Health > 0)
             {
-                int damage = t.Rig.__na43b216e1a9d2bf9c4aeabfe(player, ref Start, ref Direction, 1f);
+                int damage = t.Rig.ShotDamage(player, ref Start, ref Direction, 1f);
                 if (damage > 0)
                 {
                     HurtGunner(t, damage);
@@ -90,7 +90,7 @@ public sealed partial class DroneSupport
     /// <summary>
     /// A grenade's blast hurts every gunner in reach, more the closer it is.
     /// </summary>
-    public void ep(int playerIndex, ref Vector3 detonatePos)
+    public void GrenadeExplode(int playerIndex, ref Vector3 detonatePos)
     {
         BlastGunners(detonatePos, GrenadeBlastRadius, 150f);
     }
@@ -98,7 +98,7 @@ public sealed partial class DroneSupport
     /// <summary>
     /// A blade swung at a gunner within 300 units in front of the player cuts it down.
     /// </summary>
-    public void ep(int playerIndex, ref Vector3 swordPos, ref Vector3 swordDir)
+    public void PlayerAttackSword(int playerIndex, ref Vector3 swordPos, ref Vector3 swordDir)
     {
         foreach (WeaponState t in Drones)
         {
@@ -114,7 +114,7 @@ public sealed partial class DroneSupport
     /// <summary>
     /// A dying player leaves the turret they manned.
     /// </summary>
-    public void ep(PlayerBase player)
+    public void PlayerDeath(PlayerBase player)
     {
         EndBlockPlayer(player);
     }
@@ -123,7 +123,7 @@ public sealed partial class DroneSupport
     /// As the intro camera hands back, the player is turned to face along the ghost direction,
     /// towards the side the ship flies on.
     /// </summary>
-    public void ep(Vector3 ghost, PlayerBase player, int playerIndex)
+    public void TurnPlayerTo(Vector3 ghost, PlayerBase player, int playerIndex)
     {
         player.Angles.X = MathHelper.ToDegrees((float)Math.Atan2(-ghost.Z, ghost.X));
         player.Angles.Y = 0;
@@ -134,7 +134,7 @@ public sealed partial class DroneSupport
     /// True once the boss wave is over: the ship has come through its salvo into its final
     /// phase. A downed ship ends the game through its crash instead.
     /// </summary>
-    public bool vb()
+    public bool IsBossWaveDone()
     {
         return Mothership.IsFinalPhase();
     }
@@ -142,7 +142,7 @@ public sealed partial class DroneSupport
     /// <summary>
     /// Silences the turrets: the turret and lock tones and every rocket in flight.
     /// </summary>
-    public void vc()
+    public void StopSounds()
     {
         StopCue(turretSound);
         StopCue(turretShoot);
@@ -158,7 +158,7 @@ public sealed partial class DroneSupport
     /// True while the boss intro's camera may follow the ship: a single player boss wave with
     /// nobody on a turret.
     /// </summary>
-    public bool eq()
+    public bool CanFollowShip()
     {
         return ZombieWaveController.IsBossWave && IsSinglePlayer() && !AnyDroneActive;
     }

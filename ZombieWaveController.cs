@@ -304,9 +304,9 @@ public sealed class ZombieWaveController : AIBase
                     m_StoredTimer = 100;
                     m_MoveValue = 9f;
                     m_StartTimer = 1f;
-                    SpecialEvents.er();
+                    SpecialEvents.ResetTurrets();
                     CamRig.ResetState();
-                    SpecialEvents.ep();
+                    SpecialEvents.StartTurrets();
                 }
 
                 m_WaveSpawnedCount = 0;
@@ -465,7 +465,7 @@ public sealed class ZombieWaveController : AIBase
         //Reset Attack Points
         SpawnPoints.ResetAttackPoints();
         m_WeaponDrops.ResetWeaponDrops();
-        SpecialEvents.er();
+        SpecialEvents.ResetTurrets();
         CamRig.ResetState();
         CamRig.ResetHealth();
         m_StartTimer = -2f;
@@ -968,7 +968,7 @@ public sealed class ZombieWaveController : AIBase
             }
 
             CamRig.StopAmbientCue();
-            SpecialEvents.vc();
+            SpecialEvents.StopSounds();
         }
 
         //Transport Ai Bots
@@ -1046,13 +1046,13 @@ public sealed class ZombieWaveController : AIBase
         //Start next wave when all bots are dead
         if (IsBossWave)
         {
-            if (SpecialEvents.vb())
+            if (SpecialEvents.IsBossWaveDone())
             {
                 m_WaveTimer = m_WaveTimer + gameTime;
                 // The next wave starts 8 seconds after the clear condition. Boss waves end when
-                // SpecialEvents.vb reports done; normal waves end when every bot is dead and the
-                // wave quota has spawned. The "COMBAT SIMULATION COMPLETE" banner uses this timer
-                // between 2 and 6 seconds.
+                // SpecialEvents.IsBossWaveDone reports done; normal waves end when every bot is dead
+                // and the wave quota has spawned. The "COMBAT SIMULATION COMPLETE" banner uses this
+                // timer between 2 and 6 seconds.
                 if (m_WaveTimer > 8 && m_WaveNumber < m_WaveList.Count)
                 {
                     AIBase.WaveSpawned = false;
@@ -1138,7 +1138,7 @@ public sealed class ZombieWaveController : AIBase
 
             // Bots are split into halves by even and odd index, and the half chosen by nextThread
             // flips every frame.
-            m_Thread[i2].gs(gameTime, playerIndex, i2%2 == nextThread);  
+            m_Thread[i2].Update(gameTime, playerIndex, i2%2 == nextThread);  
         }
 
         nextThread = nextThread == 1 ? 0 : 1;
@@ -1287,13 +1287,13 @@ public sealed class ZombieWaveController : AIBase
                             if (!typesok)
                             {
                                 typesok = true;    
-                                m_Thread[i].gs(player, playerIndex, ei);
+                                m_Thread[i].SetupModelEffect(player, playerIndex, ei);
                             }
 
                             // This is set per bot inside the loop, but it has the same value for
                             // every bot in a frame.
                             ZombieCharacter.ShowDebug = m_MissionTakeCovor;
-                            m_Thread[i].gs(player, playerIndex);
+                            m_Thread[i].Draw(player, playerIndex);
                         }
                     }
                 }
@@ -1304,7 +1304,7 @@ public sealed class ZombieWaveController : AIBase
         {
             if (m_Thread[i].RagdollController.IsValid)
             {
-                m_Thread[i].gs(playerIndex, player);
+                m_Thread[i].DrawRagdoll(playerIndex, player);
             }
         }
 
@@ -1312,7 +1312,7 @@ public sealed class ZombieWaveController : AIBase
         {
             if (m_Thread[i].Health > 0)
             {
-                m_Thread[i].gu(player, playerIndex);
+                m_Thread[i].DrawWeapon(player, playerIndex);
             }
         }
 
@@ -1348,7 +1348,7 @@ public sealed class ZombieWaveController : AIBase
             {
                 if (m_Thread[i].Health > 0)
                 {
-                    m_Thread[i].gt(player, playerIndex);
+                    m_Thread[i].DrawCloak(player, playerIndex);
                 }
             }
         }
@@ -1690,7 +1690,7 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.ep(player, ref Start, ref Direction, weap, distance);
+            SpecialEvents.RayCast(player, ref Start, ref Direction, weap, distance);
 
             // The sphere test only runs while the reload timer is negative. ShipFireUpdate sets it
             // to -1 on normal waves, but Update then adds elapsed time to it.
@@ -1737,7 +1737,7 @@ public sealed class ZombieWaveController : AIBase
                 // hit test.
                 if (Vector3.Dot(m_TempVec3, Direction) > 0.707f)
                 {
-                    int num = m_Thread[index].__na43b216e1a9d2bf9c4aeabfe(player, ref Start, ref Direction, gGetProj);
+                    int num = m_Thread[index].ShotDamage(player, ref Start, ref Direction, gGetProj);
                     if (num > 0)
                     {
                         // Every candidate is ranked by ZombieCharacter.SpawnPosition, a shared
@@ -1814,7 +1814,7 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.ep(playerIndex, ref detonatePos);
+            SpecialEvents.GrenadeExplode(playerIndex, ref detonatePos);
         }
 
         if (!IsBossWave)
@@ -1879,7 +1879,7 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.ep(playerIndex, ref swordPos, ref swordDir);
+            SpecialEvents.PlayerAttackSword(playerIndex, ref swordPos, ref swordDir);
         }
 
         bool retVal = false;
@@ -1988,7 +1988,7 @@ public sealed class ZombieWaveController : AIBase
     //AIPlayerDeath
     public override void OwnerPlayerDeath(PlayerBase player)
     {
-        SpecialEvents.ep(player);
+        SpecialEvents.PlayerDeath(player);
 
         // Game over only fires when lives are exactly 0. ResetWave runs first, and the 5-second
         // timer set after it is what lets the menu change two seconds later.
@@ -2116,7 +2116,7 @@ public sealed class ZombieWaveController : AIBase
             return Matrix.CreateLookAt(AIBase.camOverridePos, Mothership.shipPosition, Vector3.UnitY);
         }
 
-        if (SpecialEvents.eq() && Mothership.phaseTimer > 1f)
+        if (SpecialEvents.CanFollowShip() && Mothership.phaseTimer > 1f)
         {
             Vector3 ghost;
 
@@ -2129,7 +2129,7 @@ public sealed class ZombieWaveController : AIBase
                     ghost = ghost * -1;
                 }
 
-                SpecialEvents.ep(ghost, player, playerIndex);
+                SpecialEvents.TurnPlayerTo(ghost, player, playerIndex);
             }
 
             Vector3 dragPostion = Mothership.shipPosition;

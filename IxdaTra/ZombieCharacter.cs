@@ -8,8 +8,6 @@ namespace IxdaTra
     /// A bot of the waves: it thinks through the AI states, is drawn as one of three soldier
     /// models with its animation, falls limp when killed and fades away. In the cover waves
     /// (ShowDebug) a bot hidden in cover cloaks itself (foutValue rises), so bullets pass it by.
-    /// Some members are called under short names: gs (update and draw), gu (draw its gun), gt
-    /// (draw its cloak) and the hit test.
     /// </summary>
     public sealed class ZombieCharacter : BaseData
     {
@@ -135,7 +133,7 @@ namespace IxdaTra
         /// A living bot runs its AI state on the updates it thinks in; a dead one lies limp and
         /// fades, leaving the level once faded. The cloak follows the bot in and out of cover.
         /// </summary>
-        public void gs(float gameTime, int playerIndex, bool think)
+        public void Update(float gameTime, int playerIndex, bool think)
         {
             if (Health > 0.0f)
             {
@@ -172,7 +170,7 @@ namespace IxdaTra
         /// piercing weapons, or 0 for a miss; SpawnPosition gets where it struck. A body hit
         /// makes the bot flinch.
         /// </summary>
-        public int __na43b216e1a9d2bf9c4aeabfe(int player, ref Vector3 start, ref Vector3 direction, float proj)
+        public int ShotDamage(int player, ref Vector3 start, ref Vector3 direction, float proj)
         {
             Ray ray = new Ray(start, direction);
             float? head = ray.Intersects(new BoundingSphere(Position + new Vector3(0, 160, 0), 18.0f));
@@ -197,7 +195,7 @@ namespace IxdaTra
         /// <summary>
         /// Sets up the shared effect of one of the three models for a group of bots.
         /// </summary>
-        public void Draw(PlayerBase viewer, int id, int modelIndex)
+        public void SetupModelEffect(PlayerBase viewer, int id, int modelIndex)
         {
             SkinnedInstanceEffectParams parameters = effectParams[modelIndex];
             parameters.SetConstants();
@@ -232,32 +230,17 @@ namespace IxdaTra
         /// <summary>
         /// Draws the limp body lying where the bot fell, fading as it goes.
         /// </summary>
-        public void DrawFlare(int id, PlayerBase viewer)
+        public void DrawRagdoll(int id, PlayerBase viewer)
         {
-            Draw(viewer, id, ModelIndex);
+            SetupModelEffect(viewer, id, ModelIndex);
             Matrix world = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateWorld(Position, Direction, Vector3.Up);
             DrawModel(id, world);
-        }
-
-        public void gs(PlayerBase viewer, int id, int modelIndex)
-        {
-            Draw(viewer, id, modelIndex);
-        }
-
-        public void gs(PlayerBase viewer, int id)
-        {
-            Draw(viewer, id);
-        }
-
-        public void gs(int id, PlayerBase viewer)
-        {
-            DrawFlare(id, viewer);
         }
 
         /// <summary>
         /// Draws the gun in the bot's hands.
         /// </summary>
-        public void gu(PlayerBase viewer, int id)
+        public void DrawWeapon(PlayerBase viewer, int id)
         {
             Matrix hand = Matrix.CreateWorld(Position + new Vector3(0, 120, 0) + Direction * 30.0f, Direction, Vector3.Up);
             Weapon.WeaponMatrix[id] = hand;
@@ -270,11 +253,11 @@ namespace IxdaTra
         /// <summary>
         /// Draws the shimmer of a cloaked bot into the distortion pass.
         /// </summary>
-        public void gt(PlayerBase viewer, int id)
+        public void DrawCloak(PlayerBase viewer, int id)
         {
             if (foutValue > 0.1f)
             {
-                Draw(viewer, id, ModelIndex);
+                SetupModelEffect(viewer, id, ModelIndex);
                 Draw(viewer, id);
             }
         }

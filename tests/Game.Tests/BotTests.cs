@@ -54,7 +54,7 @@ public sealed class BotTests
     private static void Tick(ZombieCharacter bot)
     {
         dtStatNavMesh.MaxRoutesThisUpdate = 8;
-        bot.gs(EndGameEngine.fFIXED_TIME_STEP, 0, true);
+        bot.Update(EndGameEngine.fFIXED_TIME_STEP, 0, true);
         CoverPoints.Update(step);
     }
 

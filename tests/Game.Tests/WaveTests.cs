@@ -169,12 +169,12 @@ public sealed class WaveTests
             Vector3 head = new Vector3(0, 160, 0);
             Vector3 body = new Vector3(0, 100, 0);
             Vector3 forward = Vector3.UnitZ;
-            Assert.Equal(200, bot.__na43b216e1a9d2bf9c4aeabfe(0, ref head, ref forward, 2.0f));
+            Assert.Equal(200, bot.ShotDamage(0, ref head, ref forward, 2.0f));
             Assert.Equal(WeaponAnim.Walk, bot.CurrentAnimation);
-            Assert.Equal(35, bot.__na43b216e1a9d2bf9c4aeabfe(0, ref body, ref forward, 1.0f));
+            Assert.Equal(35, bot.ShotDamage(0, ref body, ref forward, 1.0f));
             Assert.Equal(WeaponAnim.Sentry, bot.CurrentAnimation);
             Vector3 miss = new Vector3(0, 300, 0);
-            Assert.Equal(0, bot.__na43b216e1a9d2bf9c4aeabfe(0, ref miss, ref forward, 1.0f));
+            Assert.Equal(0, bot.ShotDamage(0, ref miss, ref forward, 1.0f));
             bot.Reset();
         });
     }
@@ -196,7 +196,7 @@ public sealed class WaveTests
             Assert.Equal(0, bot.Health);
             for (int i = 0; i < 200; i++)
             {
-                bot.gs(EndGameEngine.fFIXED_TIME_STEP, 0, i % 2 == 0);
+                bot.Update(EndGameEngine.fFIXED_TIME_STEP, 0, i % 2 == 0);
             }
             Assert.False(bot.RagdollController.IsValid || bot.RagdollController.SetRagdoll);
             Assert.False(bot.SlotFlags[0]);
