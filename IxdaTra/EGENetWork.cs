@@ -28,7 +28,7 @@ namespace IxdaTra
         /// <summary>
         /// The IPv4 address this machine is reached on, as a number; 0 when it has none.
         /// </summary>
-        private static ulong x()
+        private static ulong LookupLocalAddress()
         {
             IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
             for (int i = 0; i < addresses.Length; i++)
