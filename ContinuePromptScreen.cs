@@ -22,12 +22,12 @@ public sealed class ContinuePromptScreen : GameMenuScreenCls
     public ContinuePromptScreen()
     {
         base.EnableXButton = false;
-        pdbImages[0] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye0"));
-        pdbImages[1] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye1"));
-        pdbImages[2] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye2"));
-        pdbImages[3] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye3"));
-        pdbImages[4] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye4"));
-        pdbImages[5] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + (String)("Screens\\Punderbye5"));
+        pdbImages[0] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye0");
+        pdbImages[1] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye1");
+        pdbImages[2] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye2");
+        pdbImages[3] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye3");
+        pdbImages[4] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye4");
+        pdbImages[5] = EndGameEngine.GameAssetMgr.Load<Texture2D>(EndGameEngine.AssetsPath + "Screens\\Punderbye5");
     }
 
     public void ResetScreen()
@@ -75,12 +75,12 @@ public sealed class ContinuePromptScreen : GameMenuScreenCls
             }
 
 
-            Vector2 vector = Vector2.Zero;
-            int aCenter;
+            Vector2 textPosition = Vector2.Zero;
+            int aButtonX;
 
-            vector.X = (float)(EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.TitleSafeArea.Center.X);
-            vector.X = vector.X - ((float)(Menu.defaultFont.MeasureString("Press A to continue.").X) * 0.5f);
-            vector.Y = EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 42;
+            textPosition.X = (float)(EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.TitleSafeArea.Center.X);
+            textPosition.X = textPosition.X - (Menu.defaultFont.MeasureString("Press A to continue.").X * 0.5f);
+            textPosition.Y = EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 42;
 
             Menu.spriteBatch.Begin();
             // Premultiplied-style fade: at Timer 0.5 the picture tint is 127 on all channels, half
@@ -94,8 +94,8 @@ public sealed class ContinuePromptScreen : GameMenuScreenCls
 
             // Places the button icon just after the measured width of "Press ", over the "A" in
             // the centred text.
-            aCenter = (int)(vector.X + ((float)(Menu.defaultFont.MeasureString("Press ").X)));
-            Menu.spriteBatch.Draw(Menu.aButton, new Rectangle(aCenter, (int)(vector.Y - 2), 28, 28), ShadowColor);
+            aButtonX = (int)(textPosition.X + Menu.defaultFont.MeasureString("Press ").X);
+            Menu.spriteBatch.Draw(Menu.aButton, new Rectangle(aButtonX, (int)(textPosition.Y - 2), 28, 28), ShadowColor);
 
 
             ShadowColor.R = (byte)(92f * Timer);
@@ -104,13 +104,13 @@ public sealed class ContinuePromptScreen : GameMenuScreenCls
             ShadowColor.A = (byte)(255f * Timer);
             // Dark drop shadow offset by 2 pixels, drawn before the light text so the text sits on
             // top.
-            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press A to continue.", vector + new Vector2(2, 2), ShadowColor);
+            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press A to continue.", textPosition + new Vector2(2, 2), ShadowColor);
 
             DiffuseColor.R = (byte)(218f * Timer);
             DiffuseColor.G = (byte)(184f * Timer);
             DiffuseColor.B = (byte)(139f * Timer);
             DiffuseColor.A = (byte)(255f * Timer);
-            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press A to continue.", vector, DiffuseColor);
+            Menu.spriteBatch.DrawString(Menu.defaultFont, "Press A to continue.", textPosition, DiffuseColor);
 
 
 

@@ -56,8 +56,8 @@ public sealed class MainGame : EndGameEngine
         AudioEng.Update();
 
         //-- setup our main menu
-        menuMgr.AddMenu((Menu)new MainMenu(GameMenus.START_MENU));
-        menuMgr.AddMenu((Menu)new OtherGamesMenu(GameMenus.OTHER_GAMES_MENU));
+        menuMgr.AddMenu(new MainMenu(GameMenus.START_MENU));
+        menuMgr.AddMenu(new OtherGamesMenu(GameMenus.OTHER_GAMES_MENU));
         // The level manager is created here but not added to the menu manager; Update and Draw
         // drive it directly.
         LevelMgr = new OutsideLevelMenu(GameMenus.LEVEL_BASE_LOAD);
@@ -114,7 +114,7 @@ public sealed class MainGame : EndGameEngine
         }
         // Input is polled here only while no level update thread is running, so the two never poll
         // input together.
-        if (IsWaitingForUserControllerSelecting() && false == LevelBaseMenu.UpdateThreadRunning)
+        if (IsControllerSetUp() && false == LevelBaseMenu.UpdateThreadRunning)
         {
             LevelBaseMenu.InputUpdate.BeginUpdate(time);
             StartMenu.StartControllerSelected = true;
@@ -213,13 +213,13 @@ public sealed class MainGame : EndGameEngine
                     // for the video does not leak into later drawing.
                     Viewport save = GraphicsDevice.Viewport;
 
-                    Viewport tempv = GraphicsDevice.Viewport;
-                    tempv.X = 0;
-                    tempv.Y = 0;
-                    tempv.Width = GameSettings.RenderTargetSizeX;
-                    tempv.Height = GameSettings.RenderTargetSizeY;
+                    Viewport videoViewport = GraphicsDevice.Viewport;
+                    videoViewport.X = 0;
+                    videoViewport.Y = 0;
+                    videoViewport.Width = GameSettings.RenderTargetSizeX;
+                    videoViewport.Height = GameSettings.RenderTargetSizeY;
 
-                    GraphicsDevice.Viewport = tempv;
+                    GraphicsDevice.Viewport = videoViewport;
                     Menu.spriteBatch.Begin();       
                     Menu.spriteBatch.Draw(videoTexture, LogoVideoDstRectangle, LogoVideoSrcRectangle, Color.White);
                     Menu.spriteBatch.End();
@@ -260,7 +260,7 @@ public sealed class MainGame : EndGameEngine
     /// Returns true only after a controller is chosen, sign-in has ended and storage selection has
     /// been requested.
     /// </summary>
-    private bool IsWaitingForUserControllerSelecting()
+    private bool IsControllerSetUp()
     {
         // Wait until the player has selected a controller
         // before we continue updating the menu etc.

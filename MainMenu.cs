@@ -24,8 +24,8 @@ public sealed class MainMenu : Menu
     public static bool IsPlayConfirmed = false;
     public static bool IsExitPending = false;
 
-    public MainMenu(GameMenus g)
-        : base(g)
+    public MainMenu(GameMenus type)
+        : base(type)
     {
 
     }
@@ -84,11 +84,11 @@ public sealed class MainMenu : Menu
     {
     }
 
-    public override void MakeActive(MenuMgr previous)
+    public override void MakeActive(MenuMgr manager)
     {
         // The flag is set before base.MakeActive so the base class sees it during activation.
         Menu.HackSetViewPort = true;
-        base.MakeActive(previous);
+        base.MakeActive(manager);
 
         // The leaderboard file is saved back only when it was read successfully.
         if (Storage.ReadMyLeaderboardFile(Storage.MyLeaderboardName))
@@ -112,27 +112,27 @@ public sealed class MainMenu : Menu
         textColor.G = 175;
         textColor.B = 46;
         MenuEntry.MenuColor = textColor;
-        Vector2 temp = Vector2.Zero;
+        Vector2 position = Vector2.Zero;
         
-        temp.X = titleSafeArea.X + titleSafeArea.Width / 2;
+        position.X = titleSafeArea.X + titleSafeArea.Width / 2;
         // The first entry is placed six text rows (0.9 of the height of "L" each) above the bottom
         // of the title safe area, leaving room for the three entries below it.
-        temp.Y = (titleSafeArea.Y + titleSafeArea.Height) - (defaultFont.MeasureString("L").Y * 0.9f) * 6;
+        position.Y = (titleSafeArea.Y + titleSafeArea.Height) - (defaultFont.MeasureString("L").Y * 0.9f) * 6;
         menuEntryList.Add(
-            this.campaignMenuEntry.Set("Campaign", MenuTextJustify.Center, temp, campaignMenuEntryOnClick, EndGameEngine.GameAssetMgr));
+            this.campaignMenuEntry.Set("Campaign", MenuTextJustify.Center, position, campaignMenuEntryOnClick, EndGameEngine.GameAssetMgr));
         // Campaign starts as the selected entry; the others are cleared so only one is
         // highlighted.
         this.campaignMenuEntry.isSelected = true;
-        temp.Y += campaignMenuEntry.textHeight;
+        position.Y += campaignMenuEntry.textHeight;
 
-        menuEntryList.Add(this.trainingMenuEntry.Set("Training", MenuTextJustify.Center, temp, trainingMenuEntryOnClick, EndGameEngine.GameAssetMgr));
+        menuEntryList.Add(this.trainingMenuEntry.Set("Training", MenuTextJustify.Center, position, trainingMenuEntryOnClick, EndGameEngine.GameAssetMgr));
         this.trainingMenuEntry.isSelected = false;
-        temp.Y += trainingMenuEntry.textHeight;
+        position.Y += trainingMenuEntry.textHeight;
 
         menuEntryList.Add(
-            this.exitMenuEntry.Set("Exit", MenuTextJustify.Center, temp, exitMenuEntryOnClick, EndGameEngine.GameAssetMgr));
+            this.exitMenuEntry.Set("Exit", MenuTextJustify.Center, position, exitMenuEntryOnClick, EndGameEngine.GameAssetMgr));
         this.exitMenuEntry.isSelected = false;
-        temp.Y += exitMenuEntry.textHeight;
+        position.Y += exitMenuEntry.textHeight;
     }
 
     /// <summary>

@@ -14,14 +14,14 @@ public sealed class MultiplayerMenu : Menu
     /// Static so the invite handler is subscribed once per process, not on every activation of this
     /// menu.
     /// </summary>
-    private static bool FirstTimeRun ;
+    private static bool IsInviteHandlerAdded ;
 
     private MenuEntry MenuItemPlay = new MenuEntry();
-    private MenuEntry MenuItemOption = new MenuEntry();
-    private MenuEntry MenuItemQuit = new MenuEntry();
+    private MenuEntry MenuItemMatch = new MenuEntry();
+    private MenuEntry MenuItemBattle = new MenuEntry();
 
-    public MultiplayerMenu(GameMenus menu)
-        : base(menu)
+    public MultiplayerMenu(GameMenus type)
+        : base(type)
     {
     }
 
@@ -53,26 +53,26 @@ public sealed class MultiplayerMenu : Menu
         spriteBatch.Begin();
 
         // Title alpha follows the fade: transitionDelta 0.5 gives 255*0.5 = 127.
-        Color temp = Color.Black;
-        temp.A = (byte)(255*transitionDelta);
+        Color shadowColor = Color.Black;
+        shadowColor.A = (byte)(255*transitionDelta);
 
         // All four channels scale together, so this colour fades from black to light grey as
         // transitionDelta goes 0 to 1.
-        Color temp2 = Color.Black;
-        temp2.R = (byte)(220 * transitionDelta);
-        temp2.G = (byte)(220 * transitionDelta);
-        temp2.B = (byte)(220 * transitionDelta);
-        temp2.A = (byte)(220 * transitionDelta);
+        Color textColor = Color.Black;
+        textColor.R = (byte)(220 * transitionDelta);
+        textColor.G = (byte)(220 * transitionDelta);
+        textColor.B = (byte)(220 * transitionDelta);
+        textColor.A = (byte)(220 * transitionDelta);
 
         Vector2 titlePosition = new Vector2(520, EndGameEngine.DefualtViewport.TitleSafeArea.Top + 32);
-        spriteBatch.DrawString(Menu.defaultFont, ResourceStrings.LookupString(2105198359), titlePosition, temp, 0.0f,
+        spriteBatch.DrawString(Menu.defaultFont, ResourceStrings.LookupString(2105198359), titlePosition, shadowColor, 0.0f,
                         Vector2.Zero, 1.5f, SpriteEffects.None, 0);
 
         // The same title is redrawn 2 px up and left in the lighter colour over the black copy,
         // giving a drop shadow.
         titlePosition.X -= 2;
         titlePosition.Y -= 2;
-        spriteBatch.DrawString(Menu.defaultFont, ResourceStrings.LookupString(2105198359), titlePosition, temp2, 0.0f,
+        spriteBatch.DrawString(Menu.defaultFont, ResourceStrings.LookupString(2105198359), titlePosition, textColor, 0.0f,
                         Vector2.Zero, 1.5f, SpriteEffects.None, 0);
 
         spriteBatch.Draw(texGradientVertical, menuGradientRec, bgTextureColor);
@@ -81,39 +81,39 @@ public sealed class MultiplayerMenu : Menu
         spriteBatch.Draw(LevelBaseMenu.texBrown, new Rectangle(640, 200, 420, 340), bgTextureColor);
         titlePosition.X = 660;
         titlePosition.Y = 220;
-        string txt2 = ResourceStrings.LookupString(2105198374);
-        spriteBatch.DrawString(Menu.defaultFont, txt2, titlePosition, temp2, 0.0f,
+        string infoText = ResourceStrings.LookupString(2105198374);
+        spriteBatch.DrawString(Menu.defaultFont, infoText, titlePosition, textColor, 0.0f,
                         Vector2.Zero, 1.2f, SpriteEffects.None, 0);
         titlePosition.Y = 280; 
         // SelectedEntry follows the order entries are added in InitalizeMenuEntries: 0 PlayMenu, 1
         // Match, 2 Battle.
         if (SelectedEntry == 0)
         {
-            txt2 = ResourceStrings.LookupString(2105198402);
-            txt2 += ResourceStrings.LookupString(2105198432);
-            txt2 += ResourceStrings.LookupString(2105198209);
-            txt2 += ResourceStrings.LookupString(2105198238);
-            txt2 += ResourceStrings.LookupString(2105198278);
-            txt2 += ResourceStrings.LookupString(2105198305);
-            txt2 += ResourceStrings.LookupString(2105198080);
+            infoText = ResourceStrings.LookupString(2105198402);
+            infoText += ResourceStrings.LookupString(2105198432);
+            infoText += ResourceStrings.LookupString(2105198209);
+            infoText += ResourceStrings.LookupString(2105198238);
+            infoText += ResourceStrings.LookupString(2105198278);
+            infoText += ResourceStrings.LookupString(2105198305);
+            infoText += ResourceStrings.LookupString(2105198080);
 
-            spriteBatch.DrawString(Menu.defaultFont, txt2, titlePosition, temp2, 0.0f,
+            spriteBatch.DrawString(Menu.defaultFont, infoText, titlePosition, textColor, 0.0f,
                                    Vector2.Zero, 0.8f, SpriteEffects.None, 0);
         }
         else if (SelectedEntry == 1)
         {           
-            txt2 = ResourceStrings.LookupString(2105198100);
-            txt2 += ResourceStrings.LookupString(2105198305);
-            txt2 += ResourceStrings.LookupString(2105198080);
-            spriteBatch.DrawString(Menu.defaultFont, txt2, titlePosition, temp2, 0.0f,
+            infoText = ResourceStrings.LookupString(2105198100);
+            infoText += ResourceStrings.LookupString(2105198305);
+            infoText += ResourceStrings.LookupString(2105198080);
+            spriteBatch.DrawString(Menu.defaultFont, infoText, titlePosition, textColor, 0.0f,
                                    Vector2.Zero, 0.8f, SpriteEffects.None, 0);
         }
         else if (SelectedEntry == 2)
         {
-             txt2 = ResourceStrings.LookupString(2105198146);
-             txt2 += ResourceStrings.LookupString(2105198100);
-             txt2 += ResourceStrings.LookupString(2105198168);
-             spriteBatch.DrawString(Menu.defaultFont, txt2, titlePosition, temp2, 0.0f,
+             infoText = ResourceStrings.LookupString(2105198146);
+             infoText += ResourceStrings.LookupString(2105198100);
+             infoText += ResourceStrings.LookupString(2105198168);
+             spriteBatch.DrawString(Menu.defaultFont, infoText, titlePosition, textColor, 0.0f,
                                    Vector2.Zero, 0.8f, SpriteEffects.None, 0);
          }
 
@@ -121,12 +121,12 @@ public sealed class MultiplayerMenu : Menu
         base.Draw();
     }
 
-    public override void MakeActive(MenuMgr menu)
+    public override void MakeActive(MenuMgr manager)
     {
 
         // The session is disposed before players and network state are reset below, so nothing
         // live refers to the cleared players.
-        base.MakeActive(menu);
+        base.MakeActive(manager);
 
         // Stop network sessions, if any.
          EGENetWork.DisposeSession();
@@ -144,9 +144,9 @@ public sealed class MultiplayerMenu : Menu
 
         EGENetWork.ResetNetwork();
 
-        if (!FirstTimeRun)
+        if (!IsInviteHandlerAdded)
         {
-            FirstTimeRun = true;
+            IsInviteHandlerAdded = true;
             // Accepted invites can arrive while any menu is up, so the handler stays attached
             // after this menu closes.
             NetworkSession.InviteAccepted += EGENetWork.InviteAcceptedEventHandler;
@@ -169,15 +169,15 @@ public sealed class MultiplayerMenu : Menu
         MenuItemPlay.isSelected = false;
 
         position.Y = position.Y + MenuItemPlay.textHeight;
-        menuEntryList.Add(MenuItemOption.Set(ResourceStrings.LookupString(2105197972),MenuTextJustify.Left, position, EventMenuItemMatch, EndGameEngine.GameAssetMgr));
+        menuEntryList.Add(MenuItemMatch.Set(ResourceStrings.LookupString(2105197972),MenuTextJustify.Left, position, EventMenuItemMatch, EndGameEngine.GameAssetMgr));
         // The middle entry starts highlighted.
-        MenuItemOption.isSelected = true;
+        MenuItemMatch.isSelected = true;
 
-        position.Y = position.Y + MenuItemOption.textHeight;
-        menuEntryList.Add(MenuItemQuit.Set(ResourceStrings.LookupString(2105197972),MenuTextJustify.Left, position, EventMenuItemBattle, EndGameEngine.GameAssetMgr));
-        MenuItemQuit.isSelected = false;
+        position.Y = position.Y + MenuItemMatch.textHeight;
+        menuEntryList.Add(MenuItemBattle.Set(ResourceStrings.LookupString(2105197972),MenuTextJustify.Left, position, EventMenuItemBattle, EndGameEngine.GameAssetMgr));
+        MenuItemBattle.isSelected = false;
         
-        position.Y = position.Y + MenuItemQuit.textHeight;
+        position.Y = position.Y + MenuItemBattle.textHeight;
     }
 
     void EventMenuItemPlayMenu(object sender, MenuEntry e)

@@ -25,9 +25,9 @@ public sealed class OnlineLobbyMenu : Menu
     /// <summary>
     /// BaseClass Constructor
     /// </summary>
-    /// <param name="enter"></param>
+    /// <param name="type"></param>
     /// --------------------------------------------------------------------------------------------
-    public OnlineLobbyMenu(GameMenus enter) : base(enter)
+    public OnlineLobbyMenu(GameMenus type) : base(type)
     {
         
     }
@@ -41,9 +41,9 @@ public sealed class OnlineLobbyMenu : Menu
         base.LoadContent();
         ReloadMenuText();
 
-        agOverLay.Reset();
+        sessionList.Reset();
         // Choosing a session from the list calls OnFindJoined.
-        agOverLay.AddSessionChosenHandler(new EventHandler<SessionEventArgs>(OnFindJoined));
+        sessionList.AddSessionChosenHandler(new EventHandler<SessionEventArgs>(OnFindJoined));
     }
     /// --------------------------------------------------------------------------------------------
     /// <summary>
@@ -75,7 +75,7 @@ public sealed class OnlineLobbyMenu : Menu
                 else
                 {
                     LevelBaseMenu.InputUpdate.menuInput = MenuInput.NONE;
-                    agOverLay.IsListActive = false;
+                    sessionList.IsListActive = false;
                     // After a network error, back goes to the start menu and clears the error;
                     // otherwise to the main menu.
                     if (EGENetWork.IsNetworkError())
@@ -101,7 +101,7 @@ public sealed class OnlineLobbyMenu : Menu
         }
 
         //we need input for menu bg to fade back in
-        if (agOverLay.Update(elapsedTimeSec) == false)
+        if (sessionList.Update(elapsedTimeSec) == false)
         {
             HandleInput();
         }
@@ -116,26 +116,26 @@ public sealed class OnlineLobbyMenu : Menu
         DrawButtonControl(EndGameEngine.GraphicMgr.GraphicsDevice.Viewport, true, true, false);
         spriteBatch.End();
 
-        agOverLay.TextColor = QuickPlay.diffuse;
-        agOverLay.ShadowColor = QuickPlay.shadow;
-        agOverLay.RowColor = bgTextureColor;
-        agOverLay.Draw();
+        sessionList.TextColor = QuickPlay.diffuse;
+        sessionList.ShadowColor = QuickPlay.shadow;
+        sessionList.RowColor = bgTextureColor;
+        sessionList.Draw();
 
         int max = (menuListCountOverride > 0) ? menuListCountOverride : menuEntryList.Count;
         for (int i = 0; i < max; i++)
         {
             // Entries draw as selectable only while the session list is hidden.
-            menuEntryList[i].Draw(!agOverLay.IsListActive);
+            menuEntryList[i].Draw(!sessionList.IsListActive);
         }
     }
 
-    public override void MakeActive(MenuMgr whichMgr)
+    public override void MakeActive(MenuMgr manager)
     {
-        base.MakeActive(whichMgr);
+        base.MakeActive(manager);
 
         //Turn off Overlay
-        agOverLay.IsListActive = false;
-        agOverLay.Reset();
+        sessionList.IsListActive = false;
+        sessionList.Reset();
 
         //make sure we close out anything open
         EGENetWork.ResetNetworkTimers();
@@ -245,7 +245,7 @@ public sealed class OnlineLobbyMenu : Menu
     {
         if (EGENetWork.MyNetworkState == NetworkState.HOST)
         {
-            agOverLay.Reset();
+            sessionList.Reset();
             EGENetWork.JoinMatch(e.SessionIndex);
         }
     }
@@ -271,7 +271,7 @@ public sealed class OnlineLobbyMenu : Menu
     /// </summary>
     public static float searchTimeout = 20.0f;
 
-    private SessionListMenu agOverLay = new SessionListMenu();
+    private SessionListMenu sessionList = new SessionListMenu();
 
     #endregion
 }

@@ -13,13 +13,13 @@ public sealed class SessionEventArgs : EventArgs
 }
 
 /// <summary>
-/// Scrolling list of up to 11 visible network sessions; localSessionIndex is the top row and player
+/// Scrolling list of up to 11 visible network sessions; localSessionIndex is the top row and selectedRow
 /// is the highlighted row.
 /// </summary>
 public sealed class SessionListMenu
 {
     private float cursor = 0.0f;
-    private int player = 0;
+    private int selectedRow = 0;
     private int localSessionIndex = 0;
     private EventHandler<SessionEventArgs> SessionDelegate;
     public bool IsListActive = false;
@@ -42,22 +42,22 @@ public sealed class SessionListMenu
         }
     }
 
-    public void AddSessionChosenHandler(EventHandler<SessionEventArgs> cd)
+    public void AddSessionChosenHandler(EventHandler<SessionEventArgs> handler)
     {
         // Delegate.Combine allows several handlers; Remove of one not added leaves the list
         // unchanged.
-        SessionDelegate = (EventHandler<SessionEventArgs>)System.Delegate.Combine(SessionDelegate, cd);
+        SessionDelegate = (EventHandler<SessionEventArgs>)System.Delegate.Combine(SessionDelegate, handler);
     }
 
-    public void RemoveSessionChosenHandler(EventHandler<SessionEventArgs> cd)
+    public void RemoveSessionChosenHandler(EventHandler<SessionEventArgs> handler)
     {
-        SessionDelegate = (EventHandler<SessionEventArgs>)System.Delegate.Remove(SessionDelegate, cd);
+        SessionDelegate = (EventHandler<SessionEventArgs>)System.Delegate.Remove(SessionDelegate, handler);
     }
 
     public void Reset()
     {
         localSessionIndex = 0;
-        player = 0;
+        selectedRow = 0;
         IsListActive = false;
     }
 
@@ -87,19 +87,19 @@ public sealed class SessionListMenu
         {
             // Sessions may have gone since the last update; the window and highlight are kept on
             // the list.
-            if (localSessionIndex + player >= sessions)
+            if (localSessionIndex + selectedRow >= sessions)
             {
                 localSessionIndex = Math.Max(0, sessions - 11);
-                player = Math.Max(0, sessions - 1 - localSessionIndex);
+                selectedRow = Math.Max(0, sessions - 1 - localSessionIndex);
             }
 
             if (LevelBaseMenu.InputUpdate.menuInput == MenuInput.UP)
             {
                 // Moving above the top row scrolls the window up, stopping at index 0.
-                player--;
-                if (player < 0)
+                selectedRow--;
+                if (selectedRow < 0)
                 {
-                    player = 0;
+                    selectedRow = 0;
                     localSessionIndex--;
                     if (localSessionIndex < 0)
                         localSessionIndex = 0;
@@ -107,19 +107,19 @@ public sealed class SessionListMenu
             }
             else if (LevelBaseMenu.InputUpdate.menuInput == MenuInput.DOWN)
             {
-                player++;
+                selectedRow++;
                 // Moving below row 10 scrolls down, but not past the last session.
-                if (player >= 11)
+                if (selectedRow >= 11)
                 {
-                    player = 10;
+                    selectedRow = 10;
                     localSessionIndex++;
-                    if (localSessionIndex + player >= sessions)
+                    if (localSessionIndex + selectedRow >= sessions)
                         localSessionIndex--;
                 }
 
                 // With fewer than 11 sessions the highlight stays on the last one.
-                if (player >= sessions)
-                    player = sessions - 1;
+                if (selectedRow >= sessions)
+                    selectedRow = sessions - 1;
             }
 
             if (SessionDelegate != null)
@@ -128,23 +128,23 @@ public sealed class SessionListMenu
                 {
                     SessionEventArgs hargs = new SessionEventArgs();
                     // The chosen index is the absolute session index, window top plus row.
-                    hargs.SessionIndex = localSessionIndex + player;
+                    hargs.SessionIndex = localSessionIndex + selectedRow;
                     SessionDelegate(this, hargs);
                 }
             }
         }
         
-        int temp = localSessionIndex;
+        int sessionIndex = localSessionIndex;
         for (int index = 0; index < 11; index++)
         {
-            if (temp < sessions)
+            if (sessionIndex < sessions)
             {
                 localSession[index].IsValid = true;
-                localSession[index].Name = EGENetWork.MyAvailableSessions[temp].gamerTag;
-                localSession[index].Path = EGENetWork.MyAvailableSessions[temp].numPlayers;
-                localSession[index].Hash = EGENetWork.MyAvailableSessions[temp].quality;
+                localSession[index].Name = EGENetWork.MyAvailableSessions[sessionIndex].gamerTag;
+                localSession[index].Path = EGENetWork.MyAvailableSessions[sessionIndex].numPlayers;
+                localSession[index].Hash = EGENetWork.MyAvailableSessions[sessionIndex].quality;
             }
-            temp++;
+            sessionIndex++;
         }
         return IsListActive;
     }
@@ -173,9 +173,8 @@ public sealed class SessionListMenu
         {
             scale = 1.0f;
             // The active list shows its header in light grey at full scale.
-            byte temp = (byte)211;
             color.B = (byte)211;
-            color.R = color.G = (byte)temp;
+            color.R = color.G = (byte)211;
         }
 
         Menu.spriteBatch.DrawString(Menu.defaultFont, "Game Status", pos, ShadowColor, 0.0f, new Vector2(-2, -2), scale, SpriteEffects.None, 0);
@@ -188,9 +187,8 @@ public sealed class SessionListMenu
             {
                 scanTemp += ".";
             }
-            byte temp = (byte)211;
             color.B = (byte)211;
-            color.R = color.G = (byte)temp;
+            color.R = color.G = (byte)211;
             color.A = TextColor.A;
             Menu.spriteBatch.DrawString(Menu.defaultFont, scanTemp, pos, ShadowColor, 0.0f, new Vector2(-180, -2), scale, SpriteEffects.None, 0);
             Menu.spriteBatch.DrawString(Menu.defaultFont, scanTemp, pos, color, 0.0f, new Vector2(-178, 0), scale, SpriteEffects.None, 0);
@@ -199,10 +197,10 @@ public sealed class SessionListMenu
         rect.Y += (height + 2);
         pos.Y += (height + 2);
 
-        Vector2 player = Vector2.Zero;
+        Vector2 gamerTagOffset = Vector2.Zero;
         // Columns sit at offsets 0, 210 and 290 for gamer tag, player count and quality.
-        Vector2 players = new Vector2(210, 0);
-        Vector2 quality = new Vector2(290, 0);
+        Vector2 playerCountOffset = new Vector2(210, 0);
+        Vector2 qualityOffset = new Vector2(290, 0);
 
         for (int index = 0; index < 11; index++)
         {
@@ -210,7 +208,7 @@ public sealed class SessionListMenu
             rectColor = RowColor;
             color = TextColor;
 
-            if (IsListActive && this.player == index)
+            if (IsListActive && this.selectedRow == index)
             {
                 tempScale = 0.75f;
                 rectColor.R = 0;
@@ -220,9 +218,9 @@ public sealed class SessionListMenu
             }
 
             Menu.spriteBatch.Draw(LevelBaseMenu.texBrown, rect, rectColor);
-            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Name, pos + player, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
-            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Path, pos + players, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
-            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Hash, pos + quality, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
+            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Name, pos + gamerTagOffset, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
+            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Path, pos + playerCountOffset, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
+            Menu.spriteBatch.DrawString(Menu.defaultFont, localSession[index].Hash, pos + qualityOffset, color, 0.0f, Vector2.Zero, tempScale, SpriteEffects.None, 0);
 
             rect.Y += (height + 2);
             pos.Y += (height + 2);

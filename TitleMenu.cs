@@ -100,9 +100,9 @@ public sealed class TitleMenu : Menu
        
     }
 
-    public override void MakeActive(MenuMgr menu)
+    public override void MakeActive(MenuMgr manager)
     {
-        base.MakeActive(menu);
+        base.MakeActive(manager);
     
         BackMenuDelegate += EventBackPlayMenu;
     }
