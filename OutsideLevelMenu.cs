@@ -87,7 +87,7 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         PostEffectsClass.Initialize(9);
 
         // unlock all weapons for every valid player
-        for (int weapon = 0; weapon < 39; weapon++)
+        for (int weapon = 0; weapon < (int)WeaponType.NumOf; weapon++)
         {
             // Players always holds four slots, and only slots flagged IsValid are touched, so
             // empty controller slots keep their own lock state.
@@ -95,8 +95,7 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
             {
                 if (Players[ip].IsValid)
                 {
-                    // Every slot from 0 to 38 is forced to always unlocked for this mode, so
-                    // WeaponsLock must hold at least 39 entries for each valid player.
+                    // Every weapon slot is forced to always unlocked for this mode.
                     Players[ip].WeaponLocks.WeaponsLock[weapon].eUnlockWith = UnlockWithType.AlwaysUnlocked;
                     Players[ip].WeaponLocks.WeaponsLock[weapon].eMatchMode = NetGameMode.FireFight;
                     // An UnlockedAt of -1 marks the lock as having no level requirement, since
@@ -385,9 +384,9 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
 
             // setup queue
             DataQueueStatus[DataQueueRender] = 0;
-            int t = DataQueueRender + 1;
-            if (t >= 2) { t = 0; }
-            DataQueueRender = t;
+            int next = DataQueueRender + 1;
+            if (next >= 2) { next = 0; }
+            DataQueueRender = next;
         }
         else
         {
@@ -430,9 +429,9 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         graphicsDevice.SetRenderTargets(RenderTargetBindings);
         graphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
 
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
+        materialParams.matWorld.SetValue(Matrix.Identity);
 
         // setup lights
         Vector3 sunPos = Vector3.Zero;
@@ -440,12 +439,12 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         sunPos.Y = LevelOutside.SunPosition.Y;
         sunPos.Z = LevelOutside.SunPosition.Z;
 
-        Vector4 why = new Vector4(1, 1, 1, 1);
-        Vector4 why2 = new Vector4(0.35f, 0.35f, 0.4f, 1);
+        Vector4 lightColor = new Vector4(1, 1, 1, 1);
+        Vector4 ambientColor = new Vector4(0.35f, 0.35f, 0.4f, 1);
 
-        a.vecLightPosition.SetValue(sunPos);
-        a.vecLightColor.SetValue(why);
-        a.vecAmbientLightColor.SetValue(why2);
+        materialParams.vecLightPosition.SetValue(sunPos);
+        materialParams.vecLightColor.SetValue(lightColor);
+        materialParams.vecAmbientLightColor.SetValue(ambientColor);
 
         for (int ip = 0; ip < 4; ip++)
         {
@@ -511,12 +510,12 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
                             Players[ip].mDataQueue[queue].view));
 
                     // Retrieve frustum corner
-                    Vector3[] FrustumCorners = Players[ip].bFrustum[queue].GetCorners();
+                    Vector3[] corners = Players[ip].bFrustum[queue].GetCorners();
                     // Corners 4 to 7 of the BoundingFrustum are the far-plane corners. Subtracting
                     // the eye gives the rays the shader scales by depth to rebuild positions.
                     for (int ipl = 0; ipl < 4; ipl++)
                     {
-                        frustumCorners[ipl] = FrustumCorners[ipl + 4] - viewSpaceEyePosition;
+                        frustumCorners[ipl] = corners[ipl + 4] - viewSpaceEyePosition;
                     }
 
                     vecEyePosition.SetValue(viewSpaceEyePosition);
@@ -642,9 +641,9 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         graphicsDevice.SetRenderTargets(null);
         graphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
 
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
+        materialParams.matWorld.SetValue(Matrix.Identity);
 
         // setup lights
         Vector3 sunPos = Vector3.Zero;
@@ -652,12 +651,12 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         sunPos.Y = LevelOutside.SunPosition.Y;
         sunPos.Z = LevelOutside.SunPosition.Z;
 
-        Vector4 why = new Vector4(1, 1, 1, 1);
-        Vector4 why2 = new Vector4(0.35f, 0.35f, 0.4f, 1);
+        Vector4 lightColor = new Vector4(1, 1, 1, 1);
+        Vector4 ambientColor = new Vector4(0.35f, 0.35f, 0.4f, 1);
 
-        a.vecLightPosition.SetValue(sunPos);
-        a.vecLightColor.SetValue(why);
-        a.vecAmbientLightColor.SetValue(why2);
+        materialParams.vecLightPosition.SetValue(sunPos);
+        materialParams.vecLightColor.SetValue(lightColor);
+        materialParams.vecAmbientLightColor.SetValue(ambientColor);
 
         LevelOutside.Draw(RenderPass.Pass7_Menu, Players[(int)EndGameEngine.controllingPlayer], 0, queue);
         PostMenuUI.Draw(queue, Players[(int)EndGameEngine.controllingPlayer]);
@@ -678,9 +677,9 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         graphicsDevice.SetRenderTargets(RenderTargetBindings);
         graphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
 
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
+        materialParams.matWorld.SetValue(Matrix.Identity);
 
         // setup lights
         Vector3 sunPos = Vector3.Zero;
@@ -688,21 +687,21 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         sunPos.Y = LevelOutside.SunPosition.Y;
         sunPos.Z = LevelOutside.SunPosition.Z;
 
-        Vector4 why = new Vector4(1, 1, 1, 1);
-        Vector4 why2 = new Vector4(0.35f, 0.35f, 0.4f, 1);
+        Vector4 lightColor = new Vector4(1, 1, 1, 1);
+        Vector4 ambientColor = new Vector4(0.35f, 0.35f, 0.4f, 1);
 
-        a.vecLightPosition.SetValue(sunPos);
-        a.vecLightColor.SetValue(why);
-        a.vecAmbientLightColor.SetValue(why2);
+        materialParams.vecLightPosition.SetValue(sunPos);
+        materialParams.vecLightColor.SetValue(lightColor);
+        materialParams.vecAmbientLightColor.SetValue(ambientColor);
 
         // local player for menu
         Players[(int)EndGameEngine.controllingPlayer].SetViewPortForPass(PlayerBase.RenderPass.Pass8_Level_Menu, queue);
 
 
-        a.matWorld.SetValue(Matrix.Identity);
-        a.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view);
-        a.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
-        a.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
+        materialParams.matWorld.SetValue(Matrix.Identity);
+        materialParams.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view);
+        materialParams.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
+        materialParams.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
 
         // set viewpoint to be a gbuffer size
         EndGameEngine.DefualtViewport.Width = EndGameEngine.GameSettings.GBufferSizeX;
@@ -732,10 +731,10 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
             viewSpaceEyePosition = Vector3.Transform(-Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view.Translation, Matrix.Transpose(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view));
 
             // Retrieve frustum corner
-            Vector3[] FrustumCorners = Players[(int)EndGameEngine.controllingPlayer].bFrustum[queue].GetCorners();
+            Vector3[] corners = Players[(int)EndGameEngine.controllingPlayer].bFrustum[queue].GetCorners();
             for (int i = 0; i < 4; i++)
             {
-                frustumCorners[i] = FrustumCorners[i + 4] - viewSpaceEyePosition;
+                frustumCorners[i] = corners[i + 4] - viewSpaceEyePosition;
             }
 
             vecEyePosition.SetValue(viewSpaceEyePosition);
@@ -807,27 +806,25 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         // as far away.
         EndGameEngine.GraphicMgr.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, occluderOffset, 1.0f, 0);
 
-        int index = 0;
-
         // allow everything to draw
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
-        a.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view);
-        a.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
-        a.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
+        materialParams.matWorld.SetValue(Matrix.Identity);
+        materialParams.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view);
+        materialParams.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
+        materialParams.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].view * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].projection);
 
         // setup lights
         Vector3 sunPos = new Vector3(mDataQueue[queue].lightPos.X, mDataQueue[queue].lightPos.Y, mDataQueue[queue].lightPos.Z);
 
-        Vector4 why = new Vector4(1, 1, 1, 1);
-        Vector4 why2 = new Vector4(0.35f, 0.35f, 0.4f, 1);
+        Vector4 lightColor = new Vector4(1, 1, 1, 1);
+        Vector4 ambientColor = new Vector4(0.35f, 0.35f, 0.4f, 1);
 
-        a.vecLightPosition.SetValue(sunPos);
-        a.vecLightColor.SetValue(why);
-        a.vecAmbientLightColor.SetValue(why2);
+        materialParams.vecLightPosition.SetValue(sunPos);
+        materialParams.vecLightColor.SetValue(lightColor);
+        materialParams.vecAmbientLightColor.SetValue(ambientColor);
 
-        LevelOutside.Draw(RenderPass.Pass4_Depth, Players[(int)EndGameEngine.controllingPlayer], index, queue);
+        LevelOutside.Draw(RenderPass.Pass4_Depth, Players[(int)EndGameEngine.controllingPlayer], 0, queue);
 
         // Both branches draw the controlling player's weapon depth. FFA also draws player slot 1,
         // which assumes slot 1 holds a PlayerBaseState.
@@ -854,34 +851,34 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         EndGameEngine.GraphicMgr.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.White, 1.0f, 0);
 
 
-        int index = 1;
+        int passCount = 1;
 
         // One shadow pass runs, or two in online FFA. Every pass uses the controlling player's
         // light matrices and differs only in the index given to LevelOutside.Draw.
         if (gameMode == GameMode.OnlineCombat_FFA)
         {
-            index = 2;
+            passCount = 2;
         }
         // render a depth map from players eyes to make shadows
-        for (int ix = 0; ix < index; ix++)
+        for (int ix = 0; ix < passCount; ix++)
         {
             // allow everything to draw
-            EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+            EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-            a.matWorld.SetValue(Matrix.Identity);
-            a.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightView);
-            a.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightProj);
-            a.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightView * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightProj);
+            materialParams.matWorld.SetValue(Matrix.Identity);
+            materialParams.matView.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightView);
+            materialParams.matProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightProj);
+            materialParams.matViewProj.SetValue(Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightView * Players[(int)EndGameEngine.controllingPlayer].mDataQueue[queue].lightProj);
 
             // setup lights
             Vector3 sunPos = new Vector3(mDataQueue[queue].lightPos.X, mDataQueue[queue].lightPos.Y, mDataQueue[queue].lightPos.Z);
 
-            Vector4 why = new Vector4(1, 1, 1, 1);
-            Vector4 why2 = new Vector4(0.35f, 0.35f, 0.4f, 1);
+            Vector4 lightColor = new Vector4(1, 1, 1, 1);
+            Vector4 ambientColor = new Vector4(0.35f, 0.35f, 0.4f, 1);
 
-            a.vecLightPosition.SetValue(sunPos);
-            a.vecLightColor.SetValue(why);
-            a.vecAmbientLightColor.SetValue(why2);
+            materialParams.vecLightPosition.SetValue(sunPos);
+            materialParams.vecLightColor.SetValue(lightColor);
+            materialParams.vecAmbientLightColor.SetValue(ambientColor);
 
             LevelOutside.Draw(RenderPass.Pass1_Shadow, Players[(int)EndGameEngine.controllingPlayer], ix, queue);
 
@@ -897,12 +894,12 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
 PlayerBase ParentPlayer,
 int index)
     {
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
-        a.matView.SetValue(PassedPlayer.mDataQueue[queue].view);
-        a.matProj.SetValue(PassedPlayer.mDataQueue[queue].projection);
-        a.matViewProj.SetValue(PassedPlayer.mDataQueue[queue].view * PassedPlayer.mDataQueue[queue].projection);
+        materialParams.matWorld.SetValue(Matrix.Identity);
+        materialParams.matView.SetValue(PassedPlayer.mDataQueue[queue].view);
+        materialParams.matProj.SetValue(PassedPlayer.mDataQueue[queue].projection);
+        materialParams.matViewProj.SetValue(PassedPlayer.mDataQueue[queue].view * PassedPlayer.mDataQueue[queue].projection);
 
 
         // draw environmnet
@@ -944,15 +941,15 @@ int index)
 PlayerBase ParentPlayer,
 int index)
     {
-        EndGameEngine.MaterialEffectParams a = EndGameEngine.MaterialParams;
+        EndGameEngine.MaterialEffectParams materialParams = EndGameEngine.MaterialParams;
 
-        a.matWorld.SetValue(Matrix.Identity);
-        a.matView.SetValue(PassedPlayer.mDataQueue[queue].view);
-        a.matProj.SetValue(PassedPlayer.mDataQueue[queue].projection);
-        a.matViewProj.SetValue(PassedPlayer.mDataQueue[queue].view * PassedPlayer.mDataQueue[queue].projection);
+        materialParams.matWorld.SetValue(Matrix.Identity);
+        materialParams.matView.SetValue(PassedPlayer.mDataQueue[queue].view);
+        materialParams.matProj.SetValue(PassedPlayer.mDataQueue[queue].projection);
+        materialParams.matViewProj.SetValue(PassedPlayer.mDataQueue[queue].view * PassedPlayer.mDataQueue[queue].projection);
 
 
-        a.uvDisplacement.SetValue(PassedPlayer.UVDisplacement);
+        materialParams.uvDisplacement.SetValue(PassedPlayer.UVDisplacement);
 
         // draw environmnet
         LevelOutside.Draw(RenderPass.Pass5_Post, PassedPlayer, index, queue);
@@ -961,7 +958,7 @@ int index)
         Stickers.Draw(PassedPlayer, queue);
         // The UV displacement is set again after Stickers.Draw, because sticker drawing may change
         // the shared material parameter.
-        a.uvDisplacement.SetValue(PassedPlayer.UVDisplacement);
+        materialParams.uvDisplacement.SetValue(PassedPlayer.UVDisplacement);
 
         // alpha stuff
         Particles.Draw(PassedPlayer,1, queue);
