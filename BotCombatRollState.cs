@@ -10,18 +10,18 @@ public sealed class BotCombatRollState : AIStateMachine
     public static Vector3 startPosition = Vector3.Zero;
     public static Vector3 endPosition = Vector3.Zero;
 
-    Vector3 oldPosition = Vector3.Zero, newTargetDir = Vector3.Zero;
+    Vector3 push = Vector3.Zero, newTargetDir = Vector3.Zero;
 
-    BoundingSphere bNew = new BoundingSphere();
+    BoundingSphere sphere = new BoundingSphere();
 
-    public BotCombatRollState(AIBotStates allStates) : base(allStates) { }
+    public BotCombatRollState(AIBotStates state) : base(state) { }
 
-    private void ToggleSelectedAttackPoint(BaseData toggleSpawn)
+    private void ClearAttackPoint(BaseData bot)
     {
-        if (toggleSpawn.SelectedAttackPoint >= 0)
+        if (bot.SelectedAttackPoint >= 0)
         {
-            SpawnPoints.ToggleAttackPoint(toggleSpawn.SelectedAttackPoint, false);
-            toggleSpawn.SelectedAttackPoint = -1;
+            SpawnPoints.ToggleAttackPoint(bot.SelectedAttackPoint, false);
+            bot.SelectedAttackPoint = -1;
         }
     }
 
@@ -34,10 +34,10 @@ public sealed class BotCombatRollState : AIStateMachine
         baseDataSet.coverRePosition = false;
     }
 
-    protected override void Update(int ID)
+    protected override void Update(int queue)
     {
         float TimeUpdate = EndGameEngine.fFIXED_TIME_STEP;
-        baseDataSet.UpdateBase(TimeUpdate, ID);
+        baseDataSet.UpdateBase(TimeUpdate, queue);
 
         #region update oponents
 
@@ -79,11 +79,11 @@ public sealed class BotCombatRollState : AIStateMachine
                 segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
                 segParams.PreComputeParameters();
 
-                DataContent.MaterialType mTest = LevelOutside.RayCast(ID, ref segParams, false);
+                DataContent.MaterialType hitMaterial = LevelOutside.RayCast(queue, ref segParams, false);
 
                 // A Buggy result means the ray is clear; any other material breaks line of sight
                 // and sends the bot to WAIT_NO_SIGHT.
-                if (mTest != DataContent.MaterialType.Buggy)
+                if (hitMaterial != DataContent.MaterialType.Buggy)
                 {
                     fireWait = true;
                 }
@@ -106,7 +106,7 @@ public sealed class BotCombatRollState : AIStateMachine
 
                 baseDataSet.WaitNoSightTimer = 0;
 
-                ToggleSelectedAttackPoint(baseDataSet);
+                ClearAttackPoint(baseDataSet);
 
                 ExitState(allStates[(int)AIBotStates.WAIT_NO_SIGHT]);
             }
@@ -118,15 +118,15 @@ public sealed class BotCombatRollState : AIStateMachine
 
         baseDataSet.Speed = 0;
     
-        Vector3 vec3 = baseDataSet.TargetDirection;
-        vec3.Y = 0;
-        if (vec3.LengthSquared() >= 1.0f)
+        Vector3 targetDir = baseDataSet.TargetDirection;
+        targetDir.Y = 0;
+        if (targetDir.LengthSquared() >= 1.0f)
         {
             // The turn factor is 0.12 plus 0.75 times DistanceScalar, never more than 0.5.
-            float dist = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
-            dist = dist > 0.5f ? 0.5f : dist;
+            float turnLerp = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
+            turnLerp = turnLerp > 0.5f ? 0.5f : turnLerp;
 
-            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, vec3, dist);
+            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, targetDir, turnLerp);
             baseDataSet.Direction.Normalize();
         }
 
@@ -149,17 +149,17 @@ public sealed class BotCombatRollState : AIStateMachine
                 baseDataSet.Position.Y -= baseDataSet.GravityAccumulator;
             }
 
-            bNew.Center = baseDataSet.Position;
+            sphere.Center = baseDataSet.Position;
             // The sphere center is lifted 128 units with radius 36 and lowered back after
             // SphereIntersect corrects it.
-            bNew.Center.Y += 32 * 4;
-            bNew.Radius = 36.0f;
+            sphere.Center.Y += 32 * 4;
+            sphere.Radius = 36.0f;
 
-            if (LevelOutside.SphereIntersect(ref bNew, ref oldPosition))
+            if (LevelOutside.SphereIntersect(ref sphere, ref push))
             {
                 baseDataSet.GravityAccumulator = 0;
 
-                baseDataSet.Position = bNew.Center;
+                baseDataSet.Position = sphere.Center;
                 baseDataSet.Position.Y -= 32 * 4;
             }
 
@@ -173,8 +173,8 @@ public sealed class BotCombatRollState : AIStateMachine
             segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
             segParams.PreComputeParameters();
 
-            DataContent.MaterialType test = LevelOutside.RayCast(ID, ref segParams, false);
-            if (test != DataContent.MaterialType.Buggy)
+            DataContent.MaterialType hitMaterial = LevelOutside.RayCast(queue, ref segParams, false);
+            if (hitMaterial != DataContent.MaterialType.Buggy)
             {
                 baseDataSet.GravityAccumulator = 0;
                 baseDataSet.Position = Vector3.Lerp(baseDataSet.Position, segParams.hitPosition, 0.8f);

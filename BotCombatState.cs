@@ -18,7 +18,7 @@ public sealed class BotCombatState : AIStateMachine
     public static Vector3 AttackMarkedPosition = Vector3.Zero;
     public static Vector3 CoverMarkedPosition = Vector3.Zero;
 
-    Vector3 tempVector = Vector3.Zero;
+    Vector3 push = Vector3.Zero;
     Vector3 reposTemp = Vector3.Zero;
     BoundingSphere sphere = new BoundingSphere();
 
@@ -46,12 +46,12 @@ public sealed class BotCombatState : AIStateMachine
     /// <summary>
     /// Releases a claimed attack point and sets the index to -1, which means none.
     /// </summary>
-    void ResetCoverPositions(BaseData base_dataset)
+    void ClearAttackPoint(BaseData bot)
     {
-        if (base_dataset.SelectedAttackPoint >= 0)
+        if (bot.SelectedAttackPoint >= 0)
         {
-            SpawnPoints.ToggleAttackPoint(base_dataset.SelectedAttackPoint, false);
-            base_dataset.SelectedAttackPoint = -1;
+            SpawnPoints.ToggleAttackPoint(bot.SelectedAttackPoint, false);
+            bot.SelectedAttackPoint = -1;
         }
     }
 
@@ -62,16 +62,16 @@ public sealed class BotCombatState : AIStateMachine
         baseData.State = AIBotStates.PopOut;
         baseData.WaitNoSightTimer = 3.0f;
 
-        ResetCoverPositions(baseData);
+        ClearAttackPoint(baseData);
     }
 
-    protected override void Update(int userIndex)
+    protected override void Update(int queue)
     {
         bool Transition = false;
         float delta = EndGameEngine.fFIXED_TIME_STEP;
-        baseDataSet.UpdateBase(delta, userIndex);
+        baseDataSet.UpdateBase(delta, queue);
         // Sight range is 5800 units scaled by the weapon; a ratio of 0.5 gives 2900.
-        float longestRange = 5800.0f * ((WeaponData)baseDataSet.Weapon.CurrentWeapon).MaxRangeRatio;
+        float longestRange = 5800.0f * baseDataSet.Weapon.CurrentWeapon.MaxRangeRatio;
         // A bot without cover falls back to BROWSEPISTOL, and a bot with cover to COVERUP, unless
         // a cover pose is already playing; this stops the clip restarting every tick.
         if (baseDataSet.coverPositionFailed 
@@ -104,16 +104,16 @@ public sealed class BotCombatState : AIStateMachine
                 segParams.SegmentDirection = baseDataSet.TargetPosition - segParams.SegmentStart;
                 segParams.SegmentLength = segParams.SegmentDirection.Length();
                 segParams.SegmentDirection.Normalize();
-                float angle = 0.0f;
+                float dot = 0.0f;
                 // The dot product of unit vectors is the cosine; 0.7 is about 45 degrees. A target
                 // outside that cone from the cover facing makes the cover useless, so it is
                 // released.
-                Vector3.Dot(ref segParams.SegmentDirection, ref baseDataSet.coverDirection, out angle);
-                if (angle >= 0.7f)
+                Vector3.Dot(ref segParams.SegmentDirection, ref baseDataSet.coverDirection, out dot);
+                if (dot >= 0.7f)
                 {
                     segParams.SegmentEnd = segParams.SegmentStart + segParams.SegmentDirection * segParams.SegmentLength;
                     segParams.PreComputeParameters();
-                    MaterialType returnCode = LevelOutside.RayCast(userIndex, ref segParams, false);
+                    MaterialType returnCode = LevelOutside.RayCast(queue, ref segParams, false);
                     // Any hit material means the view is blocked. The cover point is released so
                     // other bots can claim it.
                     if (returnCode != MaterialType.NONE)
@@ -144,7 +144,7 @@ public sealed class BotCombatState : AIStateMachine
                 segParams.SegmentDirection.Normalize();
                 segParams.SegmentEnd = segParams.SegmentStart + segParams.SegmentDirection * segParams.SegmentLength;
                 segParams.PreComputeParameters();
-                MaterialType returnCode = LevelOutside.RayCast(userIndex, ref segParams, false);
+                MaterialType returnCode = LevelOutside.RayCast(queue, ref segParams, false);
                 if (returnCode == MaterialType.NONE)
                 {
                     baseDataSet.HaveSight = true;
@@ -254,7 +254,7 @@ public sealed class BotCombatState : AIStateMachine
             // from the pushed-out centre.
             sphere.Center.Y += 128.0f;
             sphere.Radius = 36.0f;
-            if (LevelOutside.SphereIntersect(ref sphere, ref tempVector))
+            if (LevelOutside.SphereIntersect(ref sphere, ref push))
             {
                 baseDataSet.GravityAccumulator = 0.0f;
                 baseDataSet.Position = sphere.Center;
@@ -269,7 +269,7 @@ public sealed class BotCombatState : AIStateMachine
             segParams.SegmentStart.Y += 80.0f;
             segParams.SegmentEnd = segParams.SegmentStart + segParams.SegmentDirection * segParams.SegmentLength;
             segParams.PreComputeParameters();
-            if (LevelOutside.RayCast(userIndex, ref segParams, false) != MaterialType.NONE)
+            if (LevelOutside.RayCast(queue, ref segParams, false) != MaterialType.NONE)
             {
                 baseDataSet.GravityAccumulator = 0.0f;
                 baseDataSet.Position = Vector3.Lerp(baseDataSet.Position, segParams.hitPosition, 0.8f);

@@ -11,18 +11,18 @@ public sealed class BotCoverAttackState : AIStateMachine
     public static Vector3 startPosition = Vector3.Zero;
     public static Vector3 endPosition = Vector3.Zero;
 
-    Vector3 oldPosition = Vector3.Zero, newTargetDir = Vector3.Zero;
+    Vector3 push = Vector3.Zero, newTargetDir = Vector3.Zero;
 
-    BoundingSphere bNew = new BoundingSphere();
+    BoundingSphere sphere = new BoundingSphere();
 
-    public BotCoverAttackState(AIBotStates allStates) : base(allStates) { }
+    public BotCoverAttackState(AIBotStates state) : base(state) { }
 
-    private void ToggleSelectedAttackPoint(BaseData toggleSpawn)
+    private void ClearAttackPoint(BaseData bot)
     {
-        if (toggleSpawn.SelectedAttackPoint >= 0)
+        if (bot.SelectedAttackPoint >= 0)
         {
-            SpawnPoints.ToggleAttackPoint(toggleSpawn.SelectedAttackPoint, false);
-            toggleSpawn.SelectedAttackPoint = -1;
+            SpawnPoints.ToggleAttackPoint(bot.SelectedAttackPoint, false);
+            bot.SelectedAttackPoint = -1;
         }
     }
 
@@ -36,10 +36,10 @@ public sealed class BotCoverAttackState : AIStateMachine
         baseDataSet.Weapon.Reload();
     }
 
-    protected override void Update(int ID)
+    protected override void Update(int queue)
     {
         float TimeUpdate = EndGameEngine.fFIXED_TIME_STEP;
-        baseDataSet.UpdateBase(TimeUpdate, ID);
+        baseDataSet.UpdateBase(TimeUpdate, queue);
 
         #region update oponents
 
@@ -82,11 +82,11 @@ public sealed class BotCoverAttackState : AIStateMachine
                 segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
                 segParams.PreComputeParameters();
 
-                DataContent.MaterialType mTest = LevelOutside.RayCast(ID, ref segParams, false);
+                DataContent.MaterialType hitMaterial = LevelOutside.RayCast(queue, ref segParams, false);
 
                 // The ray must hit nothing, which returns Buggy, to give sight; any material
                 // between bot and target blocks the shot.
-                if (mTest != DataContent.MaterialType.Buggy)
+                if (hitMaterial != DataContent.MaterialType.Buggy)
                 {
                     fireWait = true;
                 }
@@ -109,7 +109,7 @@ public sealed class BotCoverAttackState : AIStateMachine
 
                 baseDataSet.WaitNoSightTimer = 0;
 
-                ToggleSelectedAttackPoint(baseDataSet);
+                ClearAttackPoint(baseDataSet);
 
                 ExitState(allStates[(int)AIBotStates.WAIT_NO_SIGHT]);
             }
@@ -121,18 +121,18 @@ public sealed class BotCoverAttackState : AIStateMachine
 
         baseDataSet.Speed = 0;
 
-        Vector3 vec3 = baseDataSet.TargetDirection;
-        vec3.Y = 0;
+        Vector3 targetDir = baseDataSet.TargetDirection;
+        targetDir.Y = 0;
         // Direction only turns toward targets at least one unit away on the ground plane; this
         // avoids normalizing a near-zero vector.
-        if (vec3.LengthSquared() >= 1.0f)
+        if (targetDir.LengthSquared() >= 1.0f)
         {
             // The turn rate rises with DistanceScalar and is capped at 0.5, for example
             // 0.2*0.75+0.12 = 0.27.
-            float dist = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
-            dist = dist > 0.5f ? 0.5f : dist;
+            float turnLerp = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
+            turnLerp = turnLerp > 0.5f ? 0.5f : turnLerp;
 
-            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, vec3, dist);
+            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, targetDir, turnLerp);
             baseDataSet.Direction.Normalize();
         }
 
@@ -146,17 +146,17 @@ public sealed class BotCoverAttackState : AIStateMachine
                 baseDataSet.Position.Y -= baseDataSet.GravityAccumulator;
             }
 
-            bNew.Center = baseDataSet.Position;
+            sphere.Center = baseDataSet.Position;
             // The collision sphere, radius 36, sits 128 units above the feet; the offset is
             // subtracted again after resolution.
-            bNew.Center.Y += 32 * 4;
-            bNew.Radius = 36.0f;
+            sphere.Center.Y += 32 * 4;
+            sphere.Radius = 36.0f;
 
-            if (LevelOutside.SphereIntersect(ref bNew, ref oldPosition))
+            if (LevelOutside.SphereIntersect(ref sphere, ref push))
             {
                 baseDataSet.GravityAccumulator = 0;
 
-                baseDataSet.Position = bNew.Center;
+                baseDataSet.Position = sphere.Center;
                 baseDataSet.Position.Y -= 32 * 4;
             }
 
@@ -168,10 +168,10 @@ public sealed class BotCoverAttackState : AIStateMachine
             segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
             segParams.PreComputeParameters();
 
-            DataContent.MaterialType test = LevelOutside.RayCast(ID, ref segParams, false);
+            DataContent.MaterialType hitMaterial = LevelOutside.RayCast(queue, ref segParams, false);
             // Ground found within 500 units below the point 80 up pulls the bot 80% of the way to
             // it each tick.
-            if (test != DataContent.MaterialType.Buggy)
+            if (hitMaterial != DataContent.MaterialType.Buggy)
             {
                 baseDataSet.GravityAccumulator = 0;
                 baseDataSet.Position = Vector3.Lerp(baseDataSet.Position, segParams.hitPosition, 0.8f);

@@ -20,8 +20,8 @@ using DataContent;
 /// -------------------------------------------------------------------------------------
 public sealed class BotCoverState : AIStateMachine
 {
-    public BotCoverState(AIBotStates argEnter)
-        : base(argEnter)
+    public BotCoverState(AIBotStates state)
+        : base(state)
     {
     }
     
@@ -35,7 +35,7 @@ public sealed class BotCoverState : AIStateMachine
 
     #region Private Variables
 
-    Vector3 position = Vector3.Zero;
+    Vector3 sideVector = Vector3.Zero;
     BoundingSphere coverSphere = new BoundingSphere();
 
     #endregion
@@ -73,17 +73,17 @@ public sealed class BotCoverState : AIStateMachine
         pBase.popoutFlag = false;
     }
 
-    protected override void Update(int level)
+    protected override void Update(int queue)
     {
         bool switchedState = false;
         // Uses the fixed step, not real frame time, so timers advance the same each tick.
         float elapsedTime = EndGameEngine.fFIXED_TIME_STEP;
-        Vector3 tempVector;
+        Vector3 offset;
         float fDot;
 
         baseDataSet.transitionStateTimer += elapsedTime;
 
-        baseDataSet.UpdateBase(elapsedTime, level);
+        baseDataSet.UpdateBase(elapsedTime, queue);
 
         // Weapon range scales a base of 5800 units, e.g. a ratio of 0.5 gives 2900.
         float weaponMaxRange = 5800.0f * baseDataSet.Weapon.CurrentWeapon.MaxRangeRatio;
@@ -121,7 +121,7 @@ public sealed class BotCoverState : AIStateMachine
                 {
                     segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
                     segParams.PreComputeParameters();
-                    MaterialType material = LevelOutside.RayCast(level, ref segParams, false);
+                    MaterialType material = LevelOutside.RayCast(queue, ref segParams, false);
                     if (material == MaterialType.Empty)
                     {
                         baseDataSet.HaveSight = true;
@@ -137,7 +137,7 @@ public sealed class BotCoverState : AIStateMachine
                 baseDataSet.WaitNoSightTimer = 0.0f;
                 this.ExitState(allStates[(int)AIBotStates.CHARGE]);
                 switchedState = true;
-                doFirstEnterCoverFunc();
+                SaveFirstCoverPosition();
             }
             //-----------------------------------------------------------------------
             if (false == switchedState && baseDataSet.transitionStateTimer > 5.0f)
@@ -151,7 +151,7 @@ public sealed class BotCoverState : AIStateMachine
                     // Attack lasts 3 to 6 s.
                     baseDataSet.attackRollTimer = ((float)AIStateMachine.RandGenerator.NextDouble() * 3.0f) + 3.0f;
                     this.ExitState(allStates[(int)AIBotStates.ATTACK_COVER]);
-                    doFirstEnterCoverFunc();
+                    SaveFirstCoverPosition();
                 }
                 else
                 {
@@ -168,11 +168,11 @@ public sealed class BotCoverState : AIStateMachine
                     // to gravity and the ground ray.
                     baseDataSet.Position.X = MathHelper.SmoothStep(baseDataSet.Position.X, baseDataSet.popoutPosition.X, 0.2f);
                     baseDataSet.Position.Z = MathHelper.SmoothStep(baseDataSet.Position.Z, baseDataSet.popoutPosition.Z, 0.2f);
-                    tempVector = (baseDataSet.popoutPosition - baseDataSet.Position);
-                    tempVector.Y = 0.0f;
+                    offset = (baseDataSet.popoutPosition - baseDataSet.Position);
+                    offset.Y = 0.0f;
                     // Within 60 units of the popout spot, the popout timer runs and the bot fires;
                     // if the trigger can't be pulled, the timer ends at once.
-                    if (tempVector.LengthSquared() < (60.0f * 60.0f))
+                    if (offset.LengthSquared() < (60.0f * 60.0f))
                     {
                         baseDataSet.popoutTimer -= elapsedTime;
                         if (baseDataSet.popoutTimer > 0)
@@ -187,10 +187,10 @@ public sealed class BotCoverState : AIStateMachine
                         }
                         else
                         {
-                            position = Vector3.Cross(baseDataSet.Direction, Vector3.Up);
+                            sideVector = Vector3.Cross(baseDataSet.Direction, Vector3.Up);
                             // The side of the cover animation is chosen by which side of the
                             // facing the offset falls on.
-                            if (Vector3.Dot(position, tempVector) > 0)
+                            if (Vector3.Dot(sideVector, offset) > 0)
                             {
                                 baseDataSet.CurrentAnimation = WeaponAnim.COVER_RIGHT;
                             }
@@ -215,10 +215,10 @@ public sealed class BotCoverState : AIStateMachine
 
                     baseDataSet.Position.X = MathHelper.SmoothStep(baseDataSet.Position.X, baseDataSet.coverPosition.X, 0.1f);
                     baseDataSet.Position.Z = MathHelper.SmoothStep(baseDataSet.Position.Z, baseDataSet.coverPosition.Z, 0.1f);
-                    tempVector = (baseDataSet.coverPosition - baseDataSet.Position);
-                    tempVector.Y = 0.0f;
+                    offset = (baseDataSet.coverPosition - baseDataSet.Position);
+                    offset.Y = 0.0f;
                     // Cover needs closer arrival than popout: 30 units versus 60.
-                    if (tempVector.LengthSquared() < (30.0f * 30.0f))
+                    if (offset.LengthSquared() < (30.0f * 30.0f))
                     {
                         baseDataSet.coverTimer -= elapsedTime;
                         if (baseDataSet.coverTimer > 0)
@@ -229,8 +229,8 @@ public sealed class BotCoverState : AIStateMachine
                         }
                         else
                         {
-                            position = Vector3.Cross(baseDataSet.TargetDirection, Vector3.Up);
-                            if (Vector3.Dot(position, tempVector) > 0)
+                            sideVector = Vector3.Cross(baseDataSet.TargetDirection, Vector3.Up);
+                            if (Vector3.Dot(sideVector, offset) > 0)
                             {
                                 baseDataSet.CurrentAnimation = WeaponAnim.COVER_RIGHT;
                             }
@@ -245,7 +245,7 @@ public sealed class BotCoverState : AIStateMachine
                             // Stays in cover 3 to 6 s before the next popout.
                             baseDataSet.coverTimer = ((float)AIStateMachine.RandGenerator.NextDouble() * 3.0f) + 3.0f;
                             baseDataSet.popoutFlag = true;
-                            doFirstEnterLookFunc();
+                            SaveFirstPopoutPosition();
                         }
                     }
 
@@ -265,9 +265,9 @@ public sealed class BotCoverState : AIStateMachine
         if (baseDataSet.TargetDirection.LengthSquared() >= 1.0f)
         {
             // Turn rate is 0.75 of distance scalar plus 0.12, capped at 0.5; e.g. 0.2 gives 0.27.
-            float distanceScalar = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
-            distanceScalar = distanceScalar > 0.5f ? 0.5f : distanceScalar;
-            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, baseDataSet.TargetDirection, distanceScalar);
+            float turnLerp = (baseDataSet.DistanceScalar * 0.75f) + 0.12f;
+            turnLerp = turnLerp > 0.5f ? 0.5f : turnLerp;
+            baseDataSet.Direction = Vector3.Lerp(baseDataSet.Direction, baseDataSet.TargetDirection, turnLerp);
             baseDataSet.Direction.Normalize();
         }
         //-----------------------------------------------------------------------
@@ -289,7 +289,7 @@ public sealed class BotCoverState : AIStateMachine
             // center is moved back down by that same 128.
             coverSphere.Center.Y += 128.0f;
             coverSphere.Radius = 36.0f;
-            if (LevelOutside.SphereIntersect(ref coverSphere, ref position))
+            if (LevelOutside.SphereIntersect(ref coverSphere, ref sideVector))
             {
                 baseDataSet.GravityAccumulator = 0.0f;
                 baseDataSet.Position = coverSphere.Center;
@@ -308,7 +308,7 @@ public sealed class BotCoverState : AIStateMachine
 
             segParams.SegmentEnd = segParams.SegmentStart + (segParams.SegmentDirection * segParams.SegmentLength);
             segParams.PreComputeParameters();
-            MaterialType material = LevelOutside.RayCast(level, ref segParams, false);
+            MaterialType material = LevelOutside.RayCast(queue, ref segParams, false);
 
             if (material != MaterialType.Empty)
             {
@@ -328,7 +328,7 @@ public sealed class BotCoverState : AIStateMachine
     /// <summary>
     /// Saves the first bot's position when it leaves cover, once for all bots.
     /// </summary>
-    private void doFirstEnterCoverFunc()
+    private void SaveFirstCoverPosition()
     {
         if (coverPositionSaved == false)
         {
@@ -336,7 +336,7 @@ public sealed class BotCoverState : AIStateMachine
             savedCoverPosition = baseDataSet.Position;
         }
     }
-    private void doFirstEnterLookFunc()
+    private void SaveFirstPopoutPosition()
     {
         if (popoutPositionSaved == false)
         {

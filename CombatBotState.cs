@@ -30,7 +30,7 @@ public sealed class CombatBotState : AIStateMachine
     public static Vector3 SavedRetreatPosition = Vector3.Zero;
 
     //--------------------------------------------------------------------------------------
-    private void SetOriginalPositionRef()
+    private void SaveExitPosition()
     {
         if (!HasSavedExitPosition)
         {
@@ -40,7 +40,7 @@ public sealed class CombatBotState : AIStateMachine
     }
 
     //--------------------------------------------------------------------------------------
-    private void SetOriginalPositionRef2()
+    private void SaveRetreatPosition()
     {
         if (!HasSavedRetreatPosition)
         {
@@ -50,12 +50,12 @@ public sealed class CombatBotState : AIStateMachine
     }
 
     //--------------------------------------------------------------------------------------
-    private void DetachFromJobPoint(BaseData o)
+    private void ClearAttackPoint(BaseData bot)
     {
-        if (o.SelectedAttackPoint >= 0)
+        if (bot.SelectedAttackPoint >= 0)
         {
-            SpawnPoints.ToggleAttackPoint(o.SelectedAttackPoint, false);
-            o.SelectedAttackPoint = -1;
+            SpawnPoints.ToggleAttackPoint(bot.SelectedAttackPoint, false);
+            bot.SelectedAttackPoint = -1;
         }
     }
 
@@ -67,11 +67,11 @@ public sealed class CombatBotState : AIStateMachine
 
         _data.WaitNoSightTimer = 3.0f;
 
-        DetachFromJobPoint(_data);
+        ClearAttackPoint(_data);
     }
 
     //--------------------------------------------------------------------------------------
-    protected override void Update(int playerNum)
+    protected override void Update(int queue)
     {
         bool combatAction = false;
         // Each update advances by the engine's fixed step, not by measured frame time, so the
@@ -82,11 +82,11 @@ public sealed class CombatBotState : AIStateMachine
         // CombatRoll or another state sets it again.
         baseDataSet.Weapon.FireWeapon = false;
 
-        baseDataSet.UpdateBase(elpasedTime, playerNum);
+        baseDataSet.UpdateBase(elpasedTime, queue);
 
         // Sight range scales with the weapon, e.g. a MaxRangeRatio of 0.5 gives 2900 units; the
         // squared value is compared against DistTargetSqr to avoid a square root.
-        float maxRange = 5800.0f * (((WeaponData)baseDataSet.Weapon.CurrentWeapon).MaxRangeRatio);
+        float maxRange = 5800.0f * (baseDataSet.Weapon.CurrentWeapon.MaxRangeRatio);
 
         float maxRangeSqr = maxRange * maxRange;
 
@@ -118,7 +118,7 @@ public sealed class CombatBotState : AIStateMachine
                 segParams.SegmentEnd = segParams.SegmentStart + segParams.SegmentDirection * segParams.SegmentLength;
                 segParams.PreComputeParameters();
 
-                MaterialType hitMat = LevelOutside.RayCast(playerNum, ref segParams);
+                MaterialType hitMat = LevelOutside.RayCast(queue, ref segParams);
 
                 if (hitMat == MaterialType.None)
                 {
@@ -127,7 +127,7 @@ public sealed class CombatBotState : AIStateMachine
                     // Within 1200 units, a clear sight triggers a combat roll about 75 times in
                     // 100.
                     if ( baseDataSet.DistTargetSqr < (1200.0f * 1200.0f) && 
-                        AIStateMachine.RandGenerator.Next(0,100) < (int)(75))
+                        AIStateMachine.RandGenerator.Next(0,100) < 75)
                     {
                         combatAction = baseDataSet.CombatRoll();
                     }
@@ -138,13 +138,13 @@ public sealed class CombatBotState : AIStateMachine
                     {
                         baseDataSet.WaitNoSightTimer = 0.0f;
 
-                        DetachFromJobPoint(baseDataSet);
+                        ClearAttackPoint(baseDataSet);
 
                         ExitState(allStates[(int)AIBotStates.Chase2]);
 
                         // The first bot to leave this state records the exit position; later exits
                         // keep that first value until something clears the flag.
-                        SetOriginalPositionRef();
+                        SaveExitPosition();
                     }
                 }
                 else
@@ -177,7 +177,7 @@ public sealed class CombatBotState : AIStateMachine
                         //if new attack point has a better distance value
                         if (newAttackPointDist > oldAttackPointDist)
                         {
-                            DetachFromJobPoint(baseDataSet);
+                            ClearAttackPoint(baseDataSet);
 
                             baseDataSet.SelectedAttackPoint = selectedJob;
 
@@ -228,7 +228,7 @@ public sealed class CombatBotState : AIStateMachine
 
                 ExitState(allStates[(int)AIBotStates.Rush]);
 
-                SetOriginalPositionRef2();
+                SaveRetreatPosition();
             }
 
             // Speed is zero unless there is a route to follow, so the position blend below adds
@@ -297,7 +297,7 @@ public sealed class CombatBotState : AIStateMachine
             segParams.SegmentEnd = segParams.SegmentStart + segParams.SegmentDirection * segParams.SegmentLength;
             segParams.PreComputeParameters();
 
-            MaterialType hitMat = LevelOutside.RayCast(playerNum, ref segParams);
+            MaterialType hitMat = LevelOutside.RayCast(queue, ref segParams);
 
             if (hitMat != MaterialType.None)
             {
