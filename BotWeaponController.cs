@@ -7,14 +7,14 @@ using IxdaTra;
 public sealed class BotWeaponController
 {
     private BotWeapon weapon;
-    private BaseData weaponData;
+    private BaseData botData;
 
     public static float overheatResetLevel = 3;
     public static float overheatLimit = 12;
 
     public static float heatLevel = 0;
     private bool needTriggerRelease;
-    private bool triggerDown;
+    private bool overheated;
 
     private Vector3 pushInPos = new Vector3(-20, 380, 680);
     private Vector3 vecWepAim = Vector3.Zero;
@@ -32,8 +32,8 @@ public sealed class BotWeaponController
     private float visorYPos = 46;
     private float visorYPosTarget = 61;
 
-    private float reactionResetTime = 380;
-    private float reactionResetTimeTarget = 377;
+    private float cameraHeight = 380;
+    private float cameraHeightSighted = 377;
 
     private Matrix[] posmatrix = new Matrix[32];
 
@@ -44,8 +44,8 @@ public sealed class BotWeaponController
     #region UPDATE
     public void Initialize()
     {
-        weaponData = new BaseData(false);
-        weapon = new BotWeapon(weaponData);
+        botData = new BaseData(false);
+        weapon = new BotWeapon(botData);
         weapon.CurrentWeaponType = DataContent.WeaponType.M1911;
         weapon.FireWeapon = false;
         weapon.Reset();
@@ -53,7 +53,7 @@ public sealed class BotWeaponController
 
     public void UpdateAim(float time, int ID)
     {
-        Matrix matRoll = Matrix.Identity;
+        Matrix matYaw = Matrix.Identity;
         Matrix matRot = Matrix.Identity;
         Vector3 vecDir = Vector3.Zero;
         Vector3 axis = Vector3.Zero;
@@ -67,14 +67,14 @@ public sealed class BotWeaponController
 
         LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideButtonTriggerRight = true;
         // A shot is requested only while the trigger is held and the weapon is not locked out by
-        // overheating; triggerDown is set from the heat level further down, so this reads the
+        // overheating; overheated is set from the heat level further down, so this reads the
         // value from the previous frame.
-        weapon.FireWeapon = (!triggerDown && LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].currentGamePadState.IsButtonDown(Buttons.RightTrigger));
+        weapon.FireWeapon = (!overheated && LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].currentGamePadState.IsButtonDown(Buttons.RightTrigger));
 
-        weaponData.DistanceScalar = 0;
+        botData.DistanceScalar = 0;
         weapon.UpdateWeapon(time, ID);
 
-        weaponData.TargetDirection = Vector3.Normalize(wepMatrix.Down);
+        botData.TargetDirection = Vector3.Normalize(wepMatrix.Down);
 
         //endless ammo
         weapon.BulletsInMag = weapon.CurrentWeapon.BulletsMagMax;
@@ -102,7 +102,7 @@ public sealed class BotWeaponController
             }
 
             vecShotFrom = wepMatrix.Translation;
-            AIBase.RayCast(ID, ref vecShotFrom, ref weaponData.TargetDirection, weapon.CurrentWeapon, 3000);
+            AIBase.RayCast(ID, ref vecShotFrom, ref botData.TargetDirection, weapon.CurrentWeapon, 3000);
         }
 
         // Cooling runs every frame, whether or not a shot was fired, and the level is then clamped
@@ -114,12 +114,12 @@ public sealed class BotWeaponController
         // falls below 3, which gives hysteresis, so firing cannot resume right at the edge.
         if (heatLevel > overheatLimit)
         {
-            triggerDown = true;
+            overheated = true;
             heatLevel = overheatLimit;
             EndGameEngine.SoundBnk.GetCue("recoilstop").Play(); //recoil stop
         }
         else if (heatLevel < overheatResetLevel)
-            triggerDown = false;
+            overheated = false;
 
         // Recorded after the heat check so that, on the next shot, a trigger still held from this
         // frame selects the weaker vibration.
@@ -143,16 +143,16 @@ public sealed class BotWeaponController
             LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.Y = 15;
         }
 
-        Matrix.CreateRotationY(MathHelper.ToRadians(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.X), out matRoll);
+        Matrix.CreateRotationY(MathHelper.ToRadians(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.X), out matYaw);
 
         //yaw rotations in model space
         vecYawAxis = Vector3.UnitY;
         // This replaces the rotation built just above with the same yaw about UnitY, and
         // vecYawAxis must still be UnitY here for the cross product that follows.
-        Matrix.CreateFromAxisAngle(ref vecYawAxis, MathHelper.ToRadians(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.X), out matRoll);
+        Matrix.CreateFromAxisAngle(ref vecYawAxis, MathHelper.ToRadians(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.X), out matYaw);
 
         vecDir = Vector3.UnitX;
-        Vector3.Transform(ref vecDir, ref matRoll, out vecDir);
+        Vector3.Transform(ref vecDir, ref matYaw, out vecDir);
 
         // The pitch axis is perpendicular to both up and the yaw direction, so Angles.Y tilts the
         // aim up or down.
@@ -163,25 +163,25 @@ public sealed class BotWeaponController
 
         vecDir.Normalize();
 
-        float resetTarget = SightWeapon ? reactionResetTimeTarget : reactionResetTime;
+        float heightTarget = SightWeapon ? cameraHeightSighted : cameraHeight;
         // A factor of 0.75 moves 75% of the way each frame, so the camera height settles within a
         // few frames when sighting toggles.
-        pushInPos.Y = MathHelper.Lerp(pushInPos.Y, resetTarget, 0.75f);
+        pushInPos.Y = MathHelper.Lerp(pushInPos.Y, heightTarget, 0.75f);
         float visorTarget = SightWeapon ? -visorYPosTarget : -46;
         visorYPos = MathHelper.Lerp(visorYPos, visorTarget, 0.75f);
         // Each shot drops the camera by one unit for that frame, which is then eased back by the
         // next lerp.
         visorYPos = weapon.shotFired ? (visorYPos - 1) : visorYPos;
 
-        Vector3 DirCamUp = pushInPos + vecDir * visorYPos;
+        Vector3 camPosition = pushInPos + vecDir * visorYPos;
 
         //final vectors to override
-        LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverridePos = DirCamUp;   //override acutal position
+        LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverridePos = camPosition;   //override acutal position
         LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideDir = vecDir;
         LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideUp = Vector3.Cross(vecDir, axis);
 
         //pos for model and ai
-        LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition = DirCamUp;
+        LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition = camPosition;
         LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecDirection = vecDir;
 
         //fov
@@ -197,19 +197,19 @@ public sealed class BotWeaponController
         wepMatrix.Up = Vector3.UnitY;       //y
 
         //compute the right axis for world    
-        Vector3 axVec3 = Vector3.Cross(wepMatrix.Forward, wepMatrix.Up); //cross product between Forward and UnitY  
-        axVec3.Normalize();
+        Vector3 rightAxis = Vector3.Cross(wepMatrix.Forward, wepMatrix.Up); //cross product between Forward and UnitY  
+        rightAxis.Normalize();
 
         //assigment conpuated cross axis to right axis   
-        wepMatrix.Right = axVec3;
+        wepMatrix.Right = rightAxis;
 
         // Re-deriving Up from Forward and Right makes the basis orthogonal; Up = UnitY is only a
         // starting guess.
         wepMatrix.Up = -Vector3.Cross(wepMatrix.Forward, wepMatrix.Right);
 
         // These two rotations turn the orthonormal basis into the weapon model's own orientation.
-        wepMatrix *= Matrix.CreateFromAxisAngle(wepMatrix.Right, MathHelper.ToRadians(-90)); ;
-        wepMatrix *= Matrix.CreateFromAxisAngle(-wepMatrix.Forward, MathHelper.ToRadians(180)); ;
+        wepMatrix *= Matrix.CreateFromAxisAngle(wepMatrix.Right, MathHelper.ToRadians(-90));
+        wepMatrix *= Matrix.CreateFromAxisAngle(-wepMatrix.Forward, MathHelper.ToRadians(180));
 
         float pushTarget = SightWeapon ? pushOutDistance : 5;
         pushDistance = MathHelper.Lerp(pushDistance, pushTarget, 0.75f);
@@ -218,15 +218,15 @@ public sealed class BotWeaponController
         // frame's lerp pushes it out again.
         pushDistance = weapon.shotFired ? (pushDistance - 2.5f) : pushDistance;
 
-        Vector3 DirCam = DirCamUp + vecWepAim * pushDistance;  //end position
+        Vector3 weaponPosition = camPosition + vecWepAim * pushDistance;  //end position
 
         float moveBackTarget = SightWeapon ? moveBackRollTarget : moveBackRoll;
         moveBackForward = MathHelper.Lerp(moveBackForward, moveBackTarget, 0.8f);
 
-        wepMatrix.Translation = DirCam + wepMatrix.Forward * moveBackForward + wepMatrix.Right * -pushRoll;
+        wepMatrix.Translation = weaponPosition + wepMatrix.Forward * moveBackForward + wepMatrix.Right * -pushRoll;
     }
 
-    public void Draw(PlayerBase p, int ID)
+    public void Draw(PlayerBase player, int ID)
     {
         Matrix sm = Matrix.Identity;
         // Heat is scaled by 0.1, so the cap of 12 reaches the shader as 1.2.
@@ -237,14 +237,14 @@ public sealed class BotWeaponController
         else
             vecParams.X = 25;
 
-        weapon.Draw(ID, p, ref sm, vecParams);
+        weapon.Draw(ID, player, ref sm, vecParams);
     }
 
-    public void DrawMuzzleFlash(PlayerBase neu, int ID)
+    public void DrawMuzzleFlash(PlayerBase player, int ID)
     {
         if (weapon.shotFired)
         {
-            weapon.DrawMuzzleFlash(ID, neu, heatLevel * 0.1f);
+            weapon.DrawMuzzleFlash(ID, player, heatLevel * 0.1f);
         }
     }
 
