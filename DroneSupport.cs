@@ -1234,7 +1234,7 @@ public sealed partial class DroneSupport : PropModelBase
 
                 if (e.Rig.Health > 0)
                 {
-                    ZombieCharacter.ShowDebug = false;
+                    ZombieCharacter.CloakInCover = false;
                     e.Rig.SlotFlags[id] = true;
                     e.Rig.SetupModelEffect(passedPlayer, id, 0);
                     e.Rig.Draw(passedPlayer, id);

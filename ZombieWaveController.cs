@@ -390,7 +390,7 @@ public sealed class ZombieWaveController : AIBase
 
                 //Reset Attack Points
                 SpawnPoints.ResetAttackPoints();
-                CoverPoints.ResetAttackPoints();
+                CoverPoints.ResetCoverPoints();
 
                 //Goto next wave
                 m_StartedWaveNumber = m_WaveNumber;
@@ -1292,7 +1292,7 @@ public sealed class ZombieWaveController : AIBase
 
                             // This is set per bot inside the loop, but it has the same value for
                             // every bot in a frame.
-                            ZombieCharacter.ShowDebug = m_MissionTakeCovor;
+                            ZombieCharacter.CloakInCover = m_MissionTakeCovor;
                             m_Thread[i].Draw(player, playerIndex);
                         }
                     }
@@ -1740,9 +1740,9 @@ public sealed class ZombieWaveController : AIBase
                     int num = m_Thread[index].ShotDamage(player, ref Start, ref Direction, gGetProj);
                     if (num > 0)
                     {
-                        // Every candidate is ranked by ZombieCharacter.SpawnPosition, a shared
+                        // Every candidate is ranked by ZombieCharacter.HitPosition, a shared
                         // static, not by the bot's own position.
-                        float tDis = (Start - ZombieCharacter.SpawnPosition).LengthSquared();
+                        float tDis = (Start - ZombieCharacter.HitPosition).LengthSquared();
                         if (tDis < minDistance)
                         {
                             minDistance = tDis;
@@ -1785,7 +1785,7 @@ public sealed class ZombieWaveController : AIBase
             }
 
             Vector3 hitNormal = Vector3.UnitY;
-            Vector3 hitPos    = ZombieCharacter.SpawnPosition;
+            Vector3 hitPos    = ZombieCharacter.HitPosition;
             particles.SpawnBulletHitMutant(ref hitPos, ref hitNormal);
 
             m_Thread[BotID].Health = m_Thread[BotID].Health - botGetHit;

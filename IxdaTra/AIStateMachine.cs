@@ -54,11 +54,11 @@ namespace IxdaTra
         /// <summary>
         /// Runs one update of the bot's current state.
         /// </summary>
-        public static void Process(BaseData bot, int level)
+        public static void Process(BaseData bot, int queue)
         {
             AIStateMachine state = allStates[(int)bot.State];
             state.baseDataSet = bot;
-            state.Update(level);
+            state.Update(queue);
         }
 
         protected virtual void Enter(BaseData bot)
@@ -67,7 +67,7 @@ namespace IxdaTra
             bot.transitionStateTimer = 0.0f;
         }
 
-        protected abstract void Update(int level);
+        protected abstract void Update(int queue);
 
         protected void ExitState(AIStateMachine next)
         {

@@ -102,7 +102,7 @@ namespace IxdaTra
         /// The update every state starts with: the nearest target, the update timer, the weapon
         /// and the animation. A roll or reload that has played out ends the clip.
         /// </summary>
-        public void UpdateBase(float dt, int level)
+        public void UpdateBase(float dt, int queue)
         {
             float nearest = float.MaxValue;
             for (int i = 0; i < TagetsList.Count; i++)
@@ -127,10 +127,10 @@ namespace IxdaTra
             }
             attackRollTimer -= dt;
 
-            Weapon.UpdateWeapon(dt, level);
+            Weapon.UpdateWeapon(dt, queue);
 
             Matrix root = Matrix.Identity;
-            AnimPlayer.Update(TimeSpan.FromSeconds(dt), ref root, level, 1.0f);
+            AnimPlayer.Update(TimeSpan.FromSeconds(dt), ref root, queue, 1.0f);
             if (AnimPlayer.Finished)
             {
                 bool rolled = CurrentAnimation == WeaponAnim.Roll_Left_01 || CurrentAnimation == WeaponAnim.Roll_Right_01;

@@ -113,7 +113,7 @@ namespace IxdaTra
         /// <summary>
         /// Frees every cover point and drops the waiting asks.
         /// </summary>
-        public static void ResetAttackPoints()
+        public static void ResetCoverPoints()
         {
             for (int i = 0; i < Points.Count; i++)
             {

@@ -184,16 +184,16 @@ namespace IxdaTra
             }
         }
 
-        public static MaterialType RayCast(int level, ref IntersectSegmentParams segment)
+        public static MaterialType RayCast(int queue, ref IntersectSegmentParams segment)
         {
-            return RayCast(level, ref segment, false);
+            return RayCast(queue, ref segment, false);
         }
 
         /// <summary>
         /// The material of the nearest triangle the segment hits, None if it hits nothing; the
         /// segment's hit position, normal and distance are set. A marked hit leaves a bullet mark.
         /// </summary>
-        public static MaterialType RayCast(int level, ref IntersectSegmentParams segment, bool markHit)
+        public static MaterialType RayCast(int queue, ref IntersectSegmentParams segment, bool markHit)
         {
             MaterialType hit = MaterialType.None;
             segment.hitDistance = segment.SegmentLength;

@@ -70,11 +70,6 @@ namespace IxdaTra
         /// </summary>
         public void SetConstants()
         {
-            Vector3 sunpos = Vector3.Zero;
-            sunpos.X = LevelOutside.SunPosition.X;
-            sunpos.Y = LevelOutside.SunPosition.Y;
-            sunpos.Z = LevelOutside.SunPosition.Z;
-
             Vector4 LightColor = new Vector4(
                 1, 1, 1, 1);
             Vector4 AmbientLightColor = new Vector4(
@@ -83,7 +78,7 @@ namespace IxdaTra
             if (EnvMap0 != null)
                 EnvMap0.SetValue(LevelBaseMenu.EnvMap);
 
-            vecLightPosition.SetValue(sunpos);
+            vecLightPosition.SetValue(LevelOutside.SunPosition);
             fSpecularPower.SetValue(2.0f);
             vecLightColor.SetValue(LightColor);
             vecAmbientLightColor.SetValue(AmbientLightColor);

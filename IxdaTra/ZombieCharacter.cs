@@ -7,17 +7,17 @@ namespace IxdaTra
     /// <summary>
     /// A bot of the waves: it thinks through the AI states, is drawn as one of three soldier
     /// models with its animation, falls limp when killed and fades away. In the cover waves
-    /// (ShowDebug) a bot hidden in cover cloaks itself (foutValue rises), so bullets pass it by.
+    /// (CloakInCover) a bot hidden in cover cloaks itself (foutValue rises), so bullets pass it by.
     /// </summary>
     public sealed class ZombieCharacter : BaseData
     {
         public const int ModelCount = 3;
 
-        public static bool ShowDebug = false;
+        public static bool CloakInCover = false;
         /// <summary>
         /// Where the last hit test struck.
         /// </summary>
-        public static Vector3 SpawnPosition = Vector3.Zero;
+        public static Vector3 HitPosition = Vector3.Zero;
         private static Model[] models;
         private static SkinnedInstanceEffectParams[] effectParams;
 
@@ -133,15 +133,15 @@ namespace IxdaTra
         /// A living bot runs its AI state on the updates it thinks in; a dead one lies limp and
         /// fades, leaving the level once faded. The cloak follows the bot in and out of cover.
         /// </summary>
-        public void Update(float gameTime, int playerIndex, bool think)
+        public void Update(float gameTime, int queue, bool think)
         {
             if (Health > 0.0f)
             {
                 if (think)
                 {
-                    AIStateMachine.Process(this, playerIndex);
+                    AIStateMachine.Process(this, queue);
                 }
-                float cloak = (ShowDebug && coverPositionAquired && !popoutFlag) ? 1.0f : 0.0f;
+                float cloak = (CloakInCover && coverPositionAquired && !popoutFlag) ? 1.0f : 0.0f;
                 foutValue = MathHelper.Lerp(foutValue, cloak, 0.1f);
             }
             else if (RagdollController.IsValid || RagdollController.SetRagdoll)
@@ -153,7 +153,7 @@ namespace IxdaTra
                     Reset();
                 }
             }
-            UpdateBoundingBox(playerIndex);
+            UpdateBoundingBox(queue);
         }
 
         /// <summary>
@@ -166,28 +166,28 @@ namespace IxdaTra
         }
 
         /// <summary>
-        /// Tests a shot against the bot's head and body. The damage it does, doubled by proj for
-        /// piercing weapons, or 0 for a miss; SpawnPosition gets where it struck. A body hit
+        /// Tests a shot against the bot's head and body. The damage it does, doubled by damageScale
+        /// for piercing weapons, or 0 for a miss; HitPosition gets where it struck. A body hit
         /// makes the bot flinch.
         /// </summary>
-        public int ShotDamage(int player, ref Vector3 start, ref Vector3 direction, float proj)
+        public int ShotDamage(int player, ref Vector3 start, ref Vector3 direction, float damageScale)
         {
             Ray ray = new Ray(start, direction);
             float? head = ray.Intersects(new BoundingSphere(Position + new Vector3(0, 160, 0), 18.0f));
             if (head.HasValue)
             {
-                SpawnPosition = start + direction * head.Value;
-                return (int)(100 * proj);
+                HitPosition = start + direction * head.Value;
+                return (int)(100 * damageScale);
             }
             float? body = ray.Intersects(new BoundingSphere(Position + new Vector3(0, 100, 0), 40.0f));
             if (body.HasValue)
             {
-                SpawnPosition = start + direction * body.Value;
+                HitPosition = start + direction * body.Value;
                 CurrentAnimation = WeaponAnim.Sentry;
                 FrameIndex[0] = FrameIndex[1] = 0.0f;
                 AnimPlayer.PlayAnimation(CurrentAnimation, false);
                 AnimTexture = CurrentAnimationState.AnimationTexture;
-                return (int)(35 * proj);
+                return (int)(35 * damageScale);
             }
             return 0;
         }

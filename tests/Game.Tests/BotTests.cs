@@ -19,7 +19,7 @@ public sealed class BotTests
     private void Prepare()
     {
         fixture.LoadLevel();
-        CoverPoints.ResetAttackPoints();
+        CoverPoints.ResetCoverPoints();
         SpawnPoints.ResetAttackPoints();
         AIStateMachine.RandGenerator = new Random(3);
         BaseData.RandGenerator = new Random(3);
@@ -242,7 +242,7 @@ public sealed class BotTests
 
             CoverPoints.SetOccupiedFlag(second.coverPositionIndex, false);
             Assert.Equal(0, CoverPoints.Points[second.coverPositionIndex].State());
-            CoverPoints.ResetAttackPoints();
+            CoverPoints.ResetCoverPoints();
             for (int i = 0; i < CoverPoints.Points.Count; i++)
             {
                 Assert.Equal(0, CoverPoints.Points[i].State());

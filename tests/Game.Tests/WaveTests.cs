@@ -90,7 +90,7 @@ public sealed class WaveTests
             Vector3 forward = Vector3.UnitZ;
             OutsideLevelMenu.waveController.OwnerRayCast(0, ref start, ref forward, WeaponData.Create(WeaponType.AssaultRifle), 3000);
             Assert.Equal(65, bot.Health);
-            Assert.Equal(960, ZombieCharacter.SpawnPosition.Z, 1);
+            Assert.Equal(960, ZombieCharacter.HitPosition.Z, 1);
 
             // Out of the shot's reach nothing is hit.
             OutsideLevelMenu.waveController.OwnerRayCast(0, ref start, ref forward, WeaponData.Create(WeaponType.AssaultRifle), 500);
@@ -185,7 +185,7 @@ public sealed class WaveTests
         fixture.Run(delegate
         {
             fixture.LoadLevel();
-            CoverPoints.ResetAttackPoints();
+            CoverPoints.ResetCoverPoints();
             ZombieCharacter bot = LiveBot(new Vector3(-500, 0, -3620));
             bot.TargetPosition = Vector3.Zero;
             CoverPoints.RequestCoverPosition(bot, false, false);
