@@ -1,10 +1,10 @@
 namespace IxdaTra
 {
     /// <summary>
-    /// A bot's behaviour, one state machine each. Several names from older versions are one
-    /// state: a spawned bot walks to cover and pops out of it (PopOut); in cover it waits for
-    /// sight (COVER_POINT); without sight it goes on the attack (Combat); close to its target it
-    /// walks and fires (WALK); after a combat roll it fires lying down (PRONE).
+    /// A bot's behaviour, one state machine each. Several names are one state: a spawned bot
+    /// walks to cover and pops out of it (PopOut); in cover it waits for sight (COVER_POINT);
+    /// without sight it goes on the attack (Combat); close to its target it walks and fires
+    /// (WALK); after a combat roll it fires lying down (PRONE).
     /// </summary>
     public enum AIBotStates
     {
