@@ -290,12 +290,12 @@ public sealed partial class DroneSupport : PropModelBase
                             else
                             {
                                 Ray lineForArms = new Ray(lasers[i].Origin, lasers[i].Heading);
-                                float forArms = ZombieWaveController.CamRig.IntersectHitSphere(lineForArms, id);
+                                float forArms = ZombieWaveController.BossShip.IntersectHitSphere(lineForArms, id);
                                 // Cheap sphere test first, then the box test; only a box hit
                                 // closer than 80 counts and takes 0.05 boss health.
                                 if (forArms < 80f)
                                 {
-                                    forArms = ZombieWaveController.CamRig.IntersectHitBox(lineForArms, id);
+                                    forArms = ZombieWaveController.BossShip.IntersectHitBox(lineForArms, id);
                                     if (forArms < 80f)
                                     {
                                         lasers[i].IsGrounded = false;
@@ -379,7 +379,7 @@ public sealed partial class DroneSupport : PropModelBase
                         // Priority 255 means the rocket homes on the boss aim point; any other
                         // non-negative value indexes Mothership.Missiles; -1 means no target.
                         if (turretRecoils[i].Priority == 255)
-                        { targetPos = ZombieWaveController.CamRig.GetAimPoint(id); }
+                        { targetPos = ZombieWaveController.BossShip.GetAimPoint(id); }
                         else { targetPos = Mothership.Missiles[turretRecoils[i].Priority].position; }
                         targetNormal = targetPos - turretRecoils[i].Location;
                         targetNormal.Normalize();
@@ -660,7 +660,7 @@ public sealed partial class DroneSupport : PropModelBase
                         if (i == MaxTargetLock - 1)
                         {
                             foundIt = true;
-                            targetWorld = ZombieWaveController.CamRig.GetAimPoint(id);
+                            targetWorld = ZombieWaveController.BossShip.GetAimPoint(id);
                         }
                         else if (Mothership.Missiles[i].State() > 0)
                         {
@@ -771,7 +771,7 @@ public sealed partial class DroneSupport : PropModelBase
                                 // nearer hit overrides a missile, with target 255.
                                 if (Mothership.IsSalvoFiring())
                                 {
-                                    boundSphere.Center = ZombieWaveController.CamRig.GetAimPoint(id);
+                                    boundSphere.Center = ZombieWaveController.BossShip.GetAimPoint(id);
                                     boundSphere.Radius = 500f;
                                     Nullable<float> result = tempRayT.Intersects(boundSphere);
                                     if (result.HasValue && result.Value < foundLength)
@@ -1390,7 +1390,7 @@ public sealed partial class DroneSupport : PropModelBase
 
                         if (aimTarget == 255)
                         {
-                            vecRotatedPosition = ZombieWaveController.CamRig.GetAimPoint(id);
+                            vecRotatedPosition = ZombieWaveController.BossShip.GetAimPoint(id);
                             vec2ProjectedW.X = vecRotatedPosition.X - passedPlayer.vecPosition.X;
                             vec2ProjectedW.Y = vecRotatedPosition.Z - passedPlayer.vecPosition.Z;
                         }

@@ -95,8 +95,8 @@ public sealed class MainMenu : Menu
             Storage.SaveMyLeaderboardFile(Storage.MyLeaderboardName);
 
         LevelBaseMenu.FPSCameraActive = false;
-        if (ZombieWaveController.CamRig != null)
-            ZombieWaveController.CamRig.ResetTimer();
+        if (ZombieWaveController.BossShip != null)
+            ZombieWaveController.BossShip.ResetTimer();
         // Returning to the main menu drops any network session and sets the game mode back to
         // CAMPAIGN.
         EGENetWork.ResetNetwork();

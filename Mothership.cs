@@ -176,7 +176,7 @@ public sealed class Mothership : PropModelBase
             if (fHealth <= 0)
             {
                 fShootNext = fShootDelay;
-                ZombieWaveController.SpecialEvents.EndBlockPlayer(null);
+                ZombieWaveController.Turrets.EndBlockPlayer(null);
 
                 LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideCamera = true;
                 LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].zoomCamOverride = MathHelper.PiOver4;
@@ -332,7 +332,7 @@ public sealed class Mothership : PropModelBase
 
         // Steps forward 28 units (22 otherwise), then projects back onto a flat circle of radius
         // fBaseX at height fBaseY. For example, 22 / 10000 ≈ 0.0022 rad of orbit per update.
-        if ((ZombieWaveController.SpecialEvents.IsSinglePlayer() == true) && (phaseTimer > 7))
+        if ((ZombieWaveController.Turrets.IsSinglePlayer() == true) && (phaseTimer > 7))
         {
             fTTemp = shipPosition + (fBaseVel * 28);
         }
@@ -373,11 +373,11 @@ public sealed class Mothership : PropModelBase
 
         LevelBaseMenu.PointLights.AddDynamicPointLight(ref vecEyeActual, ref pointLightColor, pointLightRadius, 2000, iPlayer);
 
-        if ((ZombieWaveController.IsBossWave == true) && (ZombieWaveController.SpecialEvents.IsSinglePlayer() == true))
+        if ((ZombieWaveController.IsBossWave == true) && (ZombieWaveController.Turrets.IsSinglePlayer() == true))
         {
             phaseTimer -= fT;
             fRadarRot -= fT;
-            if ((bWarnText == false) && (ZombieWaveController.SpecialEvents.IsSinglePlayer() == true) && (phaseTimer < 12))
+            if ((bWarnText == false) && (ZombieWaveController.Turrets.IsSinglePlayer() == true) && (phaseTimer < 12))
             {
                 bWarnText = true;
                 ZombieWaveController.WaveIntro.TextureIndex = 3;
@@ -507,7 +507,7 @@ public sealed class Mothership : PropModelBase
         }
 
 
-        if (ZombieWaveController.SpecialEvents.IsSinglePlayer() == true)
+        if (ZombieWaveController.Turrets.IsSinglePlayer() == true)
         {
             // Single player only. The scripted camera holds for phaseTimer in (1, 14) and is
             // released in (0, 1].
@@ -863,7 +863,7 @@ public sealed class Mothership : PropModelBase
         }
         else
         {
-            if ((ZombieWaveController.SpecialEvents.IsSinglePlayer() == true) && (phaseTimer > 5))
+            if ((ZombieWaveController.Turrets.IsSinglePlayer() == true) && (phaseTimer > 5))
             {
                 if (phaseTimer > 12)
                 {

@@ -24,8 +24,8 @@ public sealed class ZombieWaveController : AIBase
     static Model m_ShipModel;
     static Matrix[] m_ShipBoneTransforms;
     static WeaponDropProp m_WeaponDrops;
-    public static DroneSupport SpecialEvents;
-    public static Mothership CamRig;
+    public static DroneSupport Turrets;
+    public static Mothership BossShip;
     static List<WaveMechanics> m_WaveList;
     Cue              m_Sound_MissionTakeCovor;
     Cue              m_Sound_MissionRegroup;
@@ -60,7 +60,7 @@ public sealed class ZombieWaveController : AIBase
     Vector3          m_CamZoomDesPos = Vector3.Zero;
 
     public static bool SpawnEnabled = true;
-    static int      maxThread = 20;
+    static int      maxBots = 20;
     static float    m_WaveTimer = 0f;
     static float    m_TimerWaveStart = 0f;
     public static float GameOverTimer = 0f;
@@ -83,7 +83,7 @@ public sealed class ZombieWaveController : AIBase
     static float m_ShipReloadTimer = 0f;
     static float m_ShipHitTimer = 0f;
     static float m_MoveValue = 0f;
-    static public ZombieCharacter[] m_Thread = new ZombieCharacter[maxThread];
+    static public ZombieCharacter[] m_Bots = new ZombieCharacter[maxBots];
     static int m_WaveNumber = 0;
     static int m_StartedWaveNumber = 0;
     static int m_MaxBotThisWave = 12;
@@ -125,7 +125,7 @@ public sealed class ZombieWaveController : AIBase
     public static bool IsBossWave = true;
 
     static float m_LightAngle = 0f;
-    static int nextThread = 0;
+    static int thinkingHalf = 0;
     static int m_WeaponDropIndex = 0;
     static Vector3 m_NeighborVec = Vector3.Zero;
     static Vector3 m_PushDir = Vector3.Zero;
@@ -151,10 +151,10 @@ public sealed class ZombieWaveController : AIBase
             //Load Waves
             m_WaveList = EndGameEngine.GameAssetMgr.Load<List<WaveMechanics>>("data/gamewaves/lister");
 
-            for (int i = 0; i < maxThread; i++)
+            for (int i = 0; i < maxBots; i++)
             {
-                m_Thread[i] = new ZombieCharacter(true);
-                m_Thread[i].Reset();
+                m_Bots[i] = new ZombieCharacter(true);
+                m_Bots[i].Reset();
             }
 
             for (int i = 0; i < 2; i++)
@@ -187,8 +187,8 @@ public sealed class ZombieWaveController : AIBase
 
             //Create objects
             m_WeaponDrops     = new WeaponDropProp();
-            SpecialEvents     = new DroneSupport();
-            CamRig            = new Mothership();
+            Turrets           = new DroneSupport();
+            BossShip          = new Mothership();
 
             m_Sound_MissionTakeCovor = EndGameEngine.SoundBnk.GetCue("audio/OW1_31_VO1");
             m_Sound_MissionRegroup = EndGameEngine.SoundBnk.GetCue("audio/OW1_31_VO1");
@@ -304,17 +304,17 @@ public sealed class ZombieWaveController : AIBase
                     m_StoredTimer = 100;
                     m_MoveValue = 9f;
                     m_StartTimer = 1f;
-                    SpecialEvents.ResetTurrets();
-                    CamRig.ResetState();
-                    SpecialEvents.StartTurrets();
+                    Turrets.ResetTurrets();
+                    BossShip.ResetState();
+                    Turrets.StartTurrets();
                 }
 
                 m_WaveSpawnedCount = 0;
 
                 //Reset bots
-                for (int i = 0; i < maxThread; i++)
+                for (int i = 0; i < maxBots; i++)
                 {
-                    m_Thread[i].Reset();
+                    m_Bots[i].Reset();
                 }
 
                 if (!IsBossWave)
@@ -446,9 +446,9 @@ public sealed class ZombieWaveController : AIBase
         CameraOverrideEnabled = true;
         m_WeaponPickupCamera = false;
 
-        for (int i = 0; i < maxThread; i++)
+        for (int i = 0; i < maxBots; i++)
         {
-            m_Thread[i].Reset();
+            m_Bots[i].Reset();
         }
 
         for (int p = 0; p < 4; ++p)
@@ -465,9 +465,9 @@ public sealed class ZombieWaveController : AIBase
         //Reset Attack Points
         SpawnPoints.ResetAttackPoints();
         m_WeaponDrops.ResetWeaponDrops();
-        SpecialEvents.ResetTurrets();
-        CamRig.ResetState();
-        CamRig.ResetHealth();
+        Turrets.ResetTurrets();
+        BossShip.ResetState();
+        BossShip.ResetHealth();
         m_StartTimer = -2f;
         WaveIntro.ResetScreen();
     }
@@ -683,29 +683,29 @@ public sealed class ZombieWaveController : AIBase
                     // At most 4 bots leave the ship per run, whatever count was asked for. Only
                     // slots that are dead and have no ragdoll active or pending are reused.
                     m_MdCount = (m_MdCount < 4) ? m_MdCount : 4;
-                    for (int i = 0; i < maxThread && m_MdCount > 0; i++)
+                    for (int i = 0; i < maxBots && m_MdCount > 0; i++)
                     {
-                        if (m_Thread[i].Health <= 0 && !m_Thread[i].RagdollController.IsValid && !m_Thread[i].RagdollController.SetRagdoll)
+                        if (m_Bots[i].Health <= 0 && !m_Bots[i].RagdollController.IsValid && !m_Bots[i].RagdollController.SetRagdoll)
                         {
                             touchPos.X = m_SpawnPoint.X + (float)RandGenerator.NextDouble() * 52;
                             touchPos.Z = m_SpawnPoint.Z + (float)RandGenerator.NextDouble() * 52;
-                            m_Thread[i].Health = 100;
-                            m_Thread[i].State = AIBotStates.WalkToCover;
-                            m_Thread[i].Timer = 1f;
-                            m_Thread[i].RagdollController.IsValid = false;
-                            m_Thread[i].Position = touchPos;
-                            m_Thread[i].Direction = touchPos;
-                            m_Thread[i].Direction.Normalize();
+                            m_Bots[i].Health = 100;
+                            m_Bots[i].State = AIBotStates.WalkToCover;
+                            m_Bots[i].Timer = 1f;
+                            m_Bots[i].RagdollController.IsValid = false;
+                            m_Bots[i].Position = touchPos;
+                            m_Bots[i].Direction = touchPos;
+                            m_Bots[i].Direction.Normalize();
                             // Random.Next excludes the upper bound, so MA5D itself is never
                             // picked. Any PlasmaLauncher roll is replaced by Shotgun.
-                            m_Thread[i].Weapon.CurrentWeaponType = (WeaponType)BaseData.RandGenerator.Next((int)WeaponType.SMG, (int)WeaponType.MA5D);
-                            if (m_Thread[i].Weapon.CurrentWeaponType == WeaponType.PlasmaLauncher)
+                            m_Bots[i].Weapon.CurrentWeaponType = (WeaponType)BaseData.RandGenerator.Next((int)WeaponType.SMG, (int)WeaponType.MA5D);
+                            if (m_Bots[i].Weapon.CurrentWeaponType == WeaponType.PlasmaLauncher)
                             {
-                                m_Thread[i].Weapon.CurrentWeaponType = WeaponType.Shotgun;
+                                m_Bots[i].Weapon.CurrentWeaponType = WeaponType.Shotgun;
                             }
                             m_MdCount--;
                             m_WaveSpawnedCount++;
-                            m_Thread[i].Spawn();
+                            m_Bots[i].Spawn();
                         }
                     }
                     m_ShipInbound = false;
@@ -777,7 +777,7 @@ public sealed class ZombieWaveController : AIBase
     //Ship Fire
     void ShipFireUpdate(float gameTime, int playerIndex)
     {
-        SpecialEvents.Update(gameTime, playerIndex);
+        Turrets.Update(gameTime, playerIndex);
 
         if (IsBossWave)
         {
@@ -967,15 +967,15 @@ public sealed class ZombieWaveController : AIBase
                 }
             }
 
-            CamRig.StopAmbientCue();
-            SpecialEvents.StopSounds();
+            BossShip.StopAmbientCue();
+            Turrets.StopSounds();
         }
 
         //Transport Ai Bots
         ShipSpawnMd(gameTime, playerIndex);
         ShipFireUpdate(gameTime, playerIndex);
 
-        CamRig.Update(gameTime, playerIndex);
+        BossShip.Update(gameTime, playerIndex);
 
         if (!CameraOverrideEnabled && !m_WeaponPickupCamera)
         {
@@ -1024,12 +1024,12 @@ public sealed class ZombieWaveController : AIBase
         int curBots = 0;
         BaseData.NumberBotInCombat = 0;
 
-        for (int i2 = 0; i2 < maxThread; ++i2)
+        for (int i2 = 0; i2 < maxBots; ++i2)
         {
-            if (m_Thread[i2].Health > 0)
+            if (m_Bots[i2].Health > 0)
             {
                 ++curBots;
-                if (m_Thread[i2].HaveSight)
+                if (m_Bots[i2].HaveSight)
                 {
                     ++BaseData.NumberBotInCombat;
                 }
@@ -1046,11 +1046,11 @@ public sealed class ZombieWaveController : AIBase
         //Start next wave when all bots are dead
         if (IsBossWave)
         {
-            if (SpecialEvents.IsBossWaveDone())
+            if (Turrets.IsBossWaveDone())
             {
                 m_WaveTimer = m_WaveTimer + gameTime;
                 // The next wave starts 8 seconds after the clear condition. Boss waves end when
-                // SpecialEvents.IsBossWaveDone reports done; normal waves end when every bot is dead
+                // Turrets.IsBossWaveDone reports done; normal waves end when every bot is dead
                 // and the wave quota has spawned. The "COMBAT SIMULATION COMPLETE" banner uses this
                 // timer between 2 and 6 seconds.
                 if (m_WaveTimer > 8 && m_WaveNumber < m_WaveList.Count)
@@ -1072,55 +1072,55 @@ public sealed class ZombieWaveController : AIBase
             }
         }
 
-        for (int i2 = 0; i2 < maxThread; ++i2)
+        for (int i2 = 0; i2 < maxBots; ++i2)
         {
-            int threadid = 0;
+            int neighborCount = 0;
 
             //We can't overstress the bot avoidance code, it adds too much to frame time
-            for (int u = 0; u < maxThread && threadid < 12; ++u)
+            for (int u = 0; u < maxBots && neighborCount < 12; ++u)
             {
-                if (m_Thread[u].Health > 0 && i2 != u )
+                if (m_Bots[u].Health > 0 && i2 != u )
                 {
-                    m_NeighborVec = m_Thread[u].Position - m_Thread[i2].Position;                        
+                    m_NeighborVec = m_Bots[u].Position - m_Bots[i2].Position;                        
                     m_NeighborVec.Y = 0; //we only want to include spacial information
 
                     float disSq = m_NeighborVec.LengthSquared();
                     if (disSq < 120 * 120)
                     {
                         float val = 0;
-                        Vector3.Dot(ref m_NeighborVec, ref m_Thread[i2].Direction, out val);
+                        Vector3.Dot(ref m_NeighborVec, ref m_Bots[i2].Direction, out val);
                         if (val > 0)
                         {
-                            m_Thread[i2].NeighborDisSqrList[threadid] = 1f - (disSq / (120f * 120f));
-                            m_Thread[i2].NeighborVectorList[threadid] = m_NeighborVec;
-                            threadid++;
+                            m_Bots[i2].NeighborDisSqrList[neighborCount] = 1f - (disSq / (120f * 120f));
+                            m_Bots[i2].NeighborVectorList[neighborCount] = m_NeighborVec;
+                            neighborCount++;
                         }
                     }
                 }
             }
 
-            m_Thread[i2].nNeighbors = threadid;
+            m_Bots[i2].nNeighbors = neighborCount;
 
             //Loop through each player with each bot to do a distance calculation
-            if (m_Thread[i2].Health > 0 || (m_Thread[i2].RagdollController.IsValid && m_Thread[i2].foutValue < 0.6f))
+            if (m_Bots[i2].Health > 0 || (m_Bots[i2].RagdollController.IsValid && m_Bots[i2].foutValue < 0.6f))
             {
                 for (int playerid = 0; playerid < 4; ++playerid)
                 {
-                    m_Thread[i2].PlayerDistanceSqr[playerid] = float.MaxValue;
+                    m_Bots[i2].PlayerDistanceSqr[playerid] = float.MaxValue;
 
                     if (((PlayerBaseState)LevelBaseMenu.Players[playerid]).IsValid
                         && ((PlayerBaseState)LevelBaseMenu.Players[playerid]).Spawned)
                     {
-                        m_PushDir.X = m_Thread[i2].Position.X - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.X;
-                        m_PushDir.Z = m_Thread[i2].Position.Z - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Z;
-                        m_PushDir.Y = m_Thread[i2].Position.Y - (((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Y - 60);
+                        m_PushDir.X = m_Bots[i2].Position.X - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.X;
+                        m_PushDir.Z = m_Bots[i2].Position.Z - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Z;
+                        m_PushDir.Y = m_Bots[i2].Position.Y - (((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Y - 60);
 
                         //remove the y distance - we only want the 2d distance
                         m_PushDir.Y = 0;
 
                         //seed both arrays with position and distance
                         float tmp = m_PushDir.LengthSquared();
-                        m_Thread[i2].PlayerDistanceSqr[playerid] = tmp;
+                        m_Bots[i2].PlayerDistanceSqr[playerid] = tmp;
 
                         // The 2000 check is always true once tmp is under 120 squared. When closer
                         // than 120 units, the overlap is split: the player is pushed back 85% and
@@ -1130,18 +1130,18 @@ public sealed class ZombieWaveController : AIBase
                             tmp = tmp / (120 * 120); // 0 to 1;
                             m_PushDir = m_PushDir * (1f - tmp);
                             ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition += (m_PushDir  * -0.85f);
-                            m_Thread[i2].Position += (m_PushDir * 0.15f);
+                            m_Bots[i2].Position += (m_PushDir * 0.15f);
                         }
                     }
                 }
             }
 
-            // Bots are split into halves by even and odd index, and the half chosen by nextThread
+            // Bots are split into halves by even and odd index, and the half chosen by thinkingHalf
             // flips every frame.
-            m_Thread[i2].Update(gameTime, playerIndex, i2%2 == nextThread);  
+            m_Bots[i2].Update(gameTime, playerIndex, i2%2 == thinkingHalf);  
         }
 
-        nextThread = nextThread == 1 ? 0 : 1;
+        thinkingHalf = thinkingHalf == 1 ? 0 : 1;
 
         for (int k = 0; k < 4; ++k)
         {
@@ -1267,7 +1267,7 @@ public sealed class ZombieWaveController : AIBase
             playerIndex = 0;
         }
 
-        CamRig.Draw(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value], playerIndex);
+        BossShip.Draw(LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value], playerIndex);
 
         ShipDraw(playerIndex, player.mDataQueue[playerIndex].view, player.mDataQueue[playerIndex].projection);
 
@@ -1278,46 +1278,46 @@ public sealed class ZombieWaveController : AIBase
             for (WeaponAnim anim = WeaponAnim.MA5D_Idle; anim < WeaponAnim.MA5D_RangedMelee; ++anim)
             {
                 bool typesok = false;
-                for (int i = 0; i < maxThread; i++)
+                for (int i = 0; i < maxBots; i++)
                 {
-                    if (m_Thread[i].Health > 0)
+                    if (m_Bots[i].Health > 0)
                     {
-                        if (m_Thread[i].ModelIndex == ei && m_Thread[i].CurrentAnimation == anim)
+                        if (m_Bots[i].ModelIndex == ei && m_Bots[i].CurrentAnimation == anim)
                         {
                             if (!typesok)
                             {
                                 typesok = true;    
-                                m_Thread[i].SetupModelEffect(player, playerIndex, ei);
+                                m_Bots[i].SetupModelEffect(player, playerIndex, ei);
                             }
 
                             // This is set per bot inside the loop, but it has the same value for
                             // every bot in a frame.
                             ZombieCharacter.CloakInCover = m_MissionTakeCovor;
-                            m_Thread[i].Draw(player, playerIndex);
+                            m_Bots[i].Draw(player, playerIndex);
                         }
                     }
                 }
             }
         }
 
-        for (int i = 0; i < maxThread; i++)
+        for (int i = 0; i < maxBots; i++)
         {
-            if (m_Thread[i].RagdollController.IsValid)
+            if (m_Bots[i].RagdollController.IsValid)
             {
-                m_Thread[i].DrawRagdoll(playerIndex, player);
+                m_Bots[i].DrawRagdoll(playerIndex, player);
             }
         }
 
-        for (int i = 0; i < maxThread; i++)
+        for (int i = 0; i < maxBots; i++)
         {
-            if (m_Thread[i].Health > 0)
+            if (m_Bots[i].Health > 0)
             {
-                m_Thread[i].DrawWeapon(player, playerIndex);
+                m_Bots[i].DrawWeapon(player, playerIndex);
             }
         }
 
         m_WeaponDrops.Draw(player, playerIndex);
-        SpecialEvents.Draw(player, playerIndex);       
+        Turrets.Draw(player, playerIndex);       
     }
 
     //AIDrawAlpha
@@ -1331,7 +1331,7 @@ public sealed class ZombieWaveController : AIBase
         ShipDrawAlpha(playerIndex, player.mDataQueue[playerIndex].view, player.mDataQueue[playerIndex].projection);
 
         m_WeaponDrops.DrawAlpha(player, playerIndex);
-        SpecialEvents.DrawAlpha(player, playerIndex);  
+        Turrets.DrawAlpha(player, playerIndex);  
     }
 
     //AIDrawPostDistortion
@@ -1344,11 +1344,11 @@ public sealed class ZombieWaveController : AIBase
 
         if (m_MissionTakeCovor)
         {
-            for (int i = 0; i < maxThread; i++)
+            for (int i = 0; i < maxBots; i++)
             {
-                if (m_Thread[i].Health > 0)
+                if (m_Bots[i].Health > 0)
                 {
-                    m_Thread[i].DrawCloak(player, playerIndex);
+                    m_Bots[i].DrawCloak(player, playerIndex);
                 }
             }
         }
@@ -1594,8 +1594,8 @@ public sealed class ZombieWaveController : AIBase
             {
                 if (((PlayerBaseState)LevelBaseMenu.Players[f]).IsValid)
                 {
-                    SpecialEvents.DrawPost(LevelBaseMenu.Players[f], playerIndex);
-                    CamRig.DrawPost(LevelBaseMenu.Players[f], playerIndex);
+                    Turrets.DrawPost(LevelBaseMenu.Players[f], playerIndex);
+                    BossShip.DrawPost(LevelBaseMenu.Players[f], playerIndex);
                 }
             }
 
@@ -1690,7 +1690,7 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.RayCast(player, ref Start, ref Direction, weap, distance);
+            Turrets.RayCast(player, ref Start, ref Direction, weap, distance);
 
             // The sphere test only runs while the reload timer is negative. ShipFireUpdate sets it
             // to -1 on normal waves, but Update then adds elapsed time to it.
@@ -1727,17 +1727,17 @@ public sealed class ZombieWaveController : AIBase
             minDistance = distance * distance;
         }
 
-        for (int index = 0; index < maxThread; ++index)
+        for (int index = 0; index < maxBots; ++index)
         {
-            if (m_Thread[index].Health > 0 && m_Thread[index].SlotFlags[player])
+            if (m_Bots[index].Health > 0 && m_Bots[index].SlotFlags[player])
             {
-                m_TempVec3  = m_Thread[index].Position - Start;
+                m_TempVec3  = m_Bots[index].Position - Start;
                 m_TempVec3.Normalize();
                 // Only bots within about 45 degrees of the shot (cos 45 is 0.707) get the per-bot
                 // hit test.
                 if (Vector3.Dot(m_TempVec3, Direction) > 0.707f)
                 {
-                    int num = m_Thread[index].ShotDamage(player, ref Start, ref Direction, gGetProj);
+                    int num = m_Bots[index].ShotDamage(player, ref Start, ref Direction, gGetProj);
                     if (num > 0)
                     {
                         // Every candidate is ranked by ZombieCharacter.HitPosition, a shared
@@ -1779,7 +1779,7 @@ public sealed class ZombieWaveController : AIBase
             }
 
             // On cover waves, bots with foutValue above 0.1 take no gun damage.
-            if (m_MissionTakeCovor && m_Thread[BotID].foutValue > 0.1f)
+            if (m_MissionTakeCovor && m_Bots[BotID].foutValue > 0.1f)
             {
                 botGetHit = 0;
             }
@@ -1788,18 +1788,18 @@ public sealed class ZombieWaveController : AIBase
             Vector3 hitPos    = ZombieCharacter.HitPosition;
             particles.SpawnBulletHitMutant(ref hitPos, ref hitNormal);
 
-            m_Thread[BotID].Health = m_Thread[BotID].Health - botGetHit;
+            m_Bots[BotID].Health = m_Bots[BotID].Health - botGetHit;
 
-            if (m_Thread[BotID].Health <= 0)
+            if (m_Bots[BotID].Health <= 0)
             {
-                MissionKill(m_Thread[BotID]);
+                MissionKill(m_Bots[BotID]);
                 PlayerBase pa = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value];
                 if (pa.AimAssist && ((PlayerBaseState)pa).AimAssistTarget != null && ((PlayerBaseState)pa).AimAssistTimer > 0.0f)
                 {
-                    for (int i2 = 0; i2 < maxThread; ++i2)
+                    for (int i2 = 0; i2 < maxBots; ++i2)
                     {
-                        m_Thread[i2].FireResponseTimer = -1f;
-                        m_Thread[i2].PullTriggerTimer = 2f;
+                        m_Bots[i2].FireResponseTimer = -1f;
+                        m_Bots[i2].PullTriggerTimer = 2f;
                     }
                 }
             }
@@ -1814,22 +1814,22 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.GrenadeExplode(playerIndex, ref detonatePos);
+            Turrets.GrenadeExplode(playerIndex, ref detonatePos);
         }
 
         if (!IsBossWave)
         {
-            for (int i2 = 0; i2 < maxThread; ++i2)
+            for (int i2 = 0; i2 < maxBots; ++i2)
             {
-                if (m_Thread[i2].Health > 0)
+                if (m_Bots[i2].Health > 0)
                 {
-                    m_ExplodeDir = m_Thread[i2].Position - detonatePos;
+                    m_ExplodeDir = m_Bots[i2].Position - detonatePos;
                     float radius = 500 * 500;
 
                     float val = m_ExplodeDir.LengthSquared();
 
                     //Bots in cover only die close to the blast
-                    if (m_MissionTakeCovor && m_Thread[i2].foutValue > 0.1f)
+                    if (m_MissionTakeCovor && m_Bots[i2].foutValue > 0.1f)
                     {
                         radius = radius * 0.1f;
                     }
@@ -1844,8 +1844,8 @@ public sealed class ZombieWaveController : AIBase
                         m_ExplodeDir.Normalize();
                         m_ExplodeDir = m_ExplodeDir * tempsqrt;
 
-                        m_Thread[i2].Health = 0;
-                        MissionKill(m_Thread[i2]);
+                        m_Bots[i2].Health = 0;
+                        MissionKill(m_Bots[i2]);
                     }
                 }
             }
@@ -1879,7 +1879,7 @@ public sealed class ZombieWaveController : AIBase
     {
         if (IsBossWave)
         {
-            SpecialEvents.PlayerAttackSword(playerIndex, ref swordPos, ref swordDir);
+            Turrets.PlayerAttackSword(playerIndex, ref swordPos, ref swordDir);
         }
 
         bool retVal = false;
@@ -1887,11 +1887,11 @@ public sealed class ZombieWaveController : AIBase
         float distance  = float.MaxValue;
       
         //Find closest bot to player and within 300
-        for (int i = 0; i < maxThread; ++i)
+        for (int i = 0; i < maxBots; ++i)
         {                
-            if (m_Thread[i].Health > 0)
+            if (m_Bots[i].Health > 0)
             {                    
-                m_ExplodeDir = m_Thread[i].Position - swordPos;
+                m_ExplodeDir = m_Bots[i].Position - swordPos;
                 float val = m_ExplodeDir.LengthSquared();
 
                 //Make sure the player is facing the bot
@@ -1899,7 +1899,7 @@ public sealed class ZombieWaveController : AIBase
                 {
                     m_ExplodeDir.Normalize();
                     distance = val;
-                    m_SwordTarget = m_Thread[i];
+                    m_SwordTarget = m_Bots[i];
                 }
             }
         }
@@ -1939,14 +1939,14 @@ public sealed class ZombieWaveController : AIBase
         float dotProd   = -1f;
 
         //Get the bot closest to the player's aim
-        for (int i = 0; i < maxThread; ++i)
+        for (int i = 0; i < maxBots; ++i)
         {
-            if (m_Thread[i].Health > 0)
+            if (m_Bots[i].Health > 0)
             {
-                m_TempVec3 = m_Thread[i].Position - ((PlayerBaseState)player).vecPosition;
+                m_TempVec3 = m_Bots[i].Position - ((PlayerBaseState)player).vecPosition;
 
                 //Raise target
-                if (m_Thread[i].CurrentAnimation != WeaponAnim.MA5D_DyingBack)
+                if (m_Bots[i].CurrentAnimation != WeaponAnim.MA5D_DyingBack)
                 {
                     m_TempVec3.Y += 110;
                 }
@@ -1978,7 +1978,7 @@ public sealed class ZombieWaveController : AIBase
 
             if (dotProd > (0.975f + distance))
             {
-                return m_Thread[botIndex];
+                return m_Bots[botIndex];
             }
         }
 
@@ -1988,7 +1988,7 @@ public sealed class ZombieWaveController : AIBase
     //AIPlayerDeath
     public override void OwnerPlayerDeath(PlayerBase player)
     {
-        SpecialEvents.PlayerDeath(player);
+        Turrets.PlayerDeath(player);
 
         // Game over only fires when lives are exactly 0. ResetWave runs first, and the 5-second
         // timer set after it is what lets the menu change two seconds later.
@@ -2116,7 +2116,7 @@ public sealed class ZombieWaveController : AIBase
             return Matrix.CreateLookAt(AIBase.camOverridePos, Mothership.shipPosition, Vector3.UnitY);
         }
 
-        if (SpecialEvents.CanFollowShip() && Mothership.phaseTimer > 1f)
+        if (Turrets.CanFollowShip() && Mothership.phaseTimer > 1f)
         {
             Vector3 ghost;
 
@@ -2129,7 +2129,7 @@ public sealed class ZombieWaveController : AIBase
                     ghost = ghost * -1;
                 }
 
-                SpecialEvents.TurnPlayerTo(ghost, player, playerIndex);
+                Turrets.TurnPlayerTo(ghost, player, playerIndex);
             }
 
             Vector3 dragPostion = Mothership.shipPosition;

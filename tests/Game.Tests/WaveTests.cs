@@ -71,7 +71,7 @@ public sealed class WaveTests
 
     private static ZombieCharacter LiveBot(Vector3 position)
     {
-        ZombieCharacter bot = ZombieWaveController.m_Thread[0];
+        ZombieCharacter bot = ZombieWaveController.m_Bots[0];
         bot.Health = 100;
         bot.Position = position;
         bot.Spawn();
