@@ -27,26 +27,26 @@ public sealed partial class DroneSupport : PropModelBase
         for (int i = 0; i < droneCount; i++)
         {
             WeaponState drone = new WeaponState();
-            drone.Velocity = new Vector3(-360f, 180f, 866f);
+            drone.BasePosition = new Vector3(-360f, 180f, 866f);
             drone.IsActive = false;
-            drone.IsAiming = false;
-            drone.IsReloading = false;
-            drone.IsSprinting = false;
+            drone.IsPlayerNear = false;
+            drone.IsManned = false;
+            drone.IsDismounting = false;
             drone.ReloadProgress = 0f;
             drone.Kind = (WeaponType)EndGameEngine.randGenerator.Next(7, 13);
-            drone.Range = 2f;
-            drone.Rig = new ZombieCharacter(true);
-            drone.Rig.Reset();
+            drone.SettleTimer = 2f;
+            drone.Gunner = new ZombieCharacter(true);
+            drone.Gunner.Reset();
             Drones.Add(drone);
         }
-        Drones[0].Velocity = new Vector3(-345f, 180f, 860f);
-        Drones[0].Position = new Vector3(-250f, 70f, -90f);
-        Drones[1].Velocity = new Vector3(-345f, 180f, -400f);
-        Drones[1].Position = new Vector3(-70f, 250f, 90f);
-        Drones[2].Velocity = new Vector3(310f, 180f, 860f);
-        Drones[2].Position = new Vector3(-250f, 70f, -90f);
-        Drones[3].Velocity = new Vector3(310f, 180f, -400f);
-        Drones[3].Position = new Vector3(-70f, 250f, 90f);
+        Drones[0].BasePosition = new Vector3(-345f, 180f, 860f);
+        Drones[0].Angles = new Vector3(-250f, 70f, -90f);
+        Drones[1].BasePosition = new Vector3(-345f, 180f, -400f);
+        Drones[1].Angles = new Vector3(-70f, 250f, 90f);
+        Drones[2].BasePosition = new Vector3(310f, 180f, 860f);
+        Drones[2].Angles = new Vector3(-250f, 70f, -90f);
+        Drones[3].BasePosition = new Vector3(310f, 180f, -400f);
+        Drones[3].Angles = new Vector3(-70f, 250f, 90f);
 
         FPSGun = new FPSWeaponBase();
         FPSGun.LoadContent(0);
@@ -63,16 +63,16 @@ public sealed partial class DroneSupport : PropModelBase
         for (int i = 0; i < 16; i++)
         {
             lasers[i] = new MotionState();
-            lasers[i].IsGrounded = false;
-            lasers[i].IsJumping = false;
+            lasers[i].InFlight = false;
+            lasers[i].FromPlayer = false;
         }
 
         for (int i = 0; i < 8; i++)
         {
-            turretRecoils[i] = new SoundEmitter();
-            turretRecoils[i].IsLooping = false;
-            turretRecoils[i].Priority = -1;
-            turretRecoils[i].Sound = EndGameEngine.SoundBnk.GetCue("Player_Rpg");
+            rockets[i] = new SoundEmitter();
+            rockets[i].InFlight = false;
+            rockets[i].Target = -1;
+            rockets[i].Sound = EndGameEngine.SoundBnk.GetCue("Player_Rpg");
         }
 
         sightCircle = EndGameEngine.GameAssetMgr.Load<Texture2D>(ResourceStrings.LookupString(2105197480));
@@ -98,7 +98,7 @@ public sealed partial class DroneSupport : PropModelBase
 
     public static bool AnyDroneActive = false;
     static MotionState[] lasers = new MotionState[16];
-    static SoundEmitter[] turretRecoils = new SoundEmitter[8];
+    static SoundEmitter[] rockets = new SoundEmitter[8];
 
     static int MaxTargetLock = 5;
 
@@ -191,14 +191,14 @@ public sealed partial class DroneSupport : PropModelBase
         Vector3 didHit;
         for (int i = 0; i < 16; i ++)
         {
-            if (lasers[i].IsGrounded)
+            if (lasers[i].InFlight)
             {
-                if (lasers[i].Speed > 0f)
+                if (lasers[i].Life > 0f)
                 {
                     bool hitRpg = false;
                     for (int k = 0; k < RPG.MaxNumberRPGs; k++)
                     {
-                        if (lasers[i].IsJumping && RPG.allRPGs[k].InUse && RPG.allRPGs[k].Life > 0f)
+                        if (lasers[i].FromPlayer && RPG.allRPGs[k].InUse && RPG.allRPGs[k].Life > 0f)
                         {
                             didHit = RPG.allRPGs[k].Position - lasers[i].Origin;
                             // Player shots within 140 units of a live enemy RPG destroy it; its
@@ -212,7 +212,7 @@ public sealed partial class DroneSupport : PropModelBase
                                     RPG.allRPGs[k].RPGSound.Stop(AudioStopOptions.Immediate);
                                     RPG.allRPGs[k].RPGSound.Dispose();
                                 }
-                                lasers[i].IsGrounded = false;
+                                lasers[i].InFlight = false;
                                 particles.SpawnGrenadeExplosion(lasers[i].Origin, 0.5f);
                                 hitRpg = true;
                                 break;
@@ -233,16 +233,16 @@ public sealed partial class DroneSupport : PropModelBase
                         MaterialType mT = LevelOutside.RayCast(id, ref tempSegment, true);
                         if (mT != MaterialType.None)
                         {
-                            lasers[i].IsGrounded = false;
+                            lasers[i].InFlight = false;
                             // Pull the impact point back 80 along the heading and down 60 so the
                             // explosion sits in front of the surface.
                             lasers[i].Origin += lasers[i].Heading * (tempSegment.hitDistance - 80);
                             lasers[i].Origin.Y -= 60f;
                             particles.SpawnGrenadeExplosion(lasers[i].Origin, 0.3f);
 
-                            // IsFalling marks shots from unmanned turrets; only those deal splash
+                            // FromTurret marks shots from unmanned turrets; only those deal splash
                             // damage to the player.
-                            if (lasers[i].IsFalling && tempCurrentPlayer.Health > 0f)
+                            if (lasers[i].FromTurret && tempCurrentPlayer.Health > 0f)
                             {
                                 didHit = tempCurrentPlayer.vecPosition - lasers[i].Origin;
                                 float fun = didHit.LengthSquared();
@@ -282,7 +282,7 @@ public sealed partial class DroneSupport : PropModelBase
                                 tempCurrentPlayer.Health -= (float)dmgHit * (0.5f);
                                 if (tempCurrentPlayer.Health < 0f)
                                 {
-                                    lasers[i].IsGrounded = false;
+                                    lasers[i].InFlight = false;
                                     didHit = Vector3.UnitY;
                                     tempCurrentPlayer.ProcessDeath(DamegePacketType.Ship, ref didHit);
                                 }
@@ -298,7 +298,7 @@ public sealed partial class DroneSupport : PropModelBase
                                     forArms = ZombieWaveController.BossShip.IntersectHitBox(lineForArms, id);
                                     if (forArms < 80f)
                                     {
-                                        lasers[i].IsGrounded = false;
+                                        lasers[i].InFlight = false;
                                         particles.SpawnGrenadeExplosion(
                                             lasers[i].Origin + lasers[i].Heading * forArms, 1.5f);
                                         Mothership.SetHealth(Mothership.GetHealth() - 0.05f);
@@ -314,7 +314,7 @@ public sealed partial class DroneSupport : PropModelBase
                                         didHit = Mothership.Missiles[k].position - tempPos;
                                         if (didHit.LengthSquared() < 450 * 450)
                                         {
-                                            lasers[i].IsGrounded = false;
+                                            lasers[i].InFlight = false;
                                             PropPlacement missile = Mothership.Missiles[k];
                                             missile.State(missile.State() - 1);
                                             if (Mothership.Missiles[k].State() <= 0)
@@ -328,13 +328,13 @@ public sealed partial class DroneSupport : PropModelBase
                                     }
                                 }
                                 // Only shots still in flight after every hit test draw a tracer;
-                                // player shots (IsJumping) also add a point light.
-                                if (lasers[i].IsGrounded)
+                                // player shots (FromPlayer) also add a point light.
+                                if (lasers[i].InFlight)
                                 {
                                     activeColor = Color.Yellow;
                                     particles.SpawnTurretParticle(ref lasers[i].Origin, ref lasers[i].Heading,
-                                        activeColor, lasers[i].IsJumping);
-                                    if (lasers[i].IsJumping)
+                                        activeColor, lasers[i].FromPlayer);
+                                    if (lasers[i].FromPlayer)
                                     {
                                         LevelBaseMenu.PointLights.AddDynamicPointLight(
                                             ref lasers[i].Origin, ref activeColor, 800, 2000, id);
@@ -343,15 +343,15 @@ public sealed partial class DroneSupport : PropModelBase
                             }
                         }
 
-                        // Speed is the remaining lifetime of the shot (1.5 at launch); the shot
+                        // Life is the remaining lifetime of the shot (1.5 at launch); the shot
                         // steps 170 units per frame.
-                        lasers[i].Speed -= timeDelta;
+                        lasers[i].Life -= timeDelta;
                         lasers[i].Origin += lasers[i].Heading * 170;
                     }
                 }
                 else
                 {
-                    lasers[i].IsGrounded = false;
+                    lasers[i].InFlight = false;
                 }
             }
         }
@@ -359,45 +359,45 @@ public sealed partial class DroneSupport : PropModelBase
         bool hadRP = false;
         for (int i = 0; i < 8; i++)
         {
-            if (turretRecoils[i].IsLooping)
+            if (rockets[i].InFlight)
             {
-                if (turretRecoils[i].Volume > 0f)
+                if (rockets[i].Life > 0f)
                 {
                     MaterialType rayT = MaterialType.None;
 
-                    // Rocket speed (Pitch) ramps by 0.7 per frame from 20 at launch up to 160
+                    // Rocket speed (Speed) ramps by 0.7 per frame from 20 at launch up to 160
                     // units per frame.
-                    if (turretRecoils[i].Pitch < 160f)
-                    { turretRecoils[i].Pitch += 0.7f; }
-                    if (turretRecoils[i].Pan < 0.15f)
-                    { turretRecoils[i].Pan += 0.001f; }
+                    if (rockets[i].Speed < 160f)
+                    { rockets[i].Speed += 0.7f; }
+                    if (rockets[i].Homing < 0.15f)
+                    { rockets[i].Homing += 0.001f; }
 
-                    if (turretRecoils[i].Priority >= 0)
+                    if (rockets[i].Target >= 0)
                     {
                         hadRP = true;
-                        rpgTarget = turretRecoils[i].Priority;
-                        // Priority 255 means the rocket homes on the boss aim point; any other
+                        rpgTarget = rockets[i].Target;
+                        // Target 255 means the rocket homes on the boss aim point; any other
                         // non-negative value indexes Mothership.Missiles; -1 means no target.
-                        if (turretRecoils[i].Priority == 255)
+                        if (rockets[i].Target == 255)
                         { targetPos = ZombieWaveController.BossShip.GetAimPoint(id); }
-                        else { targetPos = Mothership.Missiles[turretRecoils[i].Priority].position; }
-                        targetNormal = targetPos - turretRecoils[i].Location;
+                        else { targetPos = Mothership.Missiles[rockets[i].Target].position; }
+                        targetNormal = targetPos - rockets[i].Location;
                         targetNormal.Normalize();
-                        // Lerp on vectors scaled by 100 then renormalise; Pan grows by 0.001 per
+                        // Lerp on vectors scaled by 100 then renormalise; Homing grows by 0.001 per
                         // frame up to 0.15, so homing turns sharper the longer the rocket flies.
-                        turretRecoils[i].Direction =
-                            Vector3.Lerp(turretRecoils[i].Direction * 100f, targetNormal * 100f, turretRecoils[i].Pan);
-                        turretRecoils[i].Direction.Normalize();
+                        rockets[i].Direction =
+                            Vector3.Lerp(rockets[i].Direction * 100f, targetNormal * 100f, rockets[i].Homing);
+                        rockets[i].Direction.Normalize();
                     }
                     else
                     {
                         // Unlocked rockets drift: every 0.5 of wanderTimer (about 17 frames) a
                         // random offset of up to ±270 per axis is chosen and blended in.
                         wanderTimer -= 0.03f;
-                        // Unlocked rockets also burn out faster, losing 0.01 of Volume per frame
+                        // Unlocked rockets also burn out faster, losing 0.01 of Life per frame
                         // on top of the elapsed time.
-                        turretRecoils[i].Volume -= 0.01f;
-                        turretRecoils[i].Pan += 0.002f;
+                        rockets[i].Life -= 0.01f;
+                        rockets[i].Homing += 0.002f;
                         if (wanderTimer < 0)
                         {
                             wanderTimer = 0.5f;
@@ -406,86 +406,86 @@ public sealed partial class DroneSupport : PropModelBase
                             wanderOffset.Z = (float)(EndGameEngine.randGenerator.NextDouble() - 0.5) * 540f;
                         }
 
-                        targetNormal = turretRecoils[i].Direction * 1000 + wanderOffset;
-                        turretRecoils[i].Direction = Vector3.Lerp
-                            (turretRecoils[i].Direction * 1000, targetNormal, turretRecoils[i].Pan);
-                        turretRecoils[i].Direction.Normalize();
+                        targetNormal = rockets[i].Direction * 1000 + wanderOffset;
+                        rockets[i].Direction = Vector3.Lerp
+                            (rockets[i].Direction * 1000, targetNormal, rockets[i].Homing);
+                        rockets[i].Direction.Normalize();
                     }
 
-                    // Volume starts at 8 and is only reduced by elapsed time, so world collision
+                    // Life starts at 8 and is only reduced by elapsed time, so world collision
                     // is tested only near the end of a rocket's life, after about 6.5 seconds.
-                    if (turretRecoils[i].Volume < 1.425f)
+                    if (rockets[i].Life < 1.425f)
                     {
                         tempSegment.OnlyWalkable = false;
-                        tempSegment.SegmentDirection = turretRecoils[i].Direction;
+                        tempSegment.SegmentDirection = rockets[i].Direction;
                         // Ray length is the distance travelled this frame plus 20, so a fast
                         // rocket cannot tunnel through geometry between frames.
-                        tempSegment.SegmentLength = turretRecoils[i].Pitch + 20;
-                        tempSegment.SegmentStart = turretRecoils[i].Location;
-                        tempSegment.SegmentEnd = turretRecoils[i].Location + turretRecoils[i].Direction * tempSegment.SegmentLength;
+                        tempSegment.SegmentLength = rockets[i].Speed + 20;
+                        tempSegment.SegmentStart = rockets[i].Location;
+                        tempSegment.SegmentEnd = rockets[i].Location + rockets[i].Direction * tempSegment.SegmentLength;
                         tempSegment.PreComputeParameters();
                         rayT = LevelOutside.RayCast(id, ref tempSegment, true);
                     }
 
                     if (rayT != MaterialType.None)
                     {
-                        turretRecoils[i].IsLooping = false;
-                        turretRecoils[i].Location +=
-                            turretRecoils[i].Direction * (tempSegment.hitDistance - 80f);
-                        turretRecoils[i].Location.Y -= 60f;
+                        rockets[i].InFlight = false;
+                        rockets[i].Location +=
+                            rockets[i].Direction * (tempSegment.hitDistance - 80f);
+                        rockets[i].Location.Y -= 60f;
                         DetonateRpg(i, 1f);
-                        particles.SpawnGrenadeExplosion(turretRecoils[i].Location, 0.5f);
+                        particles.SpawnGrenadeExplosion(rockets[i].Location, 0.5f);
                     }
                     else
                     {
-                        tempPos = turretRecoils[i].Location + turretRecoils[i].Direction * turretRecoils[i].Pitch;
-                        if (turretRecoils[i].Priority >= 0)
+                        tempPos = rockets[i].Location + rockets[i].Direction * rockets[i].Speed;
+                        if (rockets[i].Target >= 0)
                         {
                             didHit = targetPos - tempPos;
                             // Rocket proximity hit within 200 units of its target; a missile is
                             // destroyed outright, while the boss loses 4 health.
                             if (didHit.LengthSquared() < 200f * 200f)
                             {
-                                turretRecoils[i].IsLooping = false;
+                                rockets[i].InFlight = false;
                                 DetonateRpg(i, 4f);
-                                particles.SpawnShipExplosion(turretRecoils[i].Location, 4.0f);
+                                particles.SpawnShipExplosion(rockets[i].Location, 4.0f);
 
-                                if (turretRecoils[i].Priority != 255)
+                                if (rockets[i].Target != 255)
                                 {
-                                    Mothership.Missiles[turretRecoils[i].Priority].State(0);
+                                    Mothership.Missiles[rockets[i].Target].State(0);
                                 }
                                 else
                                 { Mothership.SetHealth(Mothership.GetHealth() - (4f)); }
                             }
                         }
 
-                        if (turretRecoils[i].IsLooping)
+                        if (rockets[i].InFlight)
                         {
-                            particles.SpawnSmallRPGTrial(ref turretRecoils[i].Location, ref turretRecoils[i].Direction);
-                            if (turretRecoils[i].Sound.IsPlaying)
+                            particles.SpawnSmallRPGTrial(ref rockets[i].Location, ref rockets[i].Direction);
+                            if (rockets[i].Sound.IsPlaying)
                             {
                                 float friendy = (LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition -
-                                    turretRecoils[i].Location).LengthSquared();
+                                    rockets[i].Location).LengthSquared();
                                 // Volume scales with squared distance to the player; at 1000 units
                                 // friendy = 1000000/500000 = 2, so "vol" is 20000.
                                 friendy /= 500000f;
-                                turretRecoils[i].Sound.SetVariable("vol", friendy * 10000f);
+                                rockets[i].Sound.SetVariable("vol", friendy * 10000f);
                             }
                         }
                     }
 
-                    turretRecoils[i].Volume -= timeDelta;
-                    turretRecoils[i].Location += turretRecoils[i].Direction * turretRecoils[i].Pitch;
+                    rockets[i].Life -= timeDelta;
+                    rockets[i].Location += rockets[i].Direction * rockets[i].Speed;
                 }
                 else
                 {
-                    turretRecoils[i].IsLooping = false;
+                    rockets[i].InFlight = false;
                 }
             }
-            else if (!turretRecoils[i].Sound.IsDisposed)
+            else if (!rockets[i].Sound.IsDisposed)
             {
-                turretRecoils[i].Sound.Stop(AudioStopOptions.Immediate);
-                turretRecoils[i].Sound.Dispose();
+                rockets[i].Sound.Stop(AudioStopOptions.Immediate);
+                rockets[i].Sound.Dispose();
             }
         }
 
@@ -516,12 +516,12 @@ public sealed partial class DroneSupport : PropModelBase
         AnyDroneActive = false;
         foreach (WeaponState t in Drones)
         {
-            // IsReloading means the player is mounted on this turret; IsSprinting marks the one
+            // IsManned means the player is mounted on this turret; IsDismounting marks the one
             // frame of dismounting.
-            if (t.IsReloading || t.IsSprinting)
+            if (t.IsManned || t.IsDismounting)
             {
                 AnyDroneActive = true;
-                t.IsAiming = false;
+                t.IsPlayerNear = false;
                 tempCurrentPlayer.OverridePosition = true;
                 tempCurrentPlayer.OverrideButtonTriggerRight = true;
                 tempCurrentPlayer.OverrideProjection = tempCurrentPlayer.isSighted[id];
@@ -530,7 +530,7 @@ public sealed partial class DroneSupport : PropModelBase
 
                 // Pitch-up limit depends on yaw: at the turret's yaw centre TempHEMuli is 15 + 1 *
                 // 20 = 35 degrees; 80 degrees off it is 15 + 0.5 * 20 = 25, and 160 off it is 15.
-                float TempHEMuli = 1 - Math.Abs(t.Position.Z - tempCurrentPlayer.Angles.X) / 160f;
+                float TempHEMuli = 1 - Math.Abs(t.Angles.Z - tempCurrentPlayer.Angles.X) / 160f;
                 TempHEMuli = 15f + TempHEMuli * 20f;
                 if (tempCurrentPlayer.Angles.Y > TempHEMuli)
                 { tempCurrentPlayer.Angles.Y = TempHEMuli; }
@@ -557,23 +557,23 @@ public sealed partial class DroneSupport : PropModelBase
                 Vector3.Transform(ref TempNormal, ref interPolRot, out TempNormal);
                 TempNormal.Normalize();
 
-                addedTargetPos = t.Velocity;
+                addedTargetPos = t.BasePosition;
                 addedTargetPos.Y += 120f;
 
                 // Dismount frame: the player is placed 280 units behind the turret base and the
                 // flag is cleared, so this runs once.
-                if (t.IsSprinting)
+                if (t.IsDismounting)
                 {
-                    t.IsSprinting = false;
-                    tempCurrentPlayer.Angles.X = t.Position.Z + 90f;
+                    t.IsDismounting = false;
+                    tempCurrentPlayer.Angles.X = t.Angles.Z + 90f;
                     tempCurrentPlayer.Angles.Y = 0;
-                    tempNormal = t.Velocity;
+                    tempNormal = t.BasePosition;
                     
                     tempNormal.X = 0;
                     tempNormal.Y = 0;
                     tempNormal.Normalize();
 
-                    addedTargetPos = t.Velocity;
+                    addedTargetPos = t.BasePosition;
                     addedTargetPos.Y -= 20f;
                     addedTargetPos += tempNormal * -280f;
                 }
@@ -583,19 +583,19 @@ public sealed partial class DroneSupport : PropModelBase
                 if ((tempCurrentPlayer.currentGamePadState.IsButtonDown(Buttons.X))
                     && (!tempCurrentPlayer.lastGamePadState.IsButtonDown(Buttons.X)))
                 {
-                    t.IsAiming = false;
-                    t.IsReloading = false;
-                    t.IsSprinting = true;
+                    t.IsPlayerNear = false;
+                    t.IsManned = false;
+                    t.IsDismounting = true;
 
-                    tempCurrentPlayer.Angles.X = t.Position.Z + 90f;
+                    tempCurrentPlayer.Angles.X = t.Angles.Z + 90f;
                     tempCurrentPlayer.Angles.Y = 0;
-                    tempNormal = t.Velocity;
+                    tempNormal = t.BasePosition;
 
                     tempNormal.X = 0;
                     tempNormal.Y = 0;
                     tempNormal.Normalize();
 
-                    addedTargetPos = t.Velocity;
+                    addedTargetPos = t.BasePosition;
                     addedTargetPos.Y -= 20f;
                     addedTargetPos += tempNormal * -280f;
                 }
@@ -828,7 +828,7 @@ public sealed partial class DroneSupport : PropModelBase
                             // if all are busy, nothing is fired.
                             for (int i = 0; i < 16; i++)
                             {
-                                if (!lasers[i].IsGrounded)
+                                if (!lasers[i].InFlight)
                                 {
                                     muzzleFlashTimer = 0.1f;
                                     addedPos -= TempNormal * 10f;
@@ -837,10 +837,10 @@ public sealed partial class DroneSupport : PropModelBase
                                     particles.SpawnTurretMuzzleFlash(ref muzzlePos, ref fireDir);
                                     EndGameEngine.SoundBnk.GetCue("Player_Turret_Shot").Play();
                                     ControllerBase.SetVibration(EndGameEngine.controllingPlayer.Value, 0.125f, 0.125f, 0.7f, 0.7f);
-                                    lasers[i].IsGrounded = true;
-                                    lasers[i].IsJumping = true;
-                                    lasers[i].IsFalling = false;
-                                    lasers[i].Speed = 1.5f;
+                                    lasers[i].InFlight = true;
+                                    lasers[i].FromPlayer = true;
+                                    lasers[i].FromTurret = false;
+                                    lasers[i].Life = 1.5f;
                                     lasers[i].Origin = muzzlePos + (fireDir * 80);
                                     lasers[i].Heading = fireDir;
                                     break;
@@ -856,7 +856,7 @@ public sealed partial class DroneSupport : PropModelBase
                         {
                             for (int i = 0; i < 8; i ++)
                             {
-                                if (!turretRecoils[i].IsLooping)
+                                if (!rockets[i].InFlight)
                                 {
                                     rpgCharge = 0f;
                                     muzzleFlashTimer = 0.1f;
@@ -865,24 +865,24 @@ public sealed partial class DroneSupport : PropModelBase
                                     projInterp -= 5f;
 
                                     ControllerBase.SetVibration(EndGameEngine.controllingPlayer.Value, 0.125f, 0.125f, 0.7f, 0.7f);
-                                    turretRecoils[i].IsLooping = true;
-                                    turretRecoils[i].Volume = 8f;
-                                    turretRecoils[i].Pitch = 20;
-                                    turretRecoils[i].Pan = 0;
+                                    rockets[i].InFlight = true;
+                                    rockets[i].Life = 8f;
+                                    rockets[i].Speed = 20;
+                                    rockets[i].Homing = 0;
                                     // Launches with the current lock (-1, a missile index or 255);
                                     // an unlocked rocket wanders instead of homing.
-                                    turretRecoils[i].Priority = lockedTarget;
-                                    turretRecoils[i].Location = muzzlePos;
-                                    turretRecoils[i].Direction = fireDir;
+                                    rockets[i].Target = lockedTarget;
+                                    rockets[i].Location = muzzlePos;
+                                    rockets[i].Direction = fireDir;
 
                                     EndGameEngine.SoundBnk.GetCue("Player_RPG_Start").Play();
-                                    if (!turretRecoils[i].Sound.IsDisposed)
+                                    if (!rockets[i].Sound.IsDisposed)
                                     {
-                                        turretRecoils[i].Sound.Stop(AudioStopOptions.Immediate);
-                                        turretRecoils[i].Sound.Dispose();
+                                        rockets[i].Sound.Stop(AudioStopOptions.Immediate);
+                                        rockets[i].Sound.Dispose();
                                     }
-                                    turretRecoils[i].Sound = EndGameEngine.SoundBnk.GetCue("Player_Rpg");
-                                    turretRecoils[i].Sound.Play();
+                                    rockets[i].Sound = EndGameEngine.SoundBnk.GetCue("Player_Rpg");
+                                    rockets[i].Sound.Play();
                                     break;
                                 }
                             }
@@ -919,21 +919,21 @@ public sealed partial class DroneSupport : PropModelBase
                 headMatrix.Translation = tempCurrentPlayer.mDataQueue[id].cameraPos + 
                     (headMatrix.Forward * projInterp) + (headMatrix.Up * angleX);
 
-                t.SkinTransforms[id] = headMatrix;
+                t.MannedWorld[id] = headMatrix;
 
                 tempNormal = tempCurrentPlayer.vecPosition;
                 tempNormal.Y -= 90f;
-                tempNormal -= t.Velocity;
+                tempNormal -= t.BasePosition;
                 tempNormal.Normalize();
 
-                t.PreviousBoneTransforms[id].Right = Vector3.Normalize(Vector3.Cross(tempNormal, Vector3.UnitY));
-                t.PreviousBoneTransforms[id].Up = Vector3.Normalize(Vector3.Cross(matWorld[id].Right, tempNormal));
+                t.HeadWorld[id].Right = Vector3.Normalize(Vector3.Cross(tempNormal, Vector3.UnitY));
+                t.HeadWorld[id].Up = Vector3.Normalize(Vector3.Cross(matWorld[id].Right, tempNormal));
 
-                t.PreviousBoneTransforms[id].Translation = t.Velocity;
+                t.HeadWorld[id].Translation = t.BasePosition;
             }
             else
             {
-                toGun = t.Velocity - tempCurrentPlayer.vecPosition;
+                toGun = t.BasePosition - tempCurrentPlayer.vecPosition;
                 if (Math.Abs(toGun.Y) < 100f && !Mothership.IsLateFinalPhase())
                 {
                     toGun.Y = 0.0f;
@@ -948,7 +948,7 @@ public sealed partial class DroneSupport : PropModelBase
 
                     if (gunDistance < 80f * 80f)
                     {
-                        t.IsAiming = true;
+                        t.IsPlayerNear = true;
                         tempCurrentPlayer.OverrideButtonX = true;
                         // Inside 60 units the player is pushed out, harder the closer they stand.
                         if (gunDistance < 60 * 60)
@@ -962,12 +962,12 @@ public sealed partial class DroneSupport : PropModelBase
                         if ((tempCurrentPlayer.currentGamePadState.IsButtonDown(Buttons.X))
                             && !tempCurrentPlayer.lastGamePadState.IsButtonDown(Buttons.X))
                         {
-                            t.IsReloading = true;
+                            t.IsManned = true;
                             tempCurrentPlayer.OverrideButtonTriggerRight = true;
-                            tempCurrentPlayer.Angles.X = t.Position.Z;
+                            tempCurrentPlayer.Angles.X = t.Angles.Z;
                             tempCurrentPlayer.Angles.Y = -10f;
                             headMatrix = Matrix.Invert(tempCurrentPlayer.mDataQueue[id].view);
-                            addedTargetPos = t.Velocity;
+                            addedTargetPos = t.BasePosition;
                             addedTargetPos.Y += 120f;
                             addedPos = addedTargetPos;
                             break;
@@ -975,68 +975,68 @@ public sealed partial class DroneSupport : PropModelBase
                     }
                     else
                     {
-                        t.IsAiming = false;
+                        t.IsPlayerNear = false;
                     }
                 }
                 else
                 {
-                    t.IsAiming = false;
+                    t.IsPlayerNear = false;
                 }
 
                 tempNormal.X = 0;
                 tempNormal.Y = 0.0f;
-                tempNormal.Z = t.Velocity.Z;
+                tempNormal.Z = t.BasePosition.Z;
                 tempNormal.Normalize();
 
-                t.BoneTransforms[id] = Matrix.Identity;
-                t.BoneTransforms[id].Forward = tempNormal;
-                t.BoneTransforms[id].Up = Vector3.UnitY;
-                t.BoneTransforms[id].Right = Vector3.Cross(tempNormal, Vector3.UnitY);
-                t.BoneTransforms[id].Translation = t.Velocity;
+                t.BaseWorld[id] = Matrix.Identity;
+                t.BaseWorld[id].Forward = tempNormal;
+                t.BaseWorld[id].Up = Vector3.UnitY;
+                t.BaseWorld[id].Right = Vector3.Cross(tempNormal, Vector3.UnitY);
+                t.BaseWorld[id].Translation = t.BasePosition;
 
-                if (t.Rig.Health <= 0)
+                if (t.Gunner.Health <= 0)
                 {
-                    // Dead turret head settles over about 60 frames (Range 2 / 0.0334) back to
-                    // upright, then copies the base pose.
-                    t.Range -= 0.0334f;
-                    if (t.Range > 0)
+                    // Dead turret head settles over about 60 frames (SettleTimer 2 / 0.0334) back
+                    // to upright, then copies the base pose.
+                    t.SettleTimer -= 0.0334f;
+                    if (t.SettleTimer > 0)
                     {
-                        didHit = (t.PreviousBoneTransforms[id].Up * 100f) - (Vector3.UnitY * 100f);
+                        didHit = (t.HeadWorld[id].Up * 100f) - (Vector3.UnitY * 100f);
                         if (didHit.LengthSquared() > 5f * 5f)
                         {
-                            t.PreviousBoneTransforms[id].Up = Vector3.Normalize(Vector3.Lerp(t.PreviousBoneTransforms[id].Up * 100f, Vector3.UnitY * 100f, 0.2f));
-                            t.PreviousBoneTransforms[id].Forward = Vector3.Normalize(Vector3.Cross(t.PreviousBoneTransforms[id].Up, t.PreviousBoneTransforms[id].Right));
+                            t.HeadWorld[id].Up = Vector3.Normalize(Vector3.Lerp(t.HeadWorld[id].Up * 100f, Vector3.UnitY * 100f, 0.2f));
+                            t.HeadWorld[id].Forward = Vector3.Normalize(Vector3.Cross(t.HeadWorld[id].Up, t.HeadWorld[id].Right));
                         }
                         else
                         {
-                            t.PreviousBoneTransforms[id].Up = Vector3.UnitY;
-                            Vector3 settleForward = t.BoneTransforms[id].Forward;
+                            t.HeadWorld[id].Up = Vector3.UnitY;
+                            Vector3 settleForward = t.BaseWorld[id].Forward;
 
                             // If the head faces away from the base, the blend target is skewed so
                             // the lerp does not pass through a zero vector.
-                            if (Vector3.Dot(t.PreviousBoneTransforms[id].Forward, settleForward) < 0)
+                            if (Vector3.Dot(t.HeadWorld[id].Forward, settleForward) < 0)
                             {
                                 float swap = settleForward.Z * 0.8f;
                                 settleForward.Z = settleForward.Z * 0.2f;
                                 settleForward.X = swap;
                             }
-                            t.PreviousBoneTransforms[id].Forward = Vector3.Normalize(Vector3.Lerp(t.PreviousBoneTransforms[id].Forward * 100f,
+                            t.HeadWorld[id].Forward = Vector3.Normalize(Vector3.Lerp(t.HeadWorld[id].Forward * 100f,
                                 settleForward * 100f, 0.2f));
-                            t.PreviousBoneTransforms[id].Right = Vector3.Normalize(Vector3.Cross(t.PreviousBoneTransforms[id].Forward, Vector3.UnitY));
+                            t.HeadWorld[id].Right = Vector3.Normalize(Vector3.Cross(t.HeadWorld[id].Forward, Vector3.UnitY));
                         }
                     }
                     else
                     {
-                        t.PreviousBoneTransforms[id] = t.BoneTransforms[id];
+                        t.HeadWorld[id] = t.BaseWorld[id];
                     }
 
                     if (Mothership.IsLateFinalPhase())
-                    { particles.SpawnTransporter(ref t.Velocity); }
+                    { particles.SpawnTransporter(ref t.BasePosition); }
                 }
                 else
                 {
                     Matrix animRoot = Matrix.Identity;
-                    t.Rig.AnimPlayer.Update(EndGameEngine.currentEleapsedTime.ElapsedGameTime, ref animRoot, id, 1f);
+                    t.Gunner.AnimPlayer.Update(EndGameEngine.currentEleapsedTime.ElapsedGameTime, ref animRoot, id, 1f);
 
                     // Assumes exactly two view ids, 0 and 1; each view's frame runs half a frame
                     // ahead of the other's, which keeps both rig views advancing.
@@ -1044,49 +1044,49 @@ public sealed partial class DroneSupport : PropModelBase
 
                     // Frame index wraps to 0 at the animation texture height, and each wrap counts
                     // one loop.
-                    t.Rig.FrameIndex[id] = t.Rig.FrameIndex[otherId] + 0.5f;
-                    if (t.Rig.FrameIndex[id] >= t.Rig.AnimTexture.Height)
+                    t.Gunner.FrameIndex[id] = t.Gunner.FrameIndex[otherId] + 0.5f;
+                    if (t.Gunner.FrameIndex[id] >= t.Gunner.AnimTexture.Height)
                     {
-                        t.Rig.FrameIndex[id] = 0;
-                        t.Rig.CurrentFrameLoopCount++;
+                        t.Gunner.FrameIndex[id] = 0;
+                        t.Gunner.CurrentFrameLoopCount++;
                     }
 
                     tempNormal = tempCurrentPlayer.vecPosition;
                     tempNormal.Y -= 90f;
-                    tempNormal -= t.Velocity;
+                    tempNormal -= t.BasePosition;
                     tempNormal.Normalize();
 
-                    t.PreviousBoneTransforms[id] = Matrix.Identity;
-                    t.PreviousBoneTransforms[id].Forward = tempNormal;
-                    t.PreviousBoneTransforms[id].Up = Vector3.UnitY;
-                    t.PreviousBoneTransforms[id].Right = Vector3.Normalize(Vector3.Cross(t.PreviousBoneTransforms[id].Forward, t.PreviousBoneTransforms[id].Up));
-                    t.PreviousBoneTransforms[id].Up = Vector3.Normalize(Vector3.Cross(t.PreviousBoneTransforms[id].Right, t.PreviousBoneTransforms[id].Forward));
-                    t.PreviousBoneTransforms[id].Translation = t.Velocity;
+                    t.HeadWorld[id] = Matrix.Identity;
+                    t.HeadWorld[id].Forward = tempNormal;
+                    t.HeadWorld[id].Up = Vector3.UnitY;
+                    t.HeadWorld[id].Right = Vector3.Normalize(Vector3.Cross(t.HeadWorld[id].Forward, t.HeadWorld[id].Up));
+                    t.HeadWorld[id].Up = Vector3.Normalize(Vector3.Cross(t.HeadWorld[id].Right, t.HeadWorld[id].Forward));
+                    t.HeadWorld[id].Translation = t.BasePosition;
 
-                    tempGunWorld = t.PreviousBoneTransforms[id];
+                    tempGunWorld = t.HeadWorld[id];
                     tempGunWorld.Forward = tempGunWorld.Forward * -1f;
                     tempGunWorld.Right = tempGunWorld.Right * -1f;
                     tempGunWorld.Translation = tempGunWorld.Translation + tempGunWorld.Forward * 100f;
 
-                    t.Rig.BoneMatrices[id] = tempGunWorld;
+                    t.Gunner.BoneMatrices[id] = tempGunWorld;
 
-                    t.Sensitivity -= 0.0334f;
+                    t.BurstTimer -= 0.0334f;
                     t.Cooldown -= 0.0334f;
 
-                    // Enemy fire needs both Cooldown and Sensitivity below zero; bursts are spaced
+                    // Enemy fire needs both Cooldown and BurstTimer below zero; bursts are spaced
                     // 0.18 apart.
-                    if (t.Cooldown < 0f && t.Sensitivity < 0f)
+                    if (t.Cooldown < 0f && t.BurstTimer < 0f)
                     {
                         t.Cooldown = 0.18f;
-                        // Once Sensitivity falls below -2, the turret holsters and pauses; the
+                        // Once BurstTimer falls below -2, the turret holsters and pauses; the
                         // next clear shot unholsters it with a 1.2 delay.
-                        if (t.Sensitivity < -2.0f)
+                        if (t.BurstTimer < -2.0f)
                         {
                             t.IsHolstered = true;
-                            t.Sensitivity = 2.0f;
+                            t.BurstTimer = 2.0f;
                         }
 
-                        Vector3 droneMuzzle = (propTransforms[muzzleIndexBones[t.AmmoCount]] * t.PreviousBoneTransforms[id]).Translation;
+                        Vector3 droneMuzzle = (propTransforms[muzzleIndexBones[t.MuzzleIndex]] * t.HeadWorld[id]).Translation;
 
                         tempNormal = tempCurrentPlayer.vecPosition;
                         tempNormal.Y += 40;
@@ -1116,11 +1116,11 @@ public sealed partial class DroneSupport : PropModelBase
                             {
                                 Vector3 shotDir = tempCurrentPlayer.vecPosition;
                                 shotDir.Y -= 100;
-                                shotDir -= t.Velocity;
+                                shotDir -= t.BasePosition;
                                 shotDir.Normalize();
                                 for (int i = 0; i < 16; i++)
                                 {
-                                    if (!lasers[i].IsGrounded)
+                                    if (!lasers[i].InFlight)
                                     {
                                         particles.SpawnTurretMuzzleFlash(ref droneMuzzle, ref shotDir);
                                         didHit = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - droneMuzzle;
@@ -1137,25 +1137,25 @@ public sealed partial class DroneSupport : PropModelBase
                                         turretShoot = EndGameEngine.SoundBnk.GetCue("Player_Turret_Shot");
                                         turretShoot.Play();
                                         turretShoot.SetVariable("vol", soundT * 10000f);
-                                        lasers[i].IsGrounded = true;
-                                        lasers[i].IsJumping = false;
-                                        lasers[i].IsFalling = true;
-                                        lasers[i].Speed = 1.5f;
+                                        lasers[i].InFlight = true;
+                                        lasers[i].FromPlayer = false;
+                                        lasers[i].FromTurret = true;
+                                        lasers[i].Life = 1.5f;
                                         lasers[i].Origin = droneMuzzle + shotDir * 80;
                                         lasers[i].Heading = shotDir;
                                         break;
                                     }
                                 }
 
-                                t.AmmoCount ++;
-                                if (t.AmmoCount > 3)
-                                { t.AmmoCount = 0; }
+                                t.MuzzleIndex ++;
+                                if (t.MuzzleIndex > 3)
+                                { t.MuzzleIndex = 0; }
                             }
                         }
                     }
                 }
 
-                t.Rig.UpdateBoundingBox(id);
+                t.Gunner.UpdateBoundingBox(id);
             }
         }
     }
@@ -1174,7 +1174,7 @@ public sealed partial class DroneSupport : PropModelBase
 
         foreach (WeaponState e in Drones)
         {
-            if (e.IsReloading)
+            if (e.IsManned)
             {
                 for (int k = 0; k < propModel.Meshes.Count; k++)
                 {
@@ -1187,7 +1187,7 @@ public sealed partial class DroneSupport : PropModelBase
                             drawMeshPart.Effect.GraphicsDevice.SetVertexBuffer(drawMeshPart.VertexBuffer, drawMeshPart.VertexOffset);
                             drawMeshPart.Effect.GraphicsDevice.Indices = drawMeshPart.IndexBuffer;
                             ((PropEffectParams)drawMeshPart.Tag).eyePosition.SetValue(eyePosition);
-                            ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.SkinTransforms[id]);
+                            ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.MannedWorld[id]);
                             ((PropEffectParams)drawMeshPart.Tag).matViewProj.SetValue(matViewProj);
                             tempVec2.X = 90;
                             tempVec2.Y = heatParticleTimer * 0.3f;
@@ -1220,9 +1220,9 @@ public sealed partial class DroneSupport : PropModelBase
                             drawMeshPart.Effect.Parameters["vecUVOffsetTime"].SetValue(tempVec2);
 
                             if (propModel.Meshes[k].Name.Contains("TurretMesh"))
-                            { ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.PreviousBoneTransforms[id]); }
+                            { ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.HeadWorld[id]); }
                             else
-                            { ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.BoneTransforms[id]); }
+                            { ((PropEffectParams)drawMeshPart.Tag).matWorld.SetValue(propTransforms[drawMesh.ParentBone.Index] * e.BaseWorld[id]); }
 
                             ((PropEffectParams)drawMeshPart.Tag).matViewProj.SetValue(matViewProj);
                             drawMeshPart.Effect.CurrentTechnique.Passes[0].Apply();
@@ -1232,16 +1232,16 @@ public sealed partial class DroneSupport : PropModelBase
                     }
                 }
 
-                if (e.Rig.Health > 0)
+                if (e.Gunner.Health > 0)
                 {
                     ZombieCharacter.CloakInCover = false;
-                    e.Rig.SlotFlags[id] = true;
-                    e.Rig.SetupModelEffect(passedPlayer, id, 0);
-                    e.Rig.Draw(passedPlayer, id);
+                    e.Gunner.SlotFlags[id] = true;
+                    e.Gunner.SetupModelEffect(passedPlayer, id, 0);
+                    e.Gunner.Draw(passedPlayer, id);
                 }
 
-                if (e.Rig.RagdollController.IsValid)
-                { e.Rig.DrawRagdoll(id, passedPlayer); }
+                if (e.Gunner.RagdollController.IsValid)
+                { e.Gunner.DrawRagdoll(id, passedPlayer); }
             }
         }
     }
@@ -1251,17 +1251,17 @@ public sealed partial class DroneSupport : PropModelBase
         matViewProj = passedPlayer.mDataQueue[id].view * passedPlayer.mDataQueue[id].projection;
         foreach (WeaponState e in Drones)
         {
-            if (e.IsReloading)
+            if (e.IsManned)
             {
                 matWorld[id] = Matrix.Identity;
                 gunForward.X = 0;
                 gunForward.Y = 0;
-                gunForward.Z = e.Velocity.Z;
+                gunForward.Z = e.BasePosition.Z;
                 gunForward.Normalize();
                 matWorld[id].Forward = gunForward;
                 matWorld[id].Up = Vector3.UnitY;
                 matWorld[id].Right = Vector3.Cross(matWorld[id].Forward, matWorld[id].Up);
-                matWorld[id].Translation = e.Velocity;
+                matWorld[id].Translation = e.BasePosition;
 
                 headMatrix = Matrix.Invert(passedPlayer.mDataQueue[id].view);
                 float upOffset = passedPlayer.isSighted[id] ? curAngle + 1f : curAngle;
@@ -1336,7 +1336,7 @@ public sealed partial class DroneSupport : PropModelBase
         {
             for(int i = 0; i < Drones.Count; i ++)
             {
-                if (Drones[i].IsReloading)
+                if (Drones[i].IsManned)
                 {
                     vec2GaugeMeasure.X = vp.TitleSafeArea.Center.X;
                     vec2GaugeMeasure.Y = vp.TitleSafeArea.Center.Y + 160;
@@ -1457,7 +1457,7 @@ public sealed partial class DroneSupport : PropModelBase
 
                     Menu.spriteBatch.End();
                 }
-                else if (Drones[i].IsAiming)
+                else if (Drones[i].IsPlayerNear)
                 {
                     vec2GaugeMeasure.X = vp.TitleSafeArea.Center.X;
                     vec2GaugeMeasure.Y = vp.TitleSafeArea.Center.Y + 48;

@@ -5,7 +5,7 @@ using IxdaTra;
 using DataContent;
 
 /// <summary>
-/// The boss wave's turrets, the rest: what the wave controller asks of them (reset, bring into
+/// The boss wave's turrets: what the wave controller asks of them (reset, bring into
 /// play, hits from the players' shots, grenades and blades, the player's death, the intro
 /// camera's hand-over).
 /// </summary>
@@ -26,21 +26,21 @@ public sealed partial class DroneSupport
         foreach (WeaponState t in Drones)
         {
             t.IsActive = false;
-            t.IsAiming = false;
-            t.IsReloading = false;
-            t.IsSprinting = false;
+            t.IsPlayerNear = false;
+            t.IsManned = false;
+            t.IsDismounting = false;
             t.IsHolstered = false;
-            t.Range = 2f;
-            t.AmmoCount = 0;
-            t.Rig.Reset();
+            t.SettleTimer = 2f;
+            t.MuzzleIndex = 0;
+            t.Gunner.Reset();
         }
         for (int i = 0; i < 16; i++)
         {
-            lasers[i].IsGrounded = false;
+            lasers[i].InFlight = false;
         }
         for (int i = 0; i < 8; i++)
         {
-            turretRecoils[i].IsLooping = false;
+            rockets[i].InFlight = false;
         }
         AnyDroneActive = false;
         overheated = false;
@@ -60,11 +60,11 @@ public sealed partial class DroneSupport
         foreach (WeaponState t in Drones)
         {
             t.IsActive = true;
-            t.Rig.Health = 100;
-            t.Rig.Spawn();
-            t.Rig.Position = t.Velocity;
+            t.Gunner.Health = 100;
+            t.Gunner.Spawn();
+            t.Gunner.Position = t.BasePosition;
             t.Cooldown = 1.2f;
-            t.Sensitivity = 2.0f;
+            t.BurstTimer = 2.0f;
         }
     }
 
@@ -75,9 +75,9 @@ public sealed partial class DroneSupport
     {
         foreach (WeaponState t in Drones)
         {
-            if (t.IsActive && t.Rig.Health > 0)
+            if (t.IsActive && t.Gunner.Health > 0)
             {
-                int damage = t.Rig.ShotDamage(player, ref Start, ref Direction, 1f);
+                int damage = t.Gunner.ShotDamage(player, ref Start, ref Direction, 1f);
                 if (damage > 0)
                 {
                     HurtGunner(t, damage);
@@ -102,8 +102,8 @@ public sealed partial class DroneSupport
     {
         foreach (WeaponState t in Drones)
         {
-            Vector3 toGunner = t.Rig.Position - swordPos;
-            if (t.IsActive && t.Rig.Health > 0 && toGunner.LengthSquared() < 300f * 300f && Vector3.Dot(toGunner, swordDir) > 0)
+            Vector3 toGunner = t.Gunner.Position - swordPos;
+            if (t.IsActive && t.Gunner.Health > 0 && toGunner.LengthSquared() < 300f * 300f && Vector3.Dot(toGunner, swordDir) > 0)
             {
                 HurtGunner(t, 180);
                 return;
@@ -149,8 +149,8 @@ public sealed partial class DroneSupport
         StopCue(lockSound);
         for (int i = 0; i < 8; i++)
         {
-            turretRecoils[i].IsLooping = false;
-            StopCue(turretRecoils[i].Sound);
+            rockets[i].InFlight = false;
+            StopCue(rockets[i].Sound);
         }
     }
 
@@ -201,8 +201,8 @@ public sealed partial class DroneSupport
         }
         foreach (WeaponState t in Drones)
         {
-            t.IsReloading = false;
-            t.IsSprinting = false;
+            t.IsManned = false;
+            t.IsDismounting = false;
         }
         AnyDroneActive = false;
         player.OverridePosition = false;
@@ -216,16 +216,16 @@ public sealed partial class DroneSupport
     /// </summary>
     void DetonateRpg(int i, float scale)
     {
-        StopCue(turretRecoils[i].Sound);
-        BlastGunners(turretRecoils[i].Location, RocketBlastRadius * scale, 200f);
+        StopCue(rockets[i].Sound);
+        BlastGunners(rockets[i].Location, RocketBlastRadius * scale, 200f);
     }
 
     void BlastGunners(Vector3 centre, float radius, float damage)
     {
         foreach (WeaponState t in Drones)
         {
-            float distanceSqr = (t.Rig.Position - centre).LengthSquared();
-            if (t.IsActive && t.Rig.Health > 0 && distanceSqr < radius * radius)
+            float distanceSqr = (t.Gunner.Position - centre).LengthSquared();
+            if (t.IsActive && t.Gunner.Health > 0 && distanceSqr < radius * radius)
             {
                 HurtGunner(t, (int)(damage * (1f - distanceSqr / (radius * radius))));
             }
@@ -234,10 +234,10 @@ public sealed partial class DroneSupport
 
     static void HurtGunner(WeaponState t, int damage)
     {
-        t.Rig.Health -= damage;
-        if (t.Rig.Health <= 0)
+        t.Gunner.Health -= damage;
+        if (t.Gunner.Health <= 0)
         {
-            t.Rig.KillZombie();
+            t.Gunner.KillZombie();
         }
     }
 

@@ -12,15 +12,15 @@ using SkinnedModel;
 using Microsoft.Xna.Framework.Input;
 
 /// <summary>
-/// Movement record with no logic, so nothing keeps the grounded, jumping and falling flags
-/// consistent with each other.
+/// A turret shot (DroneSupport.lasers): whether it flies, whether the player or an unmanned
+/// turret fired it, the seconds it has left, and where it is and heads.
 /// </summary>
 public sealed class MotionState
 {
-    public bool IsGrounded;
-    public bool IsJumping;
-    public bool IsFalling;
-    public float Speed;
+    public bool InFlight;
+    public bool FromPlayer;
+    public bool FromTurret;
+    public float Life;
     public Vector3 Origin;
     /// <summary>
     /// Heading gets no normalization here; it starts as the zero vector.

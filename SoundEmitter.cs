@@ -12,18 +12,18 @@ using SkinnedModel;
 using Microsoft.Xna.Framework.Input;
 
 /// <summary>
-/// Sound record whose Cue reference starts null until assigned.
+/// A rocket fired from a manned turret (DroneSupport.rockets): whether it flies, the seconds it
+/// has left, its speed in units per frame, how hard it turns toward its target (-1 none, a
+/// missile index, or 255 the boss aim point), where it is and heads, and its flight cue, which
+/// starts null until assigned.
 /// </summary>
 public sealed class SoundEmitter
 {
-    public bool IsLooping;
-    public float Volume;
-    public float Pitch;
-    /// <summary>
-    /// XNA cues take pan from -1 to 1, but this field does no clamping.
-    /// </summary>
-    public float Pan;
-    public int Priority;
+    public bool InFlight;
+    public float Life;
+    public float Speed;
+    public float Homing;
+    public int Target;
     public Vector3 Location;
     public Vector3 Direction;
     public Cue Sound;

@@ -13,36 +13,37 @@ using SkinnedModel;
 using Microsoft.Xna.Framework.Input;
 
 /// <summary>
-/// Plain field record with no behavior; every field is public and mutable, so the type holds no
-/// invariants of its own.
+/// One of the boss wave's turrets (DroneSupport.Drones): where its base stands and which way it
+/// faces (Angles.Z, in degrees), whether it is in play, near the player, manned or being left, its
+/// gunner and the gunner's fire timers, and its world matrices for each of the two views.
 /// </summary>
 public sealed class WeaponState
 {
     public bool IsActive;
-    public bool IsAiming;
-    public bool IsReloading;
-    public bool IsSprinting;
+    public bool IsPlayerNear;
+    public bool IsManned;
+    public bool IsDismounting;
     public float AimSpread;
     public float RecoilAmount;
     public float ReloadProgress;
     public WeaponType Kind;
-    public Vector3 Position;
-    public Vector3 Velocity;
-    public float Range;
+    public Vector3 Angles;
+    public Vector3 BasePosition;
+    public float SettleTimer;
     public bool IsHolstered;
     public float Cooldown;
-    public int AmmoCount;
-    public ZombieCharacter Rig;
+    public int MuzzleIndex;
+    public ZombieCharacter Gunner;
     /// <summary>
-    /// Sensitivity is the only scalar that starts non-zero; every other number starts at zero until
+    /// BurstTimer is the only scalar that starts non-zero; every other number starts at zero until
     /// set.
     /// </summary>
-    public float Sensitivity = 4f;
+    public float BurstTimer = 4f;
     /// <summary>
-    /// The three bone arrays each start with two slots, so a rig with more bones needs them
-    /// replaced before use.
+    /// World matrices for each of the two views: the base, the head with its gunner, and the gun
+    /// the player mans.
     /// </summary>
-    public Matrix[] BoneTransforms = new Matrix[2];
-    public Matrix[] PreviousBoneTransforms = new Matrix[2];
-    public Matrix[] SkinTransforms = new Matrix[2];
+    public Matrix[] BaseWorld = new Matrix[2];
+    public Matrix[] HeadWorld = new Matrix[2];
+    public Matrix[] MannedWorld = new Matrix[2];
 }
