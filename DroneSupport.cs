@@ -33,7 +33,7 @@ public sealed partial class DroneSupport : PropModelBase
             drone.IsManned = false;
             drone.IsDismounting = false;
             drone.ReloadProgress = 0f;
-            drone.Kind = (WeaponType)EndGameEngine.randGenerator.Next(7, 13);
+            drone.Kind = (WeaponType)EndGameEngine.randGenerator.Next((int)WeaponType.SMG, (int)WeaponType.MA5D);
             drone.SettleTimer = 2f;
             drone.Gunner = new ZombieCharacter(true);
             drone.Gunner.Reset();
@@ -306,7 +306,7 @@ public sealed partial class DroneSupport : PropModelBase
                                 }
                                 // Each shot within 450 units of a missile removes one point of its
                                 // State; reaching 0 spawns the big explosion.
-                                for (int k = 0; k < 4; k++)
+                                for (int k = 0; k < Mothership.MissileCount; k++)
                                 {
                                     if (Mothership.Missiles[k].State() > 0)
                                     {
@@ -718,8 +718,7 @@ public sealed partial class DroneSupport : PropModelBase
                     if (muzzleFlashTimer < 0)
                     {
                         Vector3 muzzlePos = vecMuzzleFlashPositions[muzzleIndex];
-                        Vector3 fireDir = vecMuzzleLights[muzzleIndex];
-                        fireDir = Vector3.Normalize(muzzlePos - fireDir);
+                        Vector3 fireDir = Vector3.Normalize(muzzlePos - vecMuzzleLights[muzzleIndex]);
 
                         if (rpgCharge >= 1f && (tempCurrentPlayer.currentGamePadState.IsButtonDown(Buttons.LeftTrigger)))
                         {
@@ -1405,8 +1404,7 @@ public sealed partial class DroneSupport : PropModelBase
                         {
                             if (aimTarget == 255)
                             {
-                                Viewport MBVP = EndGameEngine.GraphicMgr.GraphicsDevice.Viewport;
-                                vecProjected = MBVP.Project(vecRotatedPosition,
+                                vecProjected = EndGameEngine.GraphicMgr.GraphicsDevice.Viewport.Project(vecRotatedPosition,
                                     passedPlayer.mDataQueue[id].projection, passedPlayer.mDataQueue[id].view, Matrix.Identity);
                             }
                             else

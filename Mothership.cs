@@ -1147,8 +1147,7 @@ public sealed class Mothership : PropModelBase
                         if ((tTarg.opacity < 2) && (tTarg.index == 0))
                         {
                             tTarg.index++;
-                            Matrix mTemp = (tTarg.model.propTransforms[iTorpedoBone1] * tTarg.model.matWorld[iPlayer]);
-                            Vector3 vCheckPos = mTemp.Translation;
+                            Vector3 vCheckPos = (tTarg.model.propTransforms[iTorpedoBone1] * tTarg.model.matWorld[iPlayer]).Translation;
                             FPSWeaponBase.RPGRockets.Add(ref vCheckPos, ref tTarg.direction, 4, 100);
                         }
                         else if ((tTarg.opacity < 1) && (tTarg.index == 1))

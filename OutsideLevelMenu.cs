@@ -830,12 +830,12 @@ public sealed class OutsideLevelMenu : LevelBaseMenu
         // which assumes slot 1 holds a PlayerBaseState.
         if (gameMode != GameMode.OnlineCombat_FFA)
         {
-            ((PlayerBaseState)Players[(int)EndGameEngine.controllingPlayer]).fpsWeapon.DrawDepth(queue, Players[(int)EndGameEngine.controllingPlayer]);
+            Players[(int)EndGameEngine.controllingPlayer].fpsWeapon.DrawDepth(queue, Players[(int)EndGameEngine.controllingPlayer]);
         }
         else
         {
-            ((PlayerBaseState)Players[(int)EndGameEngine.controllingPlayer]).fpsWeapon.DrawDepth(queue, Players[(int)EndGameEngine.controllingPlayer]);
-            ((PlayerBaseState)Players[1]).fpsWeapon.DrawDepth(queue, Players[1]);
+            Players[(int)EndGameEngine.controllingPlayer].fpsWeapon.DrawDepth(queue, Players[(int)EndGameEngine.controllingPlayer]);
+            Players[1].fpsWeapon.DrawDepth(queue, Players[1]);
         }
     }
 

@@ -86,9 +86,9 @@ public sealed class WeaponDropProp : PropModelBase
             newGem.IsActive = false;
             newGem.IsHighlighted = false;
             newGem.RemainingTime = 0;
-            // Next(7, 13) gives weapon types 7 to 12. Draw indexes weaponPositions with Weapon -
-            // 7, so this range must stay matched with the six entries below.
-            newGem.Weapon = (WeaponType)EndGameEngine.randGenerator.Next(7, 13);
+            // This gives weapon types SMG to Grenade (7 to 12). Draw indexes weaponPositions with
+            // Weapon - SMG, so this range must stay matched with the six entries below.
+            newGem.Weapon = (WeaponType)EndGameEngine.randGenerator.Next((int)WeaponType.SMG, (int)WeaponType.MA5D);
 
             WeaponDrops.Add(newGem);
         }
@@ -250,7 +250,7 @@ public sealed class WeaponDropProp : PropModelBase
 
                     matWorldGem = Matrix.CreateRotationY(MathHelper.ToRadians(g.SpinAngle));
 
-                    weaponScale = Vector3.Transform(weaponPositions[(int)g.Weapon - 7], matWorldGem);
+                    weaponScale = Vector3.Transform(weaponPositions[(int)g.Weapon - (int)WeaponType.SMG], matWorldGem);
                     matWorldGem = Matrix.CreateRotationX(MathHelper.ToRadians(-90)) * matWorldGem;
                     matWorldGem *= Matrix.CreateScale(2.0f);
                     weaponScale.Y = 75.0f;

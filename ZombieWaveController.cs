@@ -222,7 +222,7 @@ public sealed class ZombieWaveController : AIBase
             //Place Inputs on hold for span period
             for (int i = 0; i < 4; ++i)
             {
-                if (((PlayerBaseState)LevelBaseMenu.Players[i]).IsValid)
+                if (LevelBaseMenu.Players[i].IsValid)
                 {
                     LevelBaseMenu.Players[i].currentGamePadState = new GamePadState();
                 }
@@ -242,10 +242,10 @@ public sealed class ZombieWaveController : AIBase
                     BotWeapon.DifficultyLevel = 0;
                     for (int p = 0; p < 4; ++p)
                     {
-                        if (((PlayerBaseState)LevelBaseMenu.Players[p]).IsValid)
+                        if (LevelBaseMenu.Players[p].IsValid)
                         {
-                            ((PlayerBaseState)LevelBaseMenu.Players[p]).PrimaryWeapon = WeaponType.MA5D;
-                            ((PlayerBaseState)LevelBaseMenu.Players[p]).SecondaryWeapon = WeaponType.MA5D;
+                            LevelBaseMenu.Players[p].PrimaryWeapon = WeaponType.MA5D;
+                            LevelBaseMenu.Players[p].SecondaryWeapon = WeaponType.MA5D;
                         }
                     }
                 }
@@ -385,7 +385,7 @@ public sealed class ZombieWaveController : AIBase
 
                 for (int p = 0; p < 4; ++p)
                 {
-                    LevelBaseMenu.Players[p].zoomCamOverride = 45f / 180f * (float)Math.PI;
+                    LevelBaseMenu.Players[p].zoomCamOverride = MathHelper.PiOver4;
                 }
 
                 //Reset Attack Points
@@ -427,7 +427,7 @@ public sealed class ZombieWaveController : AIBase
         m_ShipMove = false;
         // The ship stops where it is, so its loop cue is paused here; the next inbound run
         // resumes it.
-        if ((object)m_Sound_TransporterLoopInstance != null && !m_Sound_TransporterLoopInstance.IsPaused)
+        if (m_Sound_TransporterLoopInstance != null && !m_Sound_TransporterLoopInstance.IsPaused)
         {
             m_Sound_TransporterLoopInstance.Pause();
         }
@@ -453,12 +453,12 @@ public sealed class ZombieWaveController : AIBase
 
         for (int p = 0; p < 4; ++p)
         {
-            if (((PlayerBaseState)LevelBaseMenu.Players[p]).IsValid)
+            if (LevelBaseMenu.Players[p].IsValid)
             {
                 ((PlayerBaseState)LevelBaseMenu.Players[p]).NumberLives = 4;
-                ((PlayerBaseState)LevelBaseMenu.Players[p]).PrimaryWeapon = WeaponType.MA5D;
-                ((PlayerBaseState)LevelBaseMenu.Players[p]).SecondaryWeapon = WeaponType.MA5D;
-                ((PlayerBaseState)LevelBaseMenu.Players[p]).fpsWeapon.SetWeapon(WeaponType.MA5D);
+                LevelBaseMenu.Players[p].PrimaryWeapon = WeaponType.MA5D;
+                LevelBaseMenu.Players[p].SecondaryWeapon = WeaponType.MA5D;
+                LevelBaseMenu.Players[p].fpsWeapon.SetWeapon(WeaponType.MA5D);
             }
         }
 
@@ -506,7 +506,7 @@ public sealed class ZombieWaveController : AIBase
                 // Squared distance is enough to compare which point is furthest. FurType starts at
                 // float.MinValue, so the first valid point always wins. If no point is valid,
                 // m_SpawnPoint keeps the value from the previous call.
-                float val = (((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition - spawnPoint).LengthSquared();
+                float val = (LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - spawnPoint).LengthSquared();
                 if (val > FurType)
                 {
                     m_SpawnPoint = spawnPoint;
@@ -600,7 +600,7 @@ public sealed class ZombieWaveController : AIBase
 
         if (m_ShipInbound)
         {
-            if ((object)m_Sound_TransporterLoopInstance == null)
+            if (m_Sound_TransporterLoopInstance == null)
             {
                 m_Sound_TransporterLoopInstance = EndGameEngine.SoundBnk.GetCue("trans_loop");
                 m_Sound_TransporterLoopInstance.Play();
@@ -636,11 +636,9 @@ public sealed class ZombieWaveController : AIBase
             ppos = m_TargetPostion;
             ppos.Normalize();
             touchPos = m_ShipTarget + ppos * m_PosValue;
-            float df = (m_MdList[m_CurMdCount] - touchPos).LengthSquared();
-
             // 6400 is 80 squared: the ship counts as at a waypoint within 80 units. Each waypoint
             // reached cuts the step by 6, down to a floor of 16 units per frame.
-            if (df < 6400)
+            if ((m_MdList[m_CurMdCount] - touchPos).LengthSquared() < 6400)
             {
                 // Waypoints 0 to 6 are visited in order. After waypoint 6 the ship holds in place
                 // and counts down its fire timer instead of moving.
@@ -657,7 +655,7 @@ public sealed class ZombieWaveController : AIBase
                 }
             }
 
-            tempVec = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition - touchPos;
+            tempVec = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - touchPos;
             touchDistance = tempVec.Length();
             // Volume distance is clamped to 0..1 of 4000 units, then scaled to 0..200000 for the
             // cue's Distance variable. For example, 2000 units away gives 100000.
@@ -747,13 +745,12 @@ public sealed class ZombieWaveController : AIBase
             ShipMatrices[playerIndex].Up = Vector3.UnitY;
             ShipMatrices[playerIndex].Translation = m_ShipTarget;
 
-            tempVec = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition - m_ShipTarget;
+            tempVec = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_ShipTarget;
             touchDistance = tempVec.Length();
             touchDistance = ((touchDistance > gBreifVOdistance) ? 1 : touchDistance / gBreifVOdistance);
             m_Sound_TransporterLoopInstance.SetVariable("Distance", touchDistance * gBreifVODistanceRate);
 
-            float tmpM = (m_ShipStartPoint - m_ShipTarget).LengthSquared();
-            if (tmpM < 6400)
+            if ((m_ShipStartPoint - m_ShipTarget).LengthSquared() < 6400)
             {
                 m_ShipMove = false;
                 if (!m_Sound_TransporterLoopInstance.IsPaused)
@@ -785,7 +782,7 @@ public sealed class ZombieWaveController : AIBase
             {
                 LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideButtonTriggerRight = false;
                 LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverridePosition = false;
-                ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).fpsWeapon.CanSightWeaponOverride = false;
+                LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].fpsWeapon.CanSightWeaponOverride = false;
             }
         }
         else
@@ -808,10 +805,7 @@ public sealed class ZombieWaveController : AIBase
         }
 
         Matrix shipMatix = ShipMatrices[playerIndex];
-        Model model = m_ShipModel;
-        float muzzleFlash;
-
-        foreach (ModelMesh mesh in model.Meshes)
+        foreach (ModelMesh mesh in m_ShipModel.Meshes)
         {
             if (mesh.Name.Contains("MyLight05") || mesh.Name.Contains("ShipBottom"))
             {
@@ -821,16 +815,14 @@ public sealed class ZombieWaveController : AIBase
             foreach (ModelMeshPart meshPart in mesh.MeshParts)
             {
                 Vector3 vector3 = Vector3.Zero;
-                vector3.X = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.X;
-                vector3.Y = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.Y  + 20.0f;
-                vector3.Z = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.Z;
+                vector3.X = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.X;
+                vector3.Y = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.Y  + 20.0f;
+                vector3.Z = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.Z;
                 ((PropEffectParams)meshPart.Tag).eyePosition.SetValue(vector3);
                 ((PropEffectParams)meshPart.Tag).matWorld.SetValue(m_ShipBoneTransforms[mesh.ParentBone.Index] * shipMatix);
                 ((PropEffectParams)meshPart.Tag).matViewProj.SetValue(View * Projection);
 
-                muzzleFlash = particles.MuzzleFlash();
-
-                ((PropEffectParams)meshPart.Tag).vecMuzzleFlash.SetValue(muzzleFlash);
+                ((PropEffectParams)meshPart.Tag).vecMuzzleFlash.SetValue(particles.MuzzleFlash());
                 meshPart.Effect.GraphicsDevice.SetVertexBuffer(meshPart.VertexBuffer, meshPart.VertexOffset);
                 meshPart.Effect.GraphicsDevice.Indices = meshPart.IndexBuffer;
 
@@ -851,13 +843,12 @@ public sealed class ZombieWaveController : AIBase
         }
 
         Matrix shipMatix = ShipMatrices[playerIndex];
-        Model model = m_ShipModel;
 
         //Rotate the lights
         m_LightAngle += 0.07f;
         Matrix LightMatrix = Matrix.CreateFromAxisAngle(Vector3.UnitZ, m_LightAngle);
 
-        foreach (ModelMesh mesh in model.Meshes)
+        foreach (ModelMesh mesh in m_ShipModel.Meshes)
         {
             if (!(mesh.Name.Contains("MyLight05") || mesh.Name.Contains("ShipBottom")))
             {
@@ -885,9 +876,9 @@ public sealed class ZombieWaveController : AIBase
                 meshPart.Effect.GraphicsDevice.DepthStencilState = EndGameEngine.DepthNoWrite;
                 meshPart.Effect.GraphicsDevice.RasterizerState = EndGameEngine.RasterCullNone;
                 Vector3 vector3 = Vector3.Zero;
-                vector3.X = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.X;
-                vector3.Y = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.Y + 20.0f;
-                vector3.Z = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition.Z;
+                vector3.X = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.X;
+                vector3.Y = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.Y + 20.0f;
+                vector3.Z = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition.Z;
                 ((PropEffectParams)meshPart.Tag).eyePosition.SetValue(vector3);
 
                 if (mesh.Name.Contains("LightInnerV2"))
@@ -901,9 +892,7 @@ public sealed class ZombieWaveController : AIBase
 
                 ((PropEffectParams)meshPart.Tag).matViewProj.SetValue(View * Projection);
 
-                float flehs = particles.MuzzleFlash();
-
-                ((PropEffectParams)meshPart.Tag).vecMuzzleFlash.SetValue(flehs);
+                ((PropEffectParams)meshPart.Tag).vecMuzzleFlash.SetValue(particles.MuzzleFlash());
                 meshPart.Effect.GraphicsDevice.SetVertexBuffer(meshPart.VertexBuffer, meshPart.VertexOffset);
                 meshPart.Effect.GraphicsDevice.Indices = meshPart.IndexBuffer;
 
@@ -945,11 +934,11 @@ public sealed class ZombieWaveController : AIBase
         {
             CameraOverrideEnabled = false;
             LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].OverrideCamera = false;
-            ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition = new Vector3(2975, 250, 220);
-            ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecDirection = new Vector3(0, 0, -1);
-            ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Angles.X = -170;
-            ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Angles.Y = 0;
-            ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Angles.Z = 0;
+            LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition = new Vector3(2975, 250, 220);
+            LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecDirection = new Vector3(0, 0, -1);
+            LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.X = -170;
+            LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.Y = 0;
+            LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Angles.Z = 0;
         }
 
         GameOverTimer -= gameTime;
@@ -963,7 +952,7 @@ public sealed class ZombieWaveController : AIBase
                 ((PlayerBaseState)LevelBaseMenu.Players[i]).Spawned = false;
                 if (LevelBaseMenu.Players[i].playerIndex != EndGameEngine.controllingPlayer)
                 {
-                    ((PlayerBaseState)LevelBaseMenu.Players[i]).IsValid = false;
+                    LevelBaseMenu.Players[i].IsValid = false;
                 }
             }
 
@@ -996,10 +985,10 @@ public sealed class ZombieWaveController : AIBase
 
         for (int i = 0; i < 4; ++i)
         {
-            if (((PlayerBaseState)LevelBaseMenu.Players[i]).IsValid && ((PlayerBaseState)LevelBaseMenu.Players[i]).Health > 0)
+            if (LevelBaseMenu.Players[i].IsValid && LevelBaseMenu.Players[i].Health > 0)
             {
                 m_TargetsStruct.TargetPriority = TargetTypes.PlayerTarget; 
-                m_TargetsStruct.Position = ((PlayerBaseState)LevelBaseMenu.Players[i]).vecPosition;
+                m_TargetsStruct.Position = LevelBaseMenu.Players[i].vecPosition;
                 m_TargetsStruct.Player = LevelBaseMenu.Players[i];
                 BaseData.TagetsList.Add(m_TargetsStruct);
             }
@@ -1008,9 +997,9 @@ public sealed class ZombieWaveController : AIBase
         // If the controlling player moves more than 200 units from the last anchor, accuracy
         // resets to full and the anchor moves. Staying put lets bot accuracy decay by 0.1 per
         // second, down to 0.
-        if ((((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition - m_BotWhoTargetsPlayer).LengthSquared() > 200 * 200)
+        if ((LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_BotWhoTargetsPlayer).LengthSquared() > 200 * 200)
         {
-            m_BotWhoTargetsPlayer = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition;
+            m_BotWhoTargetsPlayer = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition;
             BotWeapon.PinnedDownAccuracey = 1.0f;
         }
         else
@@ -1077,7 +1066,7 @@ public sealed class ZombieWaveController : AIBase
             int neighborCount = 0;
 
             //We can't overstress the bot avoidance code, it adds too much to frame time
-            for (int u = 0; u < maxBots && neighborCount < 12; ++u)
+            for (int u = 0; u < maxBots && neighborCount < BaseData.MaxNeighbors; ++u)
             {
                 if (m_Bots[u].Health > 0 && i2 != u )
                 {
@@ -1108,12 +1097,12 @@ public sealed class ZombieWaveController : AIBase
                 {
                     m_Bots[i2].PlayerDistanceSqr[playerid] = float.MaxValue;
 
-                    if (((PlayerBaseState)LevelBaseMenu.Players[playerid]).IsValid
+                    if (LevelBaseMenu.Players[playerid].IsValid
                         && ((PlayerBaseState)LevelBaseMenu.Players[playerid]).Spawned)
                     {
-                        m_PushDir.X = m_Bots[i2].Position.X - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.X;
-                        m_PushDir.Z = m_Bots[i2].Position.Z - ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Z;
-                        m_PushDir.Y = m_Bots[i2].Position.Y - (((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition.Y - 60);
+                        m_PushDir.X = m_Bots[i2].Position.X - LevelBaseMenu.Players[playerid].vecPosition.X;
+                        m_PushDir.Z = m_Bots[i2].Position.Z - LevelBaseMenu.Players[playerid].vecPosition.Z;
+                        m_PushDir.Y = m_Bots[i2].Position.Y - (LevelBaseMenu.Players[playerid].vecPosition.Y - 60);
 
                         //remove the y distance - we only want the 2d distance
                         m_PushDir.Y = 0;
@@ -1129,7 +1118,7 @@ public sealed class ZombieWaveController : AIBase
                         {
                             tmp = tmp / (120 * 120); // 0 to 1;
                             m_PushDir = m_PushDir * (1f - tmp);
-                            ((PlayerBaseState)LevelBaseMenu.Players[playerid]).vecPosition += (m_PushDir  * -0.85f);
+                            LevelBaseMenu.Players[playerid].vecPosition += (m_PushDir  * -0.85f);
                             m_Bots[i2].Position += (m_PushDir * 0.15f);
                         }
                     }
@@ -1145,9 +1134,9 @@ public sealed class ZombieWaveController : AIBase
 
         for (int k = 0; k < 4; ++k)
         {
-            if (((PlayerBaseState)LevelBaseMenu.Players[k]).IsValid)
+            if (LevelBaseMenu.Players[k].IsValid)
             {
-                if (((PlayerBaseState)LevelBaseMenu.Players[k]).fpsWeapon.CurWeaponType != WeaponType.MA5D)
+                if (LevelBaseMenu.Players[k].fpsWeapon.CurWeaponType != WeaponType.MA5D)
                 {
                     LevelBaseMenu.Players[k].drawHalographicUI = true;
                 }
@@ -1271,7 +1260,7 @@ public sealed class ZombieWaveController : AIBase
 
         ShipDraw(playerIndex, player.mDataQueue[playerIndex].view, player.mDataQueue[playerIndex].projection);
 
-        for (int ei = 0; ei < 3; ei++)
+        for (int ei = 0; ei < ZombieCharacter.ModelCount; ei++)
         {
             // Bots are grouped by model and animation. The first bot in each group also gets the
             // call that takes the model index, before every bot in the group is drawn.
@@ -1457,9 +1446,9 @@ public sealed class ZombieWaveController : AIBase
            
                 beginBlur = ((beginBlur > 1) ? 1 : beginBlur);
                 beginBlur = ((beginBlur < 0) ? 0 : beginBlur);
-                m_4bGray.R = (byte)((0));
-                m_4bGray.G = (byte)((0));
-                m_4bGray.B = (byte)((0));
+                m_4bGray.R = 0;
+                m_4bGray.G = 0;
+                m_4bGray.B = 0;
                 m_4bGray.A = (byte)((beginBlur * 255f));
 
                 Menu.spriteBatch.Begin();
@@ -1568,7 +1557,7 @@ public sealed class ZombieWaveController : AIBase
             for (int f = 0; f < 4; f++)
             {
                 //Draw lives left for each player
-                if (((PlayerBaseState)LevelBaseMenu.Players[f]).IsValid)
+                if (LevelBaseMenu.Players[f].IsValid)
                 {
                     m_WeaponDrops.DrawPost(LevelBaseMenu.Players[f], playerIndex);
 
@@ -1592,7 +1581,7 @@ public sealed class ZombieWaveController : AIBase
 
             for (int f = 0; f < 4; f++)
             {
-                if (((PlayerBaseState)LevelBaseMenu.Players[f]).IsValid)
+                if (LevelBaseMenu.Players[f].IsValid)
                 {
                     Turrets.DrawPost(LevelBaseMenu.Players[f], playerIndex);
                     BossShip.DrawPost(LevelBaseMenu.Players[f], playerIndex);
@@ -1605,10 +1594,10 @@ public sealed class ZombieWaveController : AIBase
                 // The shader gets health times 0.005 in X, so 200 health maps to 1. Below 25
                 // health, Y turns on and Z blinks: off for 0.15, then on until 0.3, stepping 0.033
                 // per frame.
-                eff.X = (float)((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Health * 0.005f;
+                eff.X = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Health * 0.005f;
 
                 //Heart glown on/off
-                if (((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Health < 25)
+                if (LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Health < 25)
                 {
                     m_HeartBlinkTimer += 0.033f;
                     if (m_HeartBlinkTimer > 0.3f)
@@ -1658,7 +1647,7 @@ public sealed class ZombieWaveController : AIBase
 
                 if (!player.Sighted && player.Stance != PlayerStance.Kneeling && !DroneSupport.AnyDroneActive)
                 {
-                    if (((PlayerBaseState)player).fpsWeapon.CurrentWeapon.NaderToggled || ((WeaponData)(((PlayerBaseState)player).fpsWeapon.CurrentWeapon)).WepType == WeaponType.PlasmaLauncher)
+                    if (player.fpsWeapon.CurrentWeapon.NaderToggled || player.fpsWeapon.CurrentWeapon.WepType == WeaponType.PlasmaLauncher)
                     {
                         Menu.spriteBatch.Begin();
                         m_PlayerLifeMarkerRect.X = 590;
@@ -1852,9 +1841,9 @@ public sealed class ZombieWaveController : AIBase
         }
 
         //Do player as well
-        if (((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Health > 0)
+        if (LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Health > 0)
         {
-            m_ExplodeDir = ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).vecPosition - detonatePos;
+            m_ExplodeDir = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - detonatePos;
 
             float val = m_ExplodeDir.LengthSquared();
             // Only the controlling player is hurt: up to 50 damage, falling off with squared
@@ -1862,12 +1851,12 @@ public sealed class ZombieWaveController : AIBase
             if (val < 700 * 700)
             {
                 float tempsqrt = 1 - (val / (700 * 700));
-                ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Health -= tempsqrt * 50f;
+                LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Health -= tempsqrt * 50f;
 
-                if (((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).Health < 0)
+                if (LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].Health < 0)
                 {
                     Vector3 position = Vector3.UnitY;
-                    ((PlayerBaseState)LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value]).ProcessDeath(DamegePacketType.Explosion, 
+                    LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].ProcessDeath(DamegePacketType.Explosion, 
                         ref position);
                 }
             }
@@ -1943,7 +1932,7 @@ public sealed class ZombieWaveController : AIBase
         {
             if (m_Bots[i].Health > 0)
             {
-                m_TempVec3 = m_Bots[i].Position - ((PlayerBaseState)player).vecPosition;
+                m_TempVec3 = m_Bots[i].Position - player.vecPosition;
 
                 //Raise target
                 if (m_Bots[i].CurrentAnimation != WeaponAnim.MA5D_DyingBack)
@@ -1958,7 +1947,7 @@ public sealed class ZombieWaveController : AIBase
                 float val = m_TempVec3.LengthSquared();
                 m_TempVec3.Normalize();
 
-                float d = Vector3.Dot(m_TempVec3, ((PlayerBaseState)player).vecDirection);
+                float d = Vector3.Dot(m_TempVec3, player.vecDirection);
                 if (d > dotProd)
                 {
                     botIndex = i;
@@ -2040,9 +2029,9 @@ public sealed class ZombieWaveController : AIBase
 
         for (int i = 0; i < 4; ++i)
         {
-            if (((PlayerBaseState)LevelBaseMenu.Players[i]).IsValid)
+            if (LevelBaseMenu.Players[i].IsValid)
             {
-                float hh = (((PlayerBaseState)LevelBaseMenu.Players[i]).vecPosition - poss).LengthSquared();
+                float hh = (LevelBaseMenu.Players[i].vecPosition - poss).LengthSquared();
                 if (hh < gDistance)
                 {
                     gDistance = hh;
