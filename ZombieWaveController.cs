@@ -46,7 +46,7 @@ public sealed class ZombieWaveController : AIBase
     float            m_TakeCoverTimer;
     bool             m_TakeCovorTimerReset;
     Vector3          m_ReachDir = Vector3.Zero;
-    float            m_PosValue = 32f;
+    float            m_ShipStep = 32f;
     float            m_ShipSpeed = PlayerBase.FarZPlane;
     Vector3          m_TargetPlayerPos = new Vector3(1000f, 5000f, 10000f);
     Color            m_4bGray = default(Color);
@@ -67,14 +67,14 @@ public sealed class ZombieWaveController : AIBase
     public static bool GameOverPending = false;
     static bool m_ShipMove = false;
     static bool m_ShipInbound = true;
-    static int m_MdCount = 0;
+    static int m_BotsToDrop = 0;
     static float m_ShipFireTimer = 4f;
-    static Vector3 m_ShipTarget = Vector3.Zero;
+    static Vector3 m_ShipPosition = Vector3.Zero;
     static Vector3 m_ShipStartPoint = Vector3.Zero;
-    static Vector3 m_TargetPostion = Vector3.Zero;
+    static Vector3 m_ShipHeading = Vector3.Zero;
     static Vector3 m_SpawnPoint = Vector3.Zero;
-    static int m_CurMdCount = 0;
-    static Vector3[] m_MdList = new Vector3[7];
+    static int m_CurWaypoint = 0;
+    static Vector3[] m_ShipWaypoints = new Vector3[7];
     public static Matrix[]  ShipMatrices = new Matrix[2];
 
     static int m_StoredTimer = 100;
@@ -164,7 +164,7 @@ public sealed class ZombieWaveController : AIBase
 
             for (int i = 0; i < 7; i++)
             {
-                m_MdList[i] = Vector3.Zero;
+                m_ShipWaypoints[i] = Vector3.Zero;
             }
 
             //Load Ship
@@ -475,11 +475,11 @@ public sealed class ZombieWaveController : AIBase
     //Spawn Bots
     void SpawnBots(int newBots)
     {
-        ShipSpawnMd(newBots);
+        ShipSpawnBots(newBots);
     }
 
-    //Ship Spawn Md
-    void ShipSpawnMd(int TotalBots)
+    //Ship Spawn Bots
+    void ShipSpawnBots(int TotalBots)
     {
         //Check if ship is moving before we implement more
         if (m_ShipMove)
@@ -515,14 +515,14 @@ public sealed class ZombieWaveController : AIBase
             }
         }
 
-        //Find Starship path and spawn Md
+        //Find Starship path and spawn bots
         m_ShipStartPoint = m_SpawnPoint;
         m_ShipStartPoint.Y = m_ShipStartPoint.Y + 1800;
-        m_CurMdCount = 0;
+        m_CurWaypoint = 0;
 
         for (int k = 0; k < 7; k++)
         {
-            m_MdList[k] = m_ShipStartPoint;
+            m_ShipWaypoints[k] = m_ShipStartPoint;
         }
 
         // The ship's waypoints fan out away from the map centre. They go further out on the side
@@ -530,61 +530,61 @@ public sealed class ZombieWaveController : AIBase
         // at the start point, 1800 above the spawn, which is where the ship drops its bots.
         if (m_ShipStartPoint.Z < 0)
         {
-            m_MdList[0].Z = m_MdList[0].Z - 1400;
-            m_MdList[1].Z = m_MdList[1].Z - 1400;
-            m_MdList[2].Z = m_MdList[2].Z - 1000;
-            m_MdList[3].Z = m_MdList[3].Z - 500;
-            m_MdList[4].Z = m_MdList[4].Z - 180f;
+            m_ShipWaypoints[0].Z = m_ShipWaypoints[0].Z - 1400;
+            m_ShipWaypoints[1].Z = m_ShipWaypoints[1].Z - 1400;
+            m_ShipWaypoints[2].Z = m_ShipWaypoints[2].Z - 1000;
+            m_ShipWaypoints[3].Z = m_ShipWaypoints[3].Z - 500;
+            m_ShipWaypoints[4].Z = m_ShipWaypoints[4].Z - 180f;
         }
         else
         {
-            m_MdList[0].Z = m_MdList[0].Z + 1400;
-            m_MdList[1].Z = m_MdList[1].Z + 1400;
-            m_MdList[2].Z = m_MdList[2].Z + 1000;
-            m_MdList[3].Z = m_MdList[3].Z + 500;
-            m_MdList[4].Z = m_MdList[4].Z + 180f;
+            m_ShipWaypoints[0].Z = m_ShipWaypoints[0].Z + 1400;
+            m_ShipWaypoints[1].Z = m_ShipWaypoints[1].Z + 1400;
+            m_ShipWaypoints[2].Z = m_ShipWaypoints[2].Z + 1000;
+            m_ShipWaypoints[3].Z = m_ShipWaypoints[3].Z + 500;
+            m_ShipWaypoints[4].Z = m_ShipWaypoints[4].Z + 180f;
         }
 
         if (m_ShipStartPoint.X < 0)
         {
-            m_MdList[1].X = m_MdList[1].X - 500;
-            m_MdList[2].X = m_MdList[2].X - 1200;
-            m_MdList[3].X = m_MdList[3].X - 1900;
-            m_MdList[4].X = m_MdList[4].X - 1200;
-            m_MdList[5].X = m_MdList[5].X - 500;
+            m_ShipWaypoints[1].X = m_ShipWaypoints[1].X - 500;
+            m_ShipWaypoints[2].X = m_ShipWaypoints[2].X - 1200;
+            m_ShipWaypoints[3].X = m_ShipWaypoints[3].X - 1900;
+            m_ShipWaypoints[4].X = m_ShipWaypoints[4].X - 1200;
+            m_ShipWaypoints[5].X = m_ShipWaypoints[5].X - 500;
         }
         else
         {
-            m_MdList[1].X = m_MdList[1].X + 500;
-            m_MdList[2].X = m_MdList[2].X + 1200;
-            m_MdList[3].X = m_MdList[3].X + 1900;
-            m_MdList[4].X = m_MdList[4].X + 1200;
-            m_MdList[5].X = m_MdList[5].X + 500;
+            m_ShipWaypoints[1].X = m_ShipWaypoints[1].X + 500;
+            m_ShipWaypoints[2].X = m_ShipWaypoints[2].X + 1200;
+            m_ShipWaypoints[3].X = m_ShipWaypoints[3].X + 1900;
+            m_ShipWaypoints[4].X = m_ShipWaypoints[4].X + 1200;
+            m_ShipWaypoints[5].X = m_ShipWaypoints[5].X + 500;
         }
 
         // Only the X part of the first waypoint is kept, then negated, so the ship comes in from
         // 10000 units out on the opposite X side, 1000 up. If the first waypoint's X is exactly 0,
         // Normalize gets a zero vector and the target becomes NaN.
-        m_TargetPostion = m_MdList[0];
-        m_TargetPostion.Y = 0;
-        m_TargetPostion.Z = 0;
-        m_TargetPostion *= -1;
-        Vector3 approachDir = m_TargetPostion;
+        m_ShipHeading = m_ShipWaypoints[0];
+        m_ShipHeading.Y = 0;
+        m_ShipHeading.Z = 0;
+        m_ShipHeading *= -1;
+        Vector3 approachDir = m_ShipHeading;
         approachDir.Normalize();
-        m_ShipTarget = approachDir * 10000;
-        m_ShipTarget.Y = m_ShipTarget.Y + 1000;
-        m_PosValue = 60f;
+        m_ShipPosition = approachDir * 10000;
+        m_ShipPosition.Y = m_ShipPosition.Y + 1000;
+        m_ShipStep = 60f;
         ShipMatrices[0] = Matrix.Identity;
         ShipMatrices[1] = Matrix.Identity;
-        ShipMatrices[0].Translation = m_ShipTarget;
-        ShipMatrices[1].Translation = m_ShipTarget;
+        ShipMatrices[0].Translation = m_ShipPosition;
+        ShipMatrices[1].Translation = m_ShipPosition;
         m_ShipFireTimer = 4f;
         m_ShipInbound = true;
-        m_MdCount = TotalBots;
+        m_BotsToDrop = TotalBots;
         m_ShipMove = true;
     }
 
-    void ShipSpawnMd(float gameTime, int playerIndex)
+    void ShipSpawnBots(float gameTime, int playerIndex)
     {
         if (!m_ShipMove)
         {
@@ -614,8 +614,8 @@ public sealed class ZombieWaveController : AIBase
             reachdes = false;
             m_TransporterLoopStop = false;
 
-            ppos = m_MdList[m_CurMdCount];
-            ppos -= m_ShipTarget;
+            ppos = m_ShipWaypoints[m_CurWaypoint];
+            ppos -= m_ShipPosition;
             dis = ppos.LengthSquared() / m_ShipSpeed;
             ppos.Normalize();
             // The distance-based value above is overwritten, so the steering blend is always 0.2.
@@ -624,30 +624,30 @@ public sealed class ZombieWaveController : AIBase
 
             // Heading is eased 20% per frame toward the next waypoint. Scaling both vectors by 100
             // does not change the direction of the normalized result.
-            Vector3 v2 = Vector3.Lerp((m_TargetPostion * 100), (ppos * 100), dis);
+            Vector3 v2 = Vector3.Lerp((m_ShipHeading * 100), (ppos * 100), dis);
             v2.Normalize();
-            m_TargetPostion = v2;
+            m_ShipHeading = v2;
 
             if (dis > 0.8f)
             {
-                m_PosValue = (m_PosValue > 32 ? --m_PosValue : 32);
+                m_ShipStep = (m_ShipStep > 32 ? --m_ShipStep : 32);
             }
 
-            ppos = m_TargetPostion;
+            ppos = m_ShipHeading;
             ppos.Normalize();
-            touchPos = m_ShipTarget + ppos * m_PosValue;
+            touchPos = m_ShipPosition + ppos * m_ShipStep;
             // 6400 is 80 squared: the ship counts as at a waypoint within 80 units. Each waypoint
             // reached cuts the step by 6, down to a floor of 16 units per frame.
-            if ((m_MdList[m_CurMdCount] - touchPos).LengthSquared() < 6400)
+            if ((m_ShipWaypoints[m_CurWaypoint] - touchPos).LengthSquared() < 6400)
             {
                 // Waypoints 0 to 6 are visited in order. After waypoint 6 the ship holds in place
                 // and counts down its fire timer instead of moving.
-                if (m_CurMdCount < 6)
+                if (m_CurWaypoint < 6)
                 {
-                    m_CurMdCount++;
-                    m_PosValue = m_PosValue - 6;
-                    m_PosValue = ((m_PosValue > 16) ? m_PosValue : 16);
-                    m_ShipSpeed = (m_MdList[m_CurMdCount] - m_MdList[m_CurMdCount - 1]).LengthSquared();
+                    m_CurWaypoint++;
+                    m_ShipStep = m_ShipStep - 6;
+                    m_ShipStep = ((m_ShipStep > 16) ? m_ShipStep : 16);
+                    m_ShipSpeed = (m_ShipWaypoints[m_CurWaypoint] - m_ShipWaypoints[m_CurWaypoint - 1]).LengthSquared();
                 }
                 else
                 {
@@ -667,7 +667,7 @@ public sealed class ZombieWaveController : AIBase
                 m_TransporterLoopStop = true;
                 m_TakeCoverTimer = 0f;
                 particles.SpawnTransporter(ref m_SpawnPoint);
-                ShipMatrices[playerIndex].Translation = m_ShipTarget;
+                ShipMatrices[playerIndex].Translation = m_ShipPosition;
                 // The timer drops 0.1 per frame, not by elapsed time, so 4 seconds' worth lasts
                 // about 40 frames before the drop.
                 m_ShipFireTimer = m_ShipFireTimer - 0.1f;
@@ -680,8 +680,8 @@ public sealed class ZombieWaveController : AIBase
 
                     // At most 4 bots leave the ship per run, whatever count was asked for. Only
                     // slots that are dead and have no ragdoll active or pending are reused.
-                    m_MdCount = (m_MdCount < 4) ? m_MdCount : 4;
-                    for (int i = 0; i < maxBots && m_MdCount > 0; i++)
+                    m_BotsToDrop = (m_BotsToDrop < 4) ? m_BotsToDrop : 4;
+                    for (int i = 0; i < maxBots && m_BotsToDrop > 0; i++)
                     {
                         if (m_Bots[i].Health <= 0 && !m_Bots[i].RagdollController.IsValid && !m_Bots[i].RagdollController.SetRagdoll)
                         {
@@ -701,7 +701,7 @@ public sealed class ZombieWaveController : AIBase
                             {
                                 m_Bots[i].Weapon.CurrentWeaponType = WeaponType.Shotgun;
                             }
-                            m_MdCount--;
+                            m_BotsToDrop--;
                             m_WaveSpawnedCount++;
                             m_Bots[i].Spawn();
                         }
@@ -722,35 +722,35 @@ public sealed class ZombieWaveController : AIBase
             }
             else
             {
-                m_ShipTarget = touchPos;
+                m_ShipPosition = touchPos;
                 ShipMatrices[playerIndex] = Matrix.Identity;
                 ShipMatrices[playerIndex].Forward = ppos;
                 ShipMatrices[playerIndex].Right = Vector3.Cross(ShipMatrices[playerIndex].Forward, Vector3.UnitY);
                 ShipMatrices[playerIndex].Up = Vector3.UnitY;
-                ShipMatrices[playerIndex].Translation = m_ShipTarget;
+                ShipMatrices[playerIndex].Translation = m_ShipPosition;
             }
         }
         else
         {
-            m_PosValue = 56f;
+            m_ShipStep = 56f;
             // On the way out, the heading eases 10% per frame toward the exit at a fixed 56 units
             // per frame. The ship is done once within 80 units of the exit.
-            m_TargetPostion = Vector3.Lerp(m_TargetPostion, (m_ShipStartPoint - m_ShipTarget), 0.1f);
-            ppos = m_TargetPostion;
+            m_ShipHeading = Vector3.Lerp(m_ShipHeading, (m_ShipStartPoint - m_ShipPosition), 0.1f);
+            ppos = m_ShipHeading;
             ppos.Normalize();
-            m_ShipTarget = m_ShipTarget + ppos * m_PosValue;
+            m_ShipPosition = m_ShipPosition + ppos * m_ShipStep;
             ShipMatrices[playerIndex] = Matrix.Identity;
             ShipMatrices[playerIndex].Forward = ppos;
             ShipMatrices[playerIndex].Right = Vector3.Cross(ShipMatrices[playerIndex].Forward, Vector3.UnitY);
             ShipMatrices[playerIndex].Up = Vector3.UnitY;
-            ShipMatrices[playerIndex].Translation = m_ShipTarget;
+            ShipMatrices[playerIndex].Translation = m_ShipPosition;
 
-            tempVec = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_ShipTarget;
+            tempVec = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_ShipPosition;
             touchDistance = tempVec.Length();
             touchDistance = ((touchDistance > gBreifVOdistance) ? 1 : touchDistance / gBreifVOdistance);
             m_Sound_TransporterLoopInstance.SetVariable("Distance", touchDistance * gBreifVODistanceRate);
 
-            if ((m_ShipStartPoint - m_ShipTarget).LengthSquared() < 6400)
+            if ((m_ShipStartPoint - m_ShipPosition).LengthSquared() < 6400)
             {
                 m_ShipMove = false;
                 if (!m_Sound_TransporterLoopInstance.IsPaused)
@@ -762,7 +762,7 @@ public sealed class ZombieWaveController : AIBase
             }
         }
 
-        tempVec = m_ShipTarget;
+        tempVec = m_ShipPosition;
         // Exhaust and anti-gravity particles spawn every frame the ship moves, 128 units under its
         // centre.
         tempVec.Y = tempVec.Y - 128f;
@@ -961,7 +961,7 @@ public sealed class ZombieWaveController : AIBase
         }
 
         //Transport Ai Bots
-        ShipSpawnMd(gameTime, playerIndex);
+        ShipSpawnBots(gameTime, playerIndex);
         ShipFireUpdate(gameTime, playerIndex);
 
         BossShip.Update(gameTime, playerIndex);
@@ -2262,7 +2262,7 @@ public sealed class ZombieWaveController : AIBase
                 m_CamZoomDesPos.X = AIBase.camOverridePos.X - 700;
             }
 
-            m_PostreamPos = m_ShipTarget;
+            m_PostreamPos = m_ShipPosition;
             AIBase.camOverrideDir = m_PostreamPos - AIBase.camOverridePos;
             LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].zoomCamdivisor = 2500;
         }
@@ -2314,7 +2314,7 @@ public sealed class ZombieWaveController : AIBase
         }
         else
         {
-            m_PostreamPos = Vector3.Lerp(m_PostreamPos, m_ShipTarget, 0.5f);
+            m_PostreamPos = Vector3.Lerp(m_PostreamPos, m_ShipPosition, 0.5f);
             AIBase.camOverrideDir = m_PostreamPos - AIBase.camOverridePos;
         }
 
