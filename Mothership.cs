@@ -107,7 +107,7 @@ public sealed class Mothership : PropModelBase
     static float fBaseX = 10000;
     static float fBaseY = 7500;
     static Vector3 fTTemp = Vector3.Zero;
-    static Vector3 fDustCloudSize = Vector3.Zero;
+    static Vector3 vSmokeVelocity = Vector3.Zero;
     public static Vector3 shipPosition = Vector3.Zero;
     static Vector3 fBaseVel = Vector3.Zero;
 
@@ -634,14 +634,14 @@ public sealed class Mothership : PropModelBase
                 fDSIntensity = 2;
             }
 
-            fDustCloudSize = fBaseVel * 22;
+            vSmokeVelocity = fBaseVel * 22;
             if (GetHealth() > 40)
             {
-                particles.SpawnShipEngineDamage(ref fTTemp, ref fDustCloudSize, 1);
+                particles.SpawnShipEngineDamage(ref fTTemp, ref vSmokeVelocity, 1);
             }
             else
             {
-                particles.SpawnShipEngineDamage(ref fTTemp, ref fDustCloudSize, 2);
+                particles.SpawnShipEngineDamage(ref fTTemp, ref vSmokeVelocity, 2);
             }
 
             // The extra explosion timer counts down 0.034 per call. The reset value is in [0.2,

@@ -41,16 +41,16 @@ public sealed class ZombieWaveController : AIBase
     float            m_HeartBlinkTimer;
     ZombieCharacter  m_SwordTarget;
     bool             m_WeaponPickupCamera;
-    float            m_TakeCoverCameraTimer;
-    bool             m_TakeCoverCameraReset;
+    float            m_PickupCameraTimer;
+    bool             m_PickupCameraReset;
     float            m_TakeCoverTimer;
     bool             m_TakeCovorTimerReset;
     Vector3          m_ReachDir = Vector3.Zero;
     float            m_ShipStep = 32f;
     float            m_ShipSpeed = PlayerBase.FarZPlane;
-    Vector3          m_TargetPlayerPos = new Vector3(1000f, 5000f, 10000f);
+    Vector3          m_ShipHitSpherePos = new Vector3(1000f, 5000f, 10000f);
     Color            m_4bGray = default(Color);
-    Rectangle        m_PlayerLifeMarkerRect = new Rectangle(0, 0, 0, 0);
+    Rectangle        m_NadeReticleRect = new Rectangle(0, 0, 0, 0);
     Vector3          m_ExplodeDir = Vector3.Zero;
     Vector3          m_PostreamPos = Vector3.Zero;
     Vector3          m_TakeCoverRot = Vector3.Zero;
@@ -129,7 +129,7 @@ public sealed class ZombieWaveController : AIBase
     static int m_WeaponDropIndex = 0;
     static Vector3 m_NeighborVec = Vector3.Zero;
     static Vector3 m_PushDir = Vector3.Zero;
-    static Vector3 m_BotWhoTargetsPlayer = Vector3.Zero;
+    static Vector3 m_PlayerAnchorPos = Vector3.Zero;
     static TargetStructure m_TargetsStruct = new TargetStructure();
     static Vector3 m_TempVec3 = Vector3.Zero;
     public static bool CameraOverrideEnabled = true;
@@ -997,9 +997,9 @@ public sealed class ZombieWaveController : AIBase
         // If the controlling player moves more than 200 units from the last anchor, accuracy
         // resets to full and the anchor moves. Staying put lets bot accuracy decay by 0.1 per
         // second, down to 0.
-        if ((LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_BotWhoTargetsPlayer).LengthSquared() > 200 * 200)
+        if ((LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition - m_PlayerAnchorPos).LengthSquared() > 200 * 200)
         {
-            m_BotWhoTargetsPlayer = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition;
+            m_PlayerAnchorPos = LevelBaseMenu.Players[(int)EndGameEngine.controllingPlayer.Value].vecPosition;
             BotWeapon.PinnedDownAccuracey = 1.0f;
         }
         else
@@ -1650,12 +1650,12 @@ public sealed class ZombieWaveController : AIBase
                     if (player.fpsWeapon.CurrentWeapon.NaderToggled || player.fpsWeapon.CurrentWeapon.WepType == WeaponType.PlasmaLauncher)
                     {
                         Menu.spriteBatch.Begin();
-                        m_PlayerLifeMarkerRect.X = 590;
-                        m_PlayerLifeMarkerRect.Y = 305;
-                        m_PlayerLifeMarkerRect.Width = 100;
-                        m_PlayerLifeMarkerRect.Height = 200;
+                        m_NadeReticleRect.X = 590;
+                        m_NadeReticleRect.Y = 305;
+                        m_NadeReticleRect.Width = 100;
+                        m_NadeReticleRect.Height = 200;
                         Menu.spriteBatch.Draw(PlayerBase.NadeReticleUI,
-                            m_PlayerLifeMarkerRect, Color.White);
+                            m_NadeReticleRect, Color.White);
                         Menu.spriteBatch.End();
                     }
                     else
@@ -1686,7 +1686,7 @@ public sealed class ZombieWaveController : AIBase
             if (m_ShipReloadTimer < 0)
             {
                 Ray ray = new Ray(Start, Direction);
-                System.Nullable<float> curDistance = ray.Intersects(new BoundingSphere(m_TargetPlayerPos, 500));
+                System.Nullable<float> curDistance = ray.Intersects(new BoundingSphere(m_ShipHitSpherePos, 500));
                 if (curDistance.HasValue)
                 {                        
                     m_ShipHitTimer = 0.4f;
@@ -2086,12 +2086,12 @@ public sealed class ZombieWaveController : AIBase
         // the boss cameras.
         if (CameraOverrideEnabled)
         {
-            return OwnerOverrideCamera2();
+            return IntroCamera();
         }
 
         if (m_WeaponPickupCamera)
         {
-            return OwnerOverrideCamera1();
+            return WeaponPickupCamera();
         }
 
         if (Mothership.GetHealth() <= 0)
@@ -2168,12 +2168,12 @@ public sealed class ZombieWaveController : AIBase
         return Matrix.Identity;
     }
 
-    Matrix OwnerOverrideCamera1()
+    Matrix WeaponPickupCamera()
     {
-        if (!m_TakeCoverCameraReset)
+        if (!m_PickupCameraReset)
         {
-            m_TakeCoverCameraReset = true;
-            m_TakeCoverCameraTimer = 0;
+            m_PickupCameraReset = true;
+            m_PickupCameraTimer = 0;
             m_PostreamPos = m_ReachDir;
 
             if (m_ReachDir.Z > 0)
@@ -2197,8 +2197,8 @@ public sealed class ZombieWaveController : AIBase
 
         // The fly-by steps 1/30 per frame, so 8 units is about 240 frames. Then it releases every
         // player's camera.
-        m_TakeCoverCameraTimer += 0.03333f;
-        if (m_TakeCoverCameraTimer < 8)
+        m_PickupCameraTimer += 0.03333f;
+        if (m_PickupCameraTimer < 8)
         {
             AIBase.camOverridePos = Vector3.SmoothStep(AIBase.camOverridePos, m_CamCulerDir, 0.05f);
             m_PostreamPos.Y = MathHelper.Lerp(m_PostreamPos.Y, m_ReachDir.Y + 50, 0.05f);
@@ -2212,7 +2212,7 @@ public sealed class ZombieWaveController : AIBase
         else
         {
             m_WeaponPickupCamera  = false;
-            m_TakeCoverCameraReset = false;
+            m_PickupCameraReset = false;
 
             for (int i = 0; i < 4; i++)
             {
@@ -2223,7 +2223,7 @@ public sealed class ZombieWaveController : AIBase
         return Matrix.CreateLookAt(AIBase.camOverridePos, AIBase.camOverridePos + (AIBase.camOverrideDir  * 1000f), m_CamCullerRot);
     }
 
-    Matrix OwnerOverrideCamera2()
+    Matrix IntroCamera()
     {
         if (!m_TakeCovorTimerReset)
         {
