@@ -74,7 +74,7 @@ public sealed class Mothership : PropModelBase
         {
             Missiles[i] = new PropPlacement();
             Missiles[i].State(-255);
-            Missiles[i].link = MissileState.Launch;
+            Missiles[i].missileState = MissileState.Launch;
             Missiles[i].depth = 0;
             Missiles[i].opacity = 0;
             Missiles[i].index = 0;
@@ -1008,7 +1008,7 @@ public sealed class Mothership : PropModelBase
         for (int i = 0; i < MissileCount; i++)
         {
             Missiles[i].State(-255);
-            Missiles[i].link = MissileState.Launch;
+            Missiles[i].missileState = MissileState.Launch;
             Missiles[i].depth = 0;
             Missiles[i].opacity = 0;
             Missiles[i].index = 0;
@@ -1020,7 +1020,7 @@ public sealed class Mothership : PropModelBase
     {
         // Launch: speed climbs to 64 while the missile curls sideways. It switches to Approach
         // once it faces away from the player past the threshold.
-        if (tTarg.link == MissileState.Launch)
+        if (tTarg.missileState == MissileState.Launch)
         {
 
             if (tTarg.depth < 64)
@@ -1052,11 +1052,11 @@ public sealed class Mothership : PropModelBase
 
             if (Vector3.Dot(vMissileTemp, tTarg.direction) < -fOffset)
             {
-                tTarg.link = MissileState.Approach;
+                tTarg.missileState = MissileState.Approach;
             }
         }
 
-        if (tTarg.link == MissileState.Approach)
+        if (tTarg.missileState == MissileState.Approach)
         {
             if (tTarg.depth < 75)
             {
@@ -1089,7 +1089,7 @@ public sealed class Mothership : PropModelBase
             }
             else
             {
-                tTarg.link = MissileState.Attack;
+                tTarg.missileState = MissileState.Attack;
                 tTarg.opacity = 4;
                 tTarg.index = 0;
             }
@@ -1099,7 +1099,7 @@ public sealed class Mothership : PropModelBase
         }
 
         // Attack: speed is held within 48..56, and the missile steers toward the player.
-        if (tTarg.link == MissileState.Attack)
+        if (tTarg.missileState == MissileState.Attack)
         {
             if (tTarg.depth < 48)
             {
@@ -1138,7 +1138,7 @@ public sealed class Mothership : PropModelBase
                     tTarg.opacity -= 0.0334f;
                     if (tTarg.position.Y < 2200)
                     {
-                        tTarg.link = MissileState.Approach;
+                        tTarg.missileState = MissileState.Approach;
                     }
                     else
                     {

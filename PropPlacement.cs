@@ -14,7 +14,7 @@ public sealed class PropPlacement
     /// </summary>
     private int occupied;
     public float fadeTimer = 0.0f;
-    public MissileState link;
+    public MissileState missileState;
     public float width;
     public float depth;
     public float rotation;
