@@ -13,8 +13,8 @@ public sealed class SessionEventArgs : EventArgs
 }
 
 /// <summary>
-/// Scrolling list of up to 11 visible network sessions; localSessionIndex is the top row and selectedRow
-/// is the highlighted row.
+/// Scrolling list of up to 11 visible network sessions; localSessionIndex is the top row and
+/// selectedRow is the highlighted row.
 /// </summary>
 public sealed class SessionListMenu
 {
